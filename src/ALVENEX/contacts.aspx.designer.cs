@@ -1,0 +1,11 @@
+namespace ALVENEX
+{
+    public partial class contacts
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl tagContent0;
+
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl tagContent1;
+
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl tagContent2;
+    }
+}
