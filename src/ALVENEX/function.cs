@@ -11,6 +11,8 @@ using MySql.Data.MySqlClient;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using ALVENEX.Common;
+using System.Globalization;
+using System.Xml;
 
 namespace ALVENEX
 {
@@ -842,4 +844,162 @@ namespace ALVENEX
         }
     }
 
+    /// <summary>
+    /// Converts between Unix seconds and local DateTime. The private constructor prevents
+    /// instances.
+    /// </summary>
+    public sealed class ConvertTime
+    {
+        private ConvertTime() { }
+        /// <summary>
+        /// This is the Unix epoch, converted once from UTC to local time when the type is first
+        /// used. Every conversion below is an offset from it.
+        /// </summary>
+        private static DateTime origin = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1, 0, 0, 0));
+        public static DateTime ToDateTime(uint time_t)
+        {
+            // time_t is whole seconds, and one second is 10,000,000 ticks. Multiplying by a long
+            // keeps the product in 64 bits, so even uint.MaxValue does not overflow.
+            DateTime dt = origin + new TimeSpan(time_t * 10000000L);
+            // Inside daylight time the year's delta is added, because origin carries only the
+            // offset in effect at the epoch.
+            if (TimeZone.CurrentTimeZone.IsDaylightSavingTime(dt))
+            {
+                DaylightTime dl = TimeZone.CurrentTimeZone.GetDaylightChanges(dt.Year);
+                dt += dl.Delta;
+            }
+            return dt;
+        }
+
+        public static string ToTimeString(uint time_t)
+        {
+            string time = "";
+            // Zero gives an empty string rather than the epoch.
+            if (time_t == 0)
+            {
+                time = "";
+            }
+            else
+            {
+                DateTime dt = origin + new TimeSpan(time_t * 10000000L);
+                // Here the year's daylight delta is added whether or not dt falls in daylight
+                // time. In zones without daylight time the delta is zero.
+                DaylightTime dl = TimeZone.CurrentTimeZone.GetDaylightChanges(dt.Year);
+                dt += dl.Delta;
+                time = Convert.ToString(dt);
+            }
+            return time;
+        }
+
+        public static int To_time_t(DateTime time)
+        {
+            DateTime dt = time;
+            if (TimeZone.CurrentTimeZone.IsDaylightSavingTime(dt))
+            {
+                DaylightTime dl = TimeZone.CurrentTimeZone.GetDaylightChanges(dt.Year);
+                // This reverses ToDateTime: the daylight delta is removed before counting seconds.
+                // The division truncates, so origin plus 90.5 s gives 90.
+                dt -= dl.Delta;
+            }
+            long n10000000 = 10000000L;
+            long n = dt.Ticks - origin.Ticks;
+            return (int)(n / n10000000);
+        }
+
+
+        #region 判断是否为时间
+        /// <summary>
+        /// Parsing follows the current culture, and any failure returns false.
+        /// </summary>
+        public static bool Istime(string time)
+        {
+            try
+            {
+                Convert.ToDateTime(time);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+        #endregion
+
+        #region 返回格式化的时间
+        public static string Cutime(DateTime time)
+        {
+            try
+            {
+                if (DateTime.Now.Day == time.Day)
+                {
+                    return string.Format("{0:t}", time);//只显示时间
+
+                }
+                else
+                {
+                    // The "M" pattern gives month and day in a culture-dependent form.
+                    return string.Format("{0:M}", time);//返回月份,日，前提是这个不是今天的数据，否则就只返回时间
+                }
+            }
+            catch
+            {
+                return "";
+            }
+        }
+        #endregion
+
+        #region 返回格式化的时间
+        public static string Cutime2(DateTime time)
+        {
+            try
+            {
+                return string.Format("{0:MM-dd HH:mm}", time);
+            }
+            catch
+            {
+                return "";
+            }
+        }
+        #endregion
+    }
+
+    public class ReadIPAdress
+    {
+
+        public ReadIPAdress()
+        {
+        }
+
+        /// <summary>
+        /// 使用有道词典IP在线查询服务
+        /// </summary>
+        /// <param name="strIP">IP值</param>
+        /// <returns></returns>
+        public static string GetstringIpAddress(string strIP)
+        {
+            string url = "http://www.youdao.com/smartresult-xml/search.s?type=ip&q=" + strIP;
+
+            string allIP = "";
+            // The remote lookup is read synchronously, and network or XML errors propagate to the
+            // caller.
+            using (XmlReader reader = XmlReader.Create(url))
+            {
+                while (reader.Read())
+                {
+                    switch (reader.NodeType)
+                    {
+                        case XmlNodeType.Text:
+                            // The last text node that differs from the queried IP is kept. If
+                            // there is none, the result is "".
+                            if (string.Format("{0}", reader.Value).ToString().Trim() != strIP)
+                            {
+                                allIP = string.Format("{0}", reader.Value).ToString().Trim();
+                            }
+                            break;
+                    }
+                }
+            }
+            return allIP;
+        }
+    }
 }

@@ -10,7 +10,6 @@ using System.Text;
 using System.IO;
 using System.Collections;
 using ALVENEX;
-using Mysql.DBUtility;
 using System.Data.SqlClient;
 
 

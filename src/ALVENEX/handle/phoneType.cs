@@ -329,7 +329,7 @@ namespace ALVENEX.handle
                 // Only the message is logged. The response below still writes whatever strBack
                 // held when the exception was thrown. That is empty if the record lookup failed,
                 // and a partial string if it failed later.
-                msg.writeLogo("phoneType", ex.Message);
+                CommonMethod.writeLogo("phoneType", ex.Message);
             }
 
             context.Response.Write(strBack);
