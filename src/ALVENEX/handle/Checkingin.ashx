@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="Checkingin.ashx.cs" Class="ALVENEX.handle.Checkingin" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="NewOrder.ashx.cs" Class="ALVENEX.handle.NewOrder" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="crmpeoples.ashx.cs" Class="ALVENEX.handle.crmperson" %>

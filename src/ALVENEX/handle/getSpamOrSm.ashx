@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="getSpamOrSm.ashx.cs" Class="ALVENEX.handle.getSpamOrSm" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="getui.ashx.cs" Class="ALVENEX.handle.getui" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="notice.ashx.cs" Class="ALVENEX.handle.notice" %>

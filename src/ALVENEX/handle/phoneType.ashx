@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="phoneType.cs" Class="ALVENEX.handle.phoneType" %>

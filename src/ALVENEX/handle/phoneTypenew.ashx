@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="phoneTypenew.ashx.cs" Class="ALVENEX.handle.phoneTypenew" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="plan.ashx.cs" Class="ALVENEX.handle.plan" %>

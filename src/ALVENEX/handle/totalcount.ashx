@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="totalcount.cs" Class="ALVENEX.handle.totalcount" %>

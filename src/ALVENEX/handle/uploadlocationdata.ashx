@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="uploadlocationdata.ashx.cs" Class="ALVENEX.handle.uploadlocationdata" %>
