@@ -200,7 +200,19 @@ namespace ALVENEX.handle
 
         public void ProcessRequest(HttpContext context)
         {
-
+            context.Response.ContentType = "text/plain";
+            switch (context.Request["type"])
+            {
+                case "getA":
+                    getA(context);
+                    break;
+                case "AgreenA":
+                    AgreenA(context);
+                    break;
+                case "NoA":
+                    NoA(context);
+                    break;
+            }
         }
     }
 }
