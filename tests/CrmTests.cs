@@ -18,7 +18,7 @@ namespace ALVENEX.Tests
             return new Random(Guid.NewGuid().GetHashCode()).Next(100000, int.MaxValue);
         }
 
-        private static string NewUser(int enterid, string name, string department = "", int rights = 0, int functions = 0, string linManPower = "")
+        private static string NewUser(int enterid, string name, string department = "0", int rights = 0, int functions = 0, string linManPower = "")
         {
             string logname = Site.Unique("crm");
             Site.Exec("insert into tbl_user(logname,name,EnterID,department,rights,functions,LinManPower) values(@p0,@p1,@p2,@p3,@p4,@p5,@p6)",
@@ -62,11 +62,11 @@ namespace ALVENEX.Tests
         public void CustomerListFollowsThePosition(string posName, int functions, string expected, string showNoPhone)
         {
             int enterid = NewEnterId();
-            string dept = Site.Unique("dept");
+            string dept = NewEnterId().ToString();
             long pos = Site.Exec("insert into tbl_pos(PosName) values(@p0)", posName);
             string viewer = NewUser(enterid, "viewer", dept, (int)pos, functions);
             string colleague = NewUser(enterid, "colleague", dept);
-            string outsider = NewUser(enterid, "outsider", Site.Unique("dept"));
+            string outsider = NewUser(enterid, "outsider", NewEnterId().ToString());
             NewVistor(enterid, "A", viewer);
             NewVistor(enterid, "B", outsider);
             NewVistor(enterid, "C", colleague);
@@ -106,9 +106,8 @@ namespace ALVENEX.Tests
         [Fact]
         public void CardListHoldsTheCards()
         {
-            string card = Site.Unique("card");
-            Site.Exec("insert into tbl_card(card_name) values(@p0)", card);
-            Assert.Contains(JArray.Parse(Site.Get(Crm + "getcard")), r => (string)r["card_name"] == card);
+            long card = Site.Exec("insert into tbl_card() values()");
+            Assert.Contains(JArray.Parse(Site.Get(Crm + "getcard")), r => (string)r["card_id"] == card.ToString());
         }
 
         [Fact]

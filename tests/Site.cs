@@ -5,6 +5,10 @@ using System.Data;
 using System.Net;
 using System.Net.Http;
 using MySql.Data.MySqlClient;
+using Xunit;
+
+// The tests share one database and settings rows such as tbl_callinset: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ALVENEX.Tests
 {
