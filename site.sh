@@ -21,10 +21,15 @@ wait_for() { # wait_for SECONDS COMMAND...
   until "$@" >/dev/null 2>&1; do n=$((n - 1)); [ "$n" -gt 0 ] || return 1; sleep 0.2; done
 }
 
+setting() { # the appSettings value of key $1 in Web.config
+  sed -n "s/.*key=\"$1\" value=\"\([^\"]*\)\".*/\1/p" "$WEBROOT/Web.config"
+}
+
 start() {
   mkdir -p "$RUN"
   sed -i -e "s/port=[0-9]*;database/port=$DB_PORT;database/" -e "s#http://127.0.0.1:[0-9]*/v2#http://127.0.0.1:$PUSH_PORT/v2#" "$WEBROOT/Web.config"
   dotnet build "$ROOT/src/ALVENEX.csproj" -nologo -v q
+  dotnet build "$ROOT/stubs/GeTuiStub/GeTuiStub.csproj" -nologo -v q
   local first=0
   if [ ! -d "$RUN/db/mysql" ]; then
     first=1
@@ -45,7 +50,11 @@ GRANT ALL ON alvenex.* TO 'alvenex'@'localhost';
 SQL
     mariadb --no-defaults -S "$RUN/mysql.sock" -uroot alvenex < "$ROOT/db/schema.sql"
   fi
-  fastcgi-mono-server4 /applications=/:"$WEBROOT" /socket=tcp:127.0.0.1:"$FCGI_PORT" > "$RUN/fastcgi.log" 2>&1 &
+  mono "$ROOT/stubs/GeTuiStub/bin/Debug/net48/GeTuiStub.exe" "$PUSH_PORT" "$(setting GeTuiAppId)" "$(setting GeTuiAppKey)" \
+    "$(setting GeTuiMasterSecret)" online-cid-1 online-cid-2 > "$RUN/getui-stub.log" 2>&1 &
+  echo $! > "$RUN/getui-stub.pid"
+  # polling file watchers: a Web.config change restarts the site even when inotify instances run short
+  MONO_MANAGED_WATCHER=1 fastcgi-mono-server4 /applications=/:"$WEBROOT" /socket=tcp:127.0.0.1:"$FCGI_PORT" > "$RUN/fastcgi.log" 2>&1 &
   echo $! > "$RUN/fastcgi.pid"
   mkdir -p "$RUN/nginx"
   cat > "$RUN/nginx.conf" <<CONF
@@ -79,7 +88,7 @@ CONF
 }
 
 stop() {
-  for f in nginx.pid fastcgi.pid mariadb.pid.started; do
+  for f in nginx.pid fastcgi.pid getui-stub.pid mariadb.pid.started; do
     if [ -f "$RUN/$f" ]; then
       kill "$(cat "$RUN/$f")" 2>/dev/null || true
       rm -f "$RUN/$f"
