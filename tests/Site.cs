@@ -7,7 +7,8 @@ using System.Net.Http;
 using MySql.Data.MySqlClient;
 using Xunit;
 
-// The tests share one database and settings rows such as tbl_callinset: one test at a time.
+// The tests share one database, settings rows such as tbl_callinset and the site's Web.config
+// (the wrong-secret test rewrites it, which restarts the site): one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ALVENEX.Tests
