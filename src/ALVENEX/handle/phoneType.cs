@@ -55,7 +55,7 @@ namespace ALVENEX.handle
                 strBack += calltype1 + "`" + calltype2 + "`" + calltype3 + "*";
 
                 // Flat mode: each level lists every type of that level regardless of parent.
-                // Levels 1 and 2 are appended back to back, and only level 3 is preceded by "-".
+                // Levels 2 and 3 are each preceded by "-".
                 if (unionType == "0")
                 {
                     strBack = "0" + strBack;
@@ -79,7 +79,7 @@ namespace ALVENEX.handle
                                 {
                                     if (j == 0)
                                     {
-                                        strBack += "{" + MyCode.iso8859_gb2312(dt.Rows[j]["calltype"].ToString()) + ",";
+                                        strBack += "{" + MyCode.iso8859_gb2312(dt.Rows[j]["calltype"].ToString()) + (dt.Rows.Count == 1 ? "}" : ",");
                                     }
                                     else if (j == dt.Rows.Count - 1)
                                     {
@@ -94,6 +94,7 @@ namespace ALVENEX.handle
                         }
                         else if (i == 2)
                         {
+                            strBack += "-";
                             sql = @"select * from tbl_calltype 
                                where calltypelevel=@CallTypeLevel 
                                and uniontype=@UnionType 
@@ -109,7 +110,7 @@ namespace ALVENEX.handle
                                 {
                                     if (j == 0)
                                     {
-                                        strBack += "{" + MyCode.iso8859_gb2312(dt.Rows[j]["calltype"].ToString()) + ",";
+                                        strBack += "{" + MyCode.iso8859_gb2312(dt.Rows[j]["calltype"].ToString()) + (dt.Rows.Count == 1 ? "}" : ",");
                                     }
                                     else if (j == dt.Rows.Count - 1)
                                     {
@@ -140,7 +141,7 @@ namespace ALVENEX.handle
                                 {
                                     if (j == 0)
                                     {
-                                        strBack += "{" + MyCode.iso8859_gb2312(dt.Rows[j]["calltype"].ToString()) + ",";
+                                        strBack += "{" + MyCode.iso8859_gb2312(dt.Rows[j]["calltype"].ToString()) + (dt.Rows.Count == 1 ? "}" : ",");
                                     }
                                     else if (j == dt.Rows.Count - 1)
                                     {
