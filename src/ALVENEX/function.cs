@@ -537,8 +537,8 @@ namespace ALVENEX
             }
             else sql += ") order by chattime asc";
             MySqlParameter[] param1 = paramList.ToArray();
-            // Query errors are swallowed and ds stays null. In that case times is reset to the
-            // current time.
+            // Query errors are swallowed and ds stays null. In that case, or when no new message
+            // comes back, times is reset to the current time.
             try
             {
                 ds = MyEnum.DBDB.ExecuteQuery(CommandType.Text, sql, param1);
@@ -546,7 +546,7 @@ namespace ALVENEX
             catch
             {
             }
-            if (ds != null && ds.Tables.Count > 0)
+            if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
                 // Rows are ordered by chattime ascending, so the last row is the newest message;
                 // storing its time makes the next call fetch only later messages, because the
