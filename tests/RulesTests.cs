@@ -58,6 +58,13 @@ namespace ALVENEX.Tests
             Assert.Equal(expected, funsub.cal(second));
         }
 
+        [Fact]
+        public void CalOfFractionalSecondsTruncatesEachPart()
+        {
+            Assert.Equal("01:30:00", funsub.cal(5400.0));
+            Assert.Equal("01:59:59", funsub.cal(7199.5));
+        }
+
         [Theory]
         [InlineData("13812345678", "138***45678")]
         [InlineData("0251", "025*")]

@@ -294,8 +294,7 @@ namespace ALVENEX
             if (second >= 3600)
             {
                 // This division is fractional, unlike the integer overloads, so each part is
-                // rounded below. For 3725.0, hour 1.03 rounds to 1, min 2.08 to 2 and sec to 5,
-                // giving "01:02:05". Math.Round rounds halves to even.
+                // truncated below. For 5400.0, hour 1.5 gives 1 and min 30, so "01:30:00".
                 hour = second / 3600;
                 if (time != 0)
                 {
@@ -322,9 +321,9 @@ namespace ALVENEX
                 }
             }
 
-            hour = Math.Round(hour);
-            min = Math.Round(min);
-            sec = Math.Round(sec);
+            hour = Math.Floor(hour);
+            min = Math.Floor(min);
+            sec = Math.Floor(sec);
 
             string ch = "";
             string cm = "";
