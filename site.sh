@@ -3,7 +3,8 @@
 #   start: builds, starts MariaDB (data in run/db; database, user and db/schema.sql on first
 #          start), the push service stand-in, fastcgi-mono-server4 and nginx on 127.0.0.1.
 #   stop:  ends what start started, by the process ids it recorded in run/.
-#   test:  start, dotnet test, stop; exits non-zero when a test fails.
+#   test:  start, dotnet test (the month cache's test once more under faketime), stop; exits
+#          non-zero when a test fails.
 # Ports: ALVENEX_WEB_PORT (8080), ALVENEX_FCGI_PORT (9000), ALVENEX_DB_PORT (3307),
 # ALVENEX_PUSH_PORT (8091); other values than these are written into src/ALVENEX/Web.config.
 set -e
@@ -53,8 +54,10 @@ SQL
   mono "$ROOT/stubs/GeTuiStub/bin/Debug/net48/GeTuiStub.exe" "$PUSH_PORT" "$(setting GeTuiAppId)" "$(setting GeTuiAppKey)" \
     "$(setting GeTuiMasterSecret)" online-cid-1 online-cid-2 > "$RUN/getui-stub.log" 2>&1 &
   echo $! > "$RUN/getui-stub.pid"
+  # the kernel32 stand-in (stubs/kernel32), which Mono finds in the site's process
+  cc -shared -fPIC -o "$RUN/libkernel32.so" "$ROOT/stubs/kernel32/kernel32.c"
   # polling file watchers: a Web.config change restarts the site even when inotify instances run short
-  MONO_MANAGED_WATCHER=1 fastcgi-mono-server4 /applications=/:"$WEBROOT" /socket=tcp:127.0.0.1:"$FCGI_PORT" > "$RUN/fastcgi.log" 2>&1 &
+  LD_PRELOAD="$RUN/libkernel32.so" MONO_MANAGED_WATCHER=1 fastcgi-mono-server4 /applications=/:"$WEBROOT" /socket=tcp:127.0.0.1:"$FCGI_PORT" > "$RUN/fastcgi.log" 2>&1 &
   echo $! > "$RUN/fastcgi.pid"
   mkdir -p "$RUN/nginx"
   cat > "$RUN/nginx.conf" <<CONF
@@ -104,6 +107,8 @@ case "$1" in
     trap stop EXIT
     start
     ALVENEX_URL="http://127.0.0.1:$WEB_PORT/" dotnet test "$ROOT/tests/ALVENEX.Tests.csproj" -nologo
+    # the month's cache once more on a month's last day before a shorter month
+    faketime '2027-01-31 12:00:00' dotnet test "$ROOT/tests/ALVENEX.Tests.csproj" -nologo --no-build --filter "FullyQualifiedName~CurrentMonthCache"
     ;;
   *) echo "usage: bash site.sh start|stop|test"; exit 2 ;;
 esac

@@ -115,6 +115,7 @@ CREATE TABLE tbl_checktime (
   TimeSixbegin TIME,
   TimeSixEnd TIME
 ) DEFAULT CHARSET=utf8mb4;
+INSERT INTO tbl_checktime (TimeOnebegin, TimeOneEnd, TimeTwobegin, TimeTwoEnd) VALUES ('09:00:00', '12:00:00', '13:00:00', '18:00:00');
 
 CREATE TABLE tbl_classuer (
   id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -235,6 +236,7 @@ CREATE TABLE tbl_callinset (
   id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   calltypeunion INT NOT NULL DEFAULT 0
 ) DEFAULT CHARSET=utf8mb4;
+INSERT INTO tbl_callinset (calltypeunion) VALUES (0);
 
 CREATE TABLE tbl_calltype (
   id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,

@@ -7,14 +7,9 @@ namespace ALVENEX.Tests
     /// <summary>Checkingin.ashx and uploadlocationdata.ashx on rows the tests insert.</summary>
     public class AttendanceTests
     {
-        // A past Tuesday; every rule below is set for its month, 2024-03.
+        // A past Tuesday; every rule below is set for its month, 2024-03. The slot times are the
+        // schema's single tbl_checktime row: slot 1 09:00-12:00, slot 2 13:00-18:00.
         const string Day = "2024-03-05";
-
-        static AttendanceTests()
-        {
-            // Slot 1 09:00-12:00, slot 2 13:00-18:00: the single row the handlers read.
-            Site.Exec("insert into tbl_checktime(TimeOnebegin,TimeOneEnd,TimeTwobegin,TimeTwoEnd) select '09:00:00','12:00:00','13:00:00','18:00:00' from dual where not exists (select 1 from tbl_checktime)");
-        }
 
         static long NewDept()
         {
@@ -48,12 +43,12 @@ namespace ALVENEX.Tests
             Assert.Equal("1-0-0", Checkin(NewUser(1, NewDept(), "1@09:06", "0@18:00")));
         }
 
-        // Early; clock-in alone on a past day (miss); late and early together; no punch on a
-        // working day (absence): the last two count nowhere.
+        // Early; clock-in alone on a past day (miss); late and early together (both); no punch
+        // on a working day (absence), which counts nowhere.
         [Theory]
         [InlineData("1@08:55,0@17:50", "0-1-0")]
         [InlineData("1@08:55", "0-0-1")]
-        [InlineData("1@09:06,0@17:50", "0-0-0")]
+        [InlineData("1@09:06,0@17:50", "1-1-0")]
         [InlineData("", "0-0-0")]
         public void CheckinginTwoPunchRule(string punches, string expected)
         {
@@ -97,13 +92,14 @@ namespace ALVENEX.Tests
         {
             long dept = NewDept();
             string deptName = Site.Query("select DeptName from tbl_dept where id=@p0", dept).Rows[0][0].ToString();
-            string[] users = { NewUser(1, dept, "1@09:06", "0@18:00"), NewUser(1, dept, "1@08:55", "0@17:50"), NewUser(0, dept, "1@08:55") };
+            // Late, early, miss, and late and early together (listed under late and early).
+            string[] users = { NewUser(1, dept, "1@09:06", "0@18:00"), NewUser(1, dept, "1@08:55", "0@17:50"), NewUser(0, dept, "1@08:55"), NewUser(1, dept, "1@09:06", "0@17:50") };
             for (int sta = 0; sta < 3; sta++)
             {
                 string[] listed = Site.Get("handle/Checkingin.ashx?type=checkstate&date=" + Day + "&sta=" + sta).Split('%');
-                for (int u = 0; u < 3; u++)
+                for (int u = 0; u < 4; u++)
                 {
-                    Assert.Equal(u == sta, Array.IndexOf(listed, users[u] + "-" + deptName + "-img/a.png") >= 0);
+                    Assert.Equal(u == sta || (u == 3 && sta < 2), Array.IndexOf(listed, users[u] + "-" + deptName + "-img/a.png") >= 0);
                 }
             }
         }
@@ -166,6 +162,18 @@ namespace ALVENEX.Tests
             Assert.Equal("[{\"result\":\"ok\"}]", Upload(who[0], who[1], query));
             Assert.Equal(locationType, Site.Query("select LocationType from tbl_location where logname=@p0", who[1]).Rows[0][0]);
             Assert.Equal(punches, Punches(who[1]));
+        }
+
+        // A rule without the app's punch (check_method 2 or 5) refuses an in-range GPS or wifi punch.
+        [Theory]
+        [InlineData("&subtype=1")]
+        [InlineData("&subtype=3&networktype=wifi")]
+        public void UploadRefusedWithoutTheAppPunch(string query)
+        {
+            string[] who = NewPuncher("2024-03");
+            Site.Exec("update tbl_check set check_method=2 where class_type=(select concat(classid,'-2024-03') from tbl_user where logname=@p0)", who[1]);
+            Assert.Equal("[{\"result\":\"没有开通APP打卡(GPS)权限\"}]", Upload(who[0], who[1], query + "&Latitude=39.9166"));
+            Assert.Equal(0, Punches(who[1]));
         }
 
         [Theory]

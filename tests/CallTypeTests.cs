@@ -6,14 +6,18 @@ using Xunit;
 namespace ALVENEX.Tests
 {
     /// <summary>phoneType.ashx and phoneTypenew.ashx; they read the global tbl_callinset.calltypeunion,
-    /// which these tests set, so they all stay in this one class (run one after another).</summary>
+    /// which these tests set and put back to the schema's 0, so they all stay in this one class (run one after another).</summary>
     [Collection("tbl_callinset")]
-    public class CallTypeTests
+    public class CallTypeTests : System.IDisposable
     {
         private static void Union(int value)
         {
-            Site.Exec("insert into tbl_callinset(calltypeunion) select @p0 from dual where not exists(select 1 from tbl_callinset)", value);
             Site.Exec("update tbl_callinset set calltypeunion=@p0", value);
+        }
+
+        public void Dispose()
+        {
+            Union(0);
         }
 
         private static long Type(string name, int level, long upper, int union, int sequence = 1)

@@ -255,13 +255,11 @@ namespace ALVENEX.Tests
             Site.Exec("insert into tbl_calltype(calltype,calltypelevel,uppercalltypeid,uniontype) values(@p0,2,@p1,1)", t2, linked1 + 1000000);
             long linked2 = Site.Exec("insert into tbl_calltype(calltype,calltypelevel,uppercalltypeid,uniontype) values(@p0,2,@p1,1)", t2, linked1);
             Site.Exec("insert into call_status(no,Remark,calltype1,calltype2,calltype3,Phone) values(@p0,'备注',@p1,@p2,'无此类','138')", chanel, t1, t2);
-            if (Site.Query("select id from tbl_callinset").Rows.Count == 0)
-            {
-                Site.Exec("insert into tbl_callinset(calltypeunion) values(0)");
-            }
             Site.Exec("update tbl_callinset set calltypeunion=@p0", union);
 
-            JObject row = (JObject)JArray.Parse(Site.Get(Crm + "getcall_statusBychanel&chanel=" + chanel + "&logname=" + logname))[0];
+            string answer = Site.Get(Crm + "getcall_statusBychanel&chanel=" + chanel + "&logname=" + logname);
+            Site.Exec("update tbl_callinset set calltypeunion=0");
+            JObject row = (JObject)JArray.Parse(answer)[0];
 
             Assert.Equal((union == 1 ? linked1 : flat1) + "-" + t1, (string)row["calltype1"]);
             Assert.Equal((union == 1 ? linked2 : flat2) + "-" + t2, (string)row["calltype2"]);

@@ -98,17 +98,54 @@ namespace ALVENEX.Tests
             Assert.Equal("", function.GetUserName(logname, (enterid + 1).ToString()));
         }
 
+        /// <summary>Once HttpRuntime.Cache is touched, Mono reads the settings as a web application's: a
+        /// domain of its own, set up as the site's, finds them in the site's Web.config.</summary>
+        private static AppDomain SiteDomain()
+        {
+            AppDomain site = AppDomain.CreateDomain("site", null, AppDomain.CurrentDomain.SetupInformation);
+            site.SetData(".appPath", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/ALVENEX")));
+            site.SetData(".appVPath", "/");
+            site.SetData(".:!MonoAspNetHostedApp!:.", "yes");
+            return site;
+        }
+
+        // bash site.sh test runs this once more with the clock at 2027-01-31 12:00, a day after
+        // which next month is shorter.
+        [Fact]
+        public void CurrentMonthCacheHoldsThisMonth()
+        {
+            AppDomain site = SiteDomain();
+            try
+            {
+                site.DoCallBack(CurrentMonth);
+                Assert.Equal(DateTime.Today.ToString("yyyy-MM"), site.GetData("month"));
+            }
+            finally
+            {
+                AppDomain.Unload(site);
+            }
+        }
+
+        private static void CurrentMonth()
+        {
+            AppDomain.CurrentDomain.SetData("month", function.GetCurrentMonthCache());
+        }
+
+        [Fact]
+        public void CutimeGivesTheTimeForTodayAndTheDateForAnotherDay()
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("zh-CN");
+            DateTime morning = DateTime.Today.AddHours(9).AddMinutes(5), yearAgo = morning.AddYears(-1);
+            Assert.Equal("9:05", ConvertTime.Cutime(morning));
+            Assert.Equal(yearAgo.Month + "月" + yearAgo.Day + "日", ConvertTime.Cutime(yearAgo));
+        }
+
         [Fact]
         public void GetRolePermisionFindsTheFunctionInTheRoleRights()
         {
             int enterid = NewId();
             long role = Site.Exec("insert into tbl_pos(PosName,kfright,haveoa,enterid) values(@p0,@p1,@p2,@p3)", "客服", "A01,B02", 0, enterid);
-            // Once HttpRuntime.Cache is touched, Mono reads the settings as a web application's: a
-            // domain of its own, set up as the site's, finds them in the site's Web.config.
-            AppDomain site = AppDomain.CreateDomain("site", null, AppDomain.CurrentDomain.SetupInformation);
-            site.SetData(".appPath", Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/ALVENEX")));
-            site.SetData(".appVPath", "/");
-            site.SetData(".:!MonoAspNetHostedApp!:.", "yes");
+            AppDomain site = SiteDomain();
             try
             {
                 site.SetData("role", new[] { role.ToString(), enterid.ToString() });

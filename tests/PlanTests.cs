@@ -71,6 +71,14 @@ namespace ALVENEX.Tests
         }
 
         [Fact]
+        public void DateListKeepsAPlanEndingLateOnTheMonthsLastDay()
+        {
+            string a = User("张三");
+            Site.Exec("insert into tbl_plan(Title,SubmitName,StartTime,EndTime,SubmitTime) values('p',@p0,'2031-05-30 09:00:00','2031-05-31 17:00:00',now())", a);
+            Assert.Equal("[\"2031-05-30\",\"2031-05-31\"]", Site.Get("handle/plan.ashx?action=getplandatelist&logname=" + a + "&yymm=2031-05"));
+        }
+
+        [Fact]
         public void EditChangesThePlan()
         {
             string a = User("张三"), title = Site.Unique("plan"), id = Add(title, a);

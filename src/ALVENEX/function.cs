@@ -31,11 +31,10 @@ namespace ALVENEX
                 // Pads single-digit months so the value is always "yyyy-MM"; month 3 becomes "03".
                 if (Convert.ToInt32(month) < 10) { month = "0" + month; }
                 string cacheYearAndMonth = year + '-' + month;
-                // The expiry is midnight of this day-of-month next month, moved back by (day - 1).
-                // For day 15: AddMonths(1) lands on day 15 of the next month, and AddDays(-14)
-                // moves it to day 1. This holds for days 1 to 28. NotRemovable keeps the entry
-                // from being evicted under memory pressure.
-                HttpRuntime.Cache.Insert("currentMonth", cacheYearAndMonth, null, dt.AddMonths(1).AddDays(-dt.Day + 1), System.Web.Caching.Cache.NoSlidingExpiration,
+                // The expiry is midnight of the first day of next month: AddDays(-(day - 1)) moves
+                // to day 1 of this month, and AddMonths(1) to day 1 of the next, for every day of
+                // the month. NotRemovable keeps the entry from being evicted under memory pressure.
+                HttpRuntime.Cache.Insert("currentMonth", cacheYearAndMonth, null, dt.AddDays(-dt.Day + 1).AddMonths(1), System.Web.Caching.Cache.NoSlidingExpiration,
                  System.Web.Caching.CacheItemPriority.NotRemovable, null);
             }
             return HttpRuntime.Cache["currentMonth"];
@@ -930,7 +929,7 @@ namespace ALVENEX
         {
             try
             {
-                if (DateTime.Now.Day == time.Day)
+                if (DateTime.Now.Date == time.Date)
                 {
                     return string.Format("{0:t}", time);//只显示时间
 

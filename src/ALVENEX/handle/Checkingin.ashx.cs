@@ -169,11 +169,11 @@ namespace ALVENEX.handle
                             check = getManyState(dtuser.Rows[i]["classid"].ToString(), dscheck, dsruler, dtuser.Rows[i]["logname"].ToString(), date);
                         }
 
-                        if (sta == "0" && check == "迟到")
+                        if (sta == "0" && (check == "迟到" || check == "迟到-早退"))
                         {
                             ieo += dtuser.Rows[i]["name"].ToString() + "-" + dtuser.Rows[i]["DeptName"].ToString() + "-" + dtuser.Rows[i]["ImageUrl"].ToString() + "%";
                         }
-                        else if (sta == "1" && check == "早退")
+                        else if (sta == "1" && (check == "早退" || check == "迟到-早退"))
                         {
                             ieo += dtuser.Rows[i]["name"].ToString() + "-" + dtuser.Rows[i]["DeptName"].ToString() + "-" + dtuser.Rows[i]["ImageUrl"].ToString() + "%";
                         }
@@ -576,6 +576,11 @@ namespace ALVENEX.handle
                         else if (check == "缺卡")
                         {
                             miss++;
+                        }
+                        else if (check == "迟到-早退")
+                        {
+                            late++;
+                            early++;
                         }
 
                     }

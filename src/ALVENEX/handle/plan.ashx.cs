@@ -214,7 +214,7 @@ namespace ALVENEX.handle
                 {
                     sb.Append(" and a.StartTime>=@FirstDayOfMonth and a.EndTime<=@LastDayOfMonth ");
                     list.Add(new MySqlParameter("@FirstDayOfMonth", MySql.Data.MySqlClient.MySqlDbType.DateTime) { Value = firstDayOfMonth });
-                    list.Add(new MySqlParameter("@LastDayOfMonth", MySql.Data.MySqlClient.MySqlDbType.DateTime) { Value = lastDayOfMonth });
+                    list.Add(new MySqlParameter("@LastDayOfMonth", MySql.Data.MySqlClient.MySqlDbType.DateTime) { Value = lastDayOfMonth + " 23:59:59" });
                 }
 
                 sb.Append(" order by SubmitTime desc ");

@@ -337,7 +337,11 @@ namespace ALVENEX.handle
                     double str_d_c = GeoBaiduPhone.GetDistance(Double.Parse(latphone), Double.Parse(lngphone), Double.Parse(inlat), Double.Parse(inlng));
 
 
-                    if (Math.Abs(str_d_c - 39.0) < Double.Parse(check_range))            //在打卡范围范围
+                    if (check_method == "2" || check_method == "5")
+                    {
+                        str_result = "没有开通APP打卡(GPS)权限";
+                    }
+                    else if (Math.Abs(str_d_c - 39.0) < Double.Parse(check_range))            //在打卡范围范围
                     {
                         string sql_insert = @"
                                 INSERT INTO tbl_attendinfo(
@@ -362,10 +366,6 @@ namespace ALVENEX.handle
                     else
                     {
                         str_result = "不在打卡范围内" + ",距离打卡范围相差" + Math.Ceiling(Math.Abs(str_d_c - 39.0 - Double.Parse(check_range))) + "米"; ;
-                    }
-                    if (check_method == "2" || check_method == "5")
-                    {
-                        str_result = "没有开通APP打卡(GPS)权限";
                     }
                 }
                 else
@@ -441,6 +441,12 @@ namespace ALVENEX.handle
 
                     double str_d_c = GeoBaiduPhone.GetDistance(Double.Parse(latphone), Double.Parse(lngphone), Double.Parse(inlat), Double.Parse(inlng));
 
+                    if (check_method == "2" || check_method == "5")
+                    {
+                        str_result = "没有开通APP打卡(GPS)权限";
+                    }
+                    else
+                    {
                     string sql_insert = @"
                                 INSERT INTO tbl_attendinfo(
                                     logname, attendtype, attendtime, attendclass, attenddate, enterid
@@ -460,9 +466,6 @@ namespace ALVENEX.handle
 
                     int int_i = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql_insert, parm_insert);
                     str_result = "1-";
-                    if (check_method == "2" || check_method == "5")
-                    {
-                        str_result = "没有开通APP打卡(GPS)权限";
                     }
 
                 }
