@@ -3,6 +3,8 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using System.Web;
+using System.Web.SessionState;
 using Xunit;
 
 namespace ALVENEX.Tests
@@ -89,6 +91,61 @@ namespace ALVENEX.Tests
         }
 
         [Fact]
+        public void OutcallGivesALocalNumberTheRegionOfTheEnterprise()
+        {
+            Site.Exec("delete from tbl_phonesource where Citynum=@p0", "591");
+            Site.Exec("insert into tbl_phonesource(Citynum,Region,Cityname) values(@p0,@p1,@p2)", "591", "福建省", "福州市");
+            long[] enterids = { Site.Exec("insert into tbl_enterpriseu(Acount,local_ldc) values('acc','591')"), Site.Exec("insert into tbl_enterpriseu(Acount,local_ldc) values('acc','5999')") };
+            AppDomain site = SiteDomain();
+            try
+            {
+                site.SetData("enterids", enterids);
+                site.DoCallBack(Outcalls);
+                Assert.Equal(new[] { "福建省福州市", "未知区域" }, site.GetData("regions"));
+            }
+            finally
+            {
+                AppDomain.Unload(site);
+            }
+        }
+
+        /// <summary>function.outcall of a local number in a request whose session holds each enterprise.</summary>
+        private static void Outcalls()
+        {
+            long[] enterids = (long[])AppDomain.CurrentDomain.GetData("enterids");
+            string[] regions = new string[enterids.Length];
+            for (int i = 0; i < enterids.Length; i++)
+            {
+                HttpContext context = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(TextWriter.Null));
+                SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("s", new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+                context.Session["enterid"] = enterids[i];
+                HttpContext.Current = context;
+                regions[i] = function.outcall("87654321");
+            }
+            AppDomain.CurrentDomain.SetData("regions", regions);
+        }
+
+        [Fact]
+        public void TextToImageEncodesPlainChatText()
+        {
+            AppDomain site = SiteDomain();
+            try
+            {
+                site.DoCallBack(TextToImage);
+                Assert.Equal("&lt;b&gt;hi&lt;/b&gt;", site.GetData("html"));
+            }
+            finally
+            {
+                AppDomain.Unload(site);
+            }
+        }
+
+        private static void TextToImage()
+        {
+            AppDomain.CurrentDomain.SetData("html", funsub.TextToImage("<b>hi</b>"));
+        }
+
+        [Fact]
         public void GetUserNameReadsTheNameInTheEnterprise()
         {
             string logname = Site.Unique("u");
@@ -150,7 +207,7 @@ namespace ALVENEX.Tests
             {
                 site.SetData("role", new[] { role.ToString(), enterid.ToString() });
                 site.DoCallBack(RolePermisions);
-                Assert.Equal(new[] { "A01", "B02", "" }, site.GetData("rights"));
+                Assert.Equal(new[] { "A01", "B02", "", "" }, site.GetData("rights"));
             }
             finally
             {
@@ -162,7 +219,7 @@ namespace ALVENEX.Tests
         {
             string[] role = (string[])AppDomain.CurrentDomain.GetData("role");
             string other = (long.Parse(role[0]) + 1).ToString();
-            AppDomain.CurrentDomain.SetData("rights", new[] { function.GetRolePermision(role[0], "A01", role[1]), function.GetRolePermision(role[0], "B02", role[1]), function.GetRolePermision(other, "B02", role[1]) });
+            AppDomain.CurrentDomain.SetData("rights", new[] { function.GetRolePermision(role[0], "A01", role[1]), function.GetRolePermision(role[0], "B02", role[1]), function.GetRolePermision(other, "B02", role[1]), function.GetRolePermision(role[0], "C03", role[1]) });
         }
 
         [Fact]

@@ -33,12 +33,6 @@ namespace ALVENEX.Tests
             return enterId;
         }
 
-        /// <summary>A numeric logname (contacts.aspx compares tbl_wxuser.userid to it unquoted).</summary>
-        private static string Digits()
-        {
-            return "1" + (BitConverter.ToUInt64(Guid.NewGuid().ToByteArray(), 0) % 1000000000000000UL).ToString("D15");
-        }
-
         [Fact]
         public void SignInShowsTheUsersAccount()
         {
@@ -101,7 +95,7 @@ namespace ALVENEX.Tests
         [Fact]
         public void ContactsListColleaguesGroupsAndWeChat()
         {
-            string me = Digits(), c1 = Site.Unique("c"), c2 = Site.Unique("c"), gone = Site.Unique("g");
+            string me = Site.Unique("m"), c1 = Site.Unique("c"), c2 = Site.Unique("c"), gone = Site.Unique("g");
             long enterId = AddUser(me, "pm", "me" + me, "acc");
             Site.Exec("insert into tbl_user(logname,name,EnterID,activestate) values(@p0,@p0,@p2,0),(@p1,@p1,@p2,0),(@p3,@p3,@p2,1)", c1, c2, enterId, gone);
             long group = Site.Exec("insert into tbl_entergroup(GroupName) values(@p0)", "组" + me);
@@ -122,6 +116,19 @@ namespace ALVENEX.Tests
                 Assert.Contains("<p>组" + me + "</p>", groups);
                 Assert.DoesNotContain("other" + me, groups);
                 Assert.Contains("<p>wx" + me + "</p>", wechat);
+            }
+        }
+
+        [Fact]
+        public void ContactsOfAUserInNoGroupShowTheAllStaffEntry()
+        {
+            string me = Site.Unique("m");
+            AddUser(me, "pm", "me", "acc");
+            using (HttpClient client = Site.NewClient(new CookieContainer()))
+            {
+                SignIn(client, me, "pm");
+                string page = client.GetStringAsync("contacts.aspx").Result;
+                Assert.Contains("<p>全体工号</p>", Regex.Match(page, "id=\"tagContent1\">(.*?)</div>", RegexOptions.Singleline).Groups[1].Value);
             }
         }
     }

@@ -51,6 +51,18 @@ namespace ALVENEX.Tests
             Assert.Equal("4", Row(id, "state"));
         }
 
+        [Fact]
+        public void AgreenAOfAMissingOrderOrProcessFails()
+        {
+            long id = Order("one", 0, 1, 3);
+            Site.Exec("delete from tbl_sign_proc where id=(select qianshen from tbl_orderoutaonemoulds_datas where id=@p0)", id);
+            Assert.Equal("签审失败", Site.Get("handle/NewOrder.ashx?type=AgreenA&which=1&id=" + id));
+            Assert.Equal("1", Row(id, "jibie"));
+            Assert.Equal("0", Row(id, "state"));
+            Site.Exec("delete from tbl_orderoutaonemoulds_datas where id=@p0", id);
+            Assert.Equal("签审失败", Site.Get("handle/NewOrder.ashx?type=AgreenA&which=1&id=" + id));
+        }
+
         [Theory]
         [InlineData("AgreenA", "签审失败")]
         [InlineData("NoA", "退回失败")]

@@ -7,6 +7,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
+using MySql.Data.MySqlClient;
 
 namespace ALVENEX
 {
@@ -31,7 +32,7 @@ namespace ALVENEX
 
         private void LoadAllUser()
         {
-            string streamurl = Request.Url.ToString();
+            string streamurl = Request.Url.GetLeftPart(UriPartial.Authority);
             string sql = "select * from tbl_user where 1=1 and activestate=0 and  enterid=" + Session["enterid"].ToString();
             DataTable dt = CommonMethod.GetDataTable(sql);
 
@@ -49,8 +50,8 @@ namespace ALVENEX
         }
         private void LoadWxUser()
         {
-            string sql = "select * from tbl_wxuser where 1=1 and userid=" + Session["logname"].ToString();
-            DataTable dt = CommonMethod.GetDataTable(sql);
+            string sql = "select * from tbl_wxuser where 1=1 and userid=@userid";
+            DataTable dt = CommonMethod.GetDataTable_MySqlParameter(sql, new MySqlParameter[] { new MySqlParameter("@userid", Session["logname"].ToString()) });
 
             string strlstdata = "<input type=\"text\" class=\"taginput\">\r\n";
             foreach (DataRow dr in dt.Rows)
@@ -68,8 +69,8 @@ namespace ALVENEX
 
         private void LoadGroup()
         {
-            string sql = "select * from tbl_entergroup where id in(select GroupID from tbl_groupuser where UserID='" + Session["logname"].ToString().Replace("'", "''") + "')";
-            DataTable dt = CommonMethod.GetDataTable(sql);
+            string sql = "select * from tbl_entergroup where id in(select GroupID from tbl_groupuser where UserID=@userid)";
+            DataTable dt = CommonMethod.GetDataTable_MySqlParameter(sql, new MySqlParameter[] { new MySqlParameter("@userid", Session["logname"].ToString()) });
 
             string strlstdata = "<input type=\"text\" class=\"taginput\">\r\n";
                strlstdata += "<table border=\"0\">\r\n";
@@ -87,8 +88,7 @@ namespace ALVENEX
                 strlstdata += "</tr>\r\n";
                 strlstdata += "</table>\r\n";
             }
-            if (dt.Rows.Count > 0)
-                tagContent1.InnerHtml = strlstdata;
+            tagContent1.InnerHtml = strlstdata;
         }
 
         private static string JsAttributeEncode(string value)

@@ -35,9 +35,10 @@ namespace ALVENEX
                 }
                 string currentMonth = year + "-" + month;
                 // The entry expires absolutely at midnight on the first of next month. On the
-                // 20th, AddMonths(1) lands on the 20th of next month and AddDays(-19) steps back
-                // to the 1st. NotRemovable keeps it from being dropped under memory pressure.
-                HttpRuntime.Cache.Insert("currentMonth", currentMonth, null, today.AddMonths(1).AddDays(-today.Day + 1), System.Web.Caching.Cache.NoSlidingExpiration, System.Web.Caching.CacheItemPriority.NotRemovable, null);
+                // 20th, AddDays(-19) steps back to the 1st and AddMonths(1) moves to the 1st of
+                // next month, for every day of the month. NotRemovable keeps it from being
+                // dropped under memory pressure.
+                HttpRuntime.Cache.Insert("currentMonth", currentMonth, null, today.AddDays(-today.Day + 1).AddMonths(1), System.Web.Caching.Cache.NoSlidingExpiration, System.Web.Caching.CacheItemPriority.NotRemovable, null);
             }
             return HttpRuntime.Cache["currentMonth"];
         }
@@ -80,8 +81,9 @@ namespace ALVENEX
                     int deIndex = posright.IndexOf("," + functionID);
                     // The result is the three characters starting at the matched function ID. The
                     // leading comma lets the first entry of kfright match as ",id" like the
-                    // others. For kfright "101,201" and functionID "20" the result is "201".
-                    rolePermision = posright.Substring(deIndex + 1, 3);
+                    // others. For kfright "101,201" and functionID "20" the result is "201"; a
+                    // functionID not in the list leaves "".
+                    if (deIndex >= 0) rolePermision = posright.Substring(deIndex + 1, 3);
                 }
             }
             catch (Exception)
@@ -205,7 +207,7 @@ namespace ALVENEX
                                         phoneRegion = GetMobileRegion(phone.Substring(1, 7));
                                     else phoneRegion = "";
                                 else phoneRegion = "未知区域";
-                                funsub.writeLogo("归属地查询", phone.Substring(1, 7) + phoneRegion);
+                                funsub.writeLogo("归属地查询", phone.Substring(1, Math.Min(7, phone.Length - 1)) + phoneRegion);
                             }
                             else
                             {
@@ -357,7 +359,7 @@ namespace ALVENEX
                         }
                         else
                         {
-                            if (MyEnum.DBDB.ExecuteScalar(CommandType.Text, "select local_ldc from TBL_EnterpriseU where id=" + Convert.ToInt32(System.Web.HttpContext.Current.Session["enterid"]).ToString()) != null)  //判断是否是排除本地区码后取区号
+                            if (MyEnum.DBDB.ExecuteScalar(CommandType.Text, "select Cityname from tbl_phonesource where Citynum=(select local_ldc from TBL_EnterpriseU where id=@enterid)", new MySqlParameter("@enterid", Convert.ToInt32(System.Web.HttpContext.Current.Session["enterid"]))) != null)  //判断是否是排除本地区码后取区号
                             {
                                 string Region = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select Cityname,Region,Area from tbl_phonesource where Citynum=@citynum", new MySqlParameter("@citynum", MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select local_ldc from TBL_EnterpriseU where id=" + Convert.ToInt32(System.Web.HttpContext.Current.Session["enterid"]).ToString()).Tables[0].Rows[0]["local_ldc"].ToString())).Tables[0].Rows[0]["Region"].ToString();
                                 string Cityname = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select Cityname,Region,Area from tbl_phonesource where Citynum=@citynum", new MySqlParameter("@citynum", MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select local_ldc from TBL_EnterpriseU where id=" + Convert.ToInt32(System.Web.HttpContext.Current.Session["enterid"]).ToString()).Tables[0].Rows[0]["local_ldc"].ToString())).Tables[0].Rows[0]["Cityname"].ToString();
@@ -518,7 +520,8 @@ namespace ALVENEX
                 // returns only later messages.
                 times = Convert.ToDateTime(chatDataSet.Tables[0].Rows[chatDataSet.Tables[0].Rows.Count - 1]["chattime"]).ToString("yyyy-MM-dd HH:mm:ss");
             }
-            else times = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            // A failed query leaves times as it was, so the next call asks for the same messages.
+            else if (chatDataSet != null) times = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             return chatDataSet;
         }
         #endregion

@@ -64,11 +64,11 @@ namespace ALVENEX
                     DataRow[] dr1 = dsTemp.Tables[0].Select("id =" + roleID);
                     // A comma is put in front so that the first entry in kfright also matches ","
                     // + functionID. For ",A01,B02" and functionID "B02", IndexOf gives 4 and
-                    // Substring(5, 3) returns "B02". If no row exists for roleID, dr1[0] throws
-                    // and the catch returns "".
+                    // Substring(5, 3) returns "B02"; a functionID not in the list leaves "". If no
+                    // row exists for roleID, dr1[0] throws and the catch returns "".
                     string kfuright = "," + dr1[0]["kfright"].ToString();
                     int index1 = kfuright.IndexOf("," + functionID);
-                    isright = kfuright.Substring(index1 + 1, 3);
+                    if (index1 >= 0) isright = kfuright.Substring(index1 + 1, 3);
                 }
             }
             catch (Exception ex)
@@ -207,7 +207,7 @@ namespace ALVENEX
                                         PhoneRegion = "";
                                 else
                                     PhoneRegion = "未知区域";
-                                funsub.writeLogo("归属地查询", temp.Substring(1, 7) + PhoneRegion);
+                                funsub.writeLogo("归属地查询", temp.Substring(1, Math.Min(7, temp.Length - 1)) + PhoneRegion);
                             }
                             else
                             {
@@ -364,7 +364,8 @@ namespace ALVENEX
                         }
                         else
                         {
-                            if (MyEnum.DBDB.ExecuteScalar(CommandType.Text, "select local_ldc from TBL_EnterpriseU where id=" + Convert.ToInt32(System.Web.HttpContext.Current.Session["enterid"]).ToString()) != null)
+                            // Only when the enterprise's local_ldc names a row of tbl_phonesource.
+                            if (MyEnum.DBDB.ExecuteScalar(CommandType.Text, "select Cityname from tbl_phonesource where Citynum=(select local_ldc from TBL_EnterpriseU where id=@enterid)", new MySqlParameter("@enterid", Convert.ToInt32(System.Web.HttpContext.Current.Session["enterid"]))) != null)
                             {
                                 string Region = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select Cityname,Region,Area from tbl_phonesource where Citynum=@citynum", new MySqlParameter("@citynum", MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select local_ldc from TBL_EnterpriseU where id=" + Convert.ToInt32(System.Web.HttpContext.Current.Session["enterid"]).ToString()).Tables[0].Rows[0]["local_ldc"].ToString())).Tables[0].Rows[0]["Region"].ToString();
                                 oregion = Region + MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select Cityname,Region,Area from tbl_phonesource where Citynum=@citynum", new MySqlParameter("@citynum", MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select local_ldc from TBL_EnterpriseU where id=" + Convert.ToInt32(System.Web.HttpContext.Current.Session["enterid"]).ToString()).Tables[0].Rows[0]["local_ldc"].ToString())).Tables[0].Rows[0]["Cityname"].ToString();
@@ -536,8 +537,9 @@ namespace ALVENEX
             }
             else sql += ") order by chattime asc";
             MySqlParameter[] param1 = paramList.ToArray();
-            // Query errors are swallowed and ds stays null. In that case, or when no new message
-            // comes back, times is reset to the current time.
+            // Query errors are swallowed and ds stays null; times then stays as it was, so the
+            // next call asks for the same messages again. When no new message comes back, times
+            // is reset to the current time.
             try
             {
                 ds = MyEnum.DBDB.ExecuteQuery(CommandType.Text, sql, param1);
@@ -552,7 +554,7 @@ namespace ALVENEX
                 // query uses a strict "chattime >".
                 times = Convert.ToDateTime(ds.Tables[0].Rows[ds.Tables[0].Rows.Count - 1]["chattime"]).ToString("yyyy-MM-dd HH:mm:ss");
             }
-            else times = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            else if (ds != null) times = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             return ds;
         }
 

@@ -642,8 +642,11 @@ namespace ALVENEX
                     strContent = HttpUtility.HtmlEncode(strword);
                 }
             }
-
-            // Text with neither prefix is returned unchanged, with no HTML encoding.
+            else
+            {
+                // Text with neither prefix is shown as text: it is HTML encoded.
+                strContent = HttpUtility.HtmlEncode(strContent);
+            }
             return strContent;
         }
 

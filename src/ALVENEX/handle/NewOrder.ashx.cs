@@ -73,11 +73,15 @@ namespace ALVENEX.handle
             if (which == "1")
             {
                 dt = CommonMethod.GetDataTable("select * from tbl_orderoutaonemoulds_datas where id = " + id);
-                if (dt.Rows[0]["qianshentype"].ToString() == "0")
+                if (dt.Rows.Count > 0 && dt.Rows[0]["qianshentype"].ToString() == "0")
                 {
-                    maxlevel = CommonMethod.GetDataTable("select Level from tbl_sign_proc where id=" + dt.Rows[0]["qianshen"].ToString() + "").Rows[0]["Level"].ToString();
+                    maxlevel = Convert.ToString(MyEnum.DBDB.ExecuteScalar(System.Data.CommandType.Text, "select Level from tbl_sign_proc where id=" + dt.Rows[0]["qianshen"].ToString() + ""));
 
-                    if (int.Parse(dt.Rows[0]["jibie"].ToString()) + 1 < int.Parse(maxlevel))
+                    if (maxlevel == "")
+                    {
+                        sql = ""; // 签审流程不存在：不更新，答签审失败
+                    }
+                    else if (int.Parse(dt.Rows[0]["jibie"].ToString()) + 1 < int.Parse(maxlevel))
                     {
                         sql = "update tbl_orderoutaonemoulds_datas set jibie=" + (int.Parse(dt.Rows[0]["jibie"].ToString()) + 1).ToString() + " where id = " + id;
                     }
@@ -98,11 +102,15 @@ namespace ALVENEX.handle
             else if (which == "2")
             {
                 dt = CommonMethod.GetDataTable("select * from tbl_orderoutatwomoulds_datas where id = " + id);
-                if (dt.Rows[0]["qianshentype"].ToString() == "0")
+                if (dt.Rows.Count > 0 && dt.Rows[0]["qianshentype"].ToString() == "0")
                 {
-                    maxlevel = CommonMethod.GetDataTable("select Level from tbl_sign_proc where id=" + dt.Rows[0]["qianshen"].ToString() + "").Rows[0]["Level"].ToString();
+                    maxlevel = Convert.ToString(MyEnum.DBDB.ExecuteScalar(System.Data.CommandType.Text, "select Level from tbl_sign_proc where id=" + dt.Rows[0]["qianshen"].ToString() + ""));
 
-                    if (int.Parse(dt.Rows[0]["jibie"].ToString()) + 1 < int.Parse(maxlevel))
+                    if (maxlevel == "")
+                    {
+                        sql = ""; // 签审流程不存在：不更新，答签审失败
+                    }
+                    else if (int.Parse(dt.Rows[0]["jibie"].ToString()) + 1 < int.Parse(maxlevel))
                     {
                         sql = "update tbl_orderoutatwomoulds_datas set jibie=" + (int.Parse(dt.Rows[0]["jibie"].ToString()) + 1).ToString() + " where id = " + id;
                     }
@@ -127,11 +135,15 @@ namespace ALVENEX.handle
             else if (which == "4")
             {
                 dt = CommonMethod.GetDataTable("select * from tbl_orderoutafourmoulds_datas where id = " + id);
-                if (dt.Rows[0]["qianshentype"].ToString() == "0")
+                if (dt.Rows.Count > 0 && dt.Rows[0]["qianshentype"].ToString() == "0")
                 {
-                    maxlevel = CommonMethod.GetDataTable("select Level from tbl_sign_proc where id=" + dt.Rows[0]["qianshen"].ToString() + "").Rows[0]["Level"].ToString();
+                    maxlevel = Convert.ToString(MyEnum.DBDB.ExecuteScalar(System.Data.CommandType.Text, "select Level from tbl_sign_proc where id=" + dt.Rows[0]["qianshen"].ToString() + ""));
 
-                    if (int.Parse(dt.Rows[0]["jibie"].ToString()) + 1 < int.Parse(maxlevel))
+                    if (maxlevel == "")
+                    {
+                        sql = ""; // 签审流程不存在：不更新，答签审失败
+                    }
+                    else if (int.Parse(dt.Rows[0]["jibie"].ToString()) + 1 < int.Parse(maxlevel))
                     {
                         sql = "update tbl_orderoutafourmoulds_datas set jibie=" + (int.Parse(dt.Rows[0]["jibie"].ToString()) + 1).ToString() + " where id = " + id;
                     }

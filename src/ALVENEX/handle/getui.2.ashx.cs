@@ -114,8 +114,8 @@ namespace ALVENEX.handle
             string toback = "";
             try
             {
-                string pp = context.Request.QueryString["cid"].ToString();
-                string cid = (context.Request["cid"]).ToString();
+                string pp = context.Request.QueryString["cid"];
+                string cid = "";
                 if (context.Request["cid"] != null)
                 {
                     cid = (context.Request["cid"]).ToString();

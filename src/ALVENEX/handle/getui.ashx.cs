@@ -95,9 +95,9 @@ namespace ALVENEX.handle
             string responseContent = "";
             try
             {
-                 string  aa = context.Request.QueryString["cid"].ToString();
+                 string  aa = context.Request.QueryString["cid"];
 
-                string cid = context.Request["cid"].ToString();
+                string cid = "";
 
                 if (context.Request["cid"] != null)
                 {

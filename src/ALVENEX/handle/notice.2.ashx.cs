@@ -14,7 +14,7 @@ namespace ALVENEX.handle
         public void ProcessRequest(HttpContext context)
         {
             context.Response.ContentType = "text/plain";
-            string type = context.Request.QueryString["type"].ToString();
+            string type = context.Request.QueryString["type"];
             switch (type)
             {
                 case "0":
