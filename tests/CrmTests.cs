@@ -96,6 +96,23 @@ namespace ALVENEX.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(webroot, "img", "virtorHead", vistorid + ".png")));
         }
 
+        [Theory]
+        [InlineData("head.aspx")]
+        [InlineData("head.svg")]
+        public async Task AvatarUploadRefusesAFileThatIsNoPicture(string file)
+        {
+            string vistorid = Site.Unique("9");
+            using (HttpClient client = Site.NewClient())
+            using (MultipartFormDataContent content = new MultipartFormDataContent())
+            {
+                content.Add(new ByteArrayContent(new byte[] { 1, 2, 3 }), "file", file);
+                HttpResponseMessage response = await client.PostAsync(Crm + "addcrmavatar&vistorid=" + vistorid, content);
+                Assert.Equal("", await response.Content.ReadAsStringAsync());
+            }
+            string webroot = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "src", "ALVENEX");
+            Assert.False(File.Exists(Path.Combine(webroot, "img", "virtorHead", vistorid + Path.GetExtension(file))));
+        }
+
         [Fact]
         public void AvatarUploadWithoutFileNamesNothing()
         {
@@ -157,7 +174,7 @@ namespace ALVENEX.Tests
         public void SaveVistorAddsAndEditsTheCustomer()
         {
             int enterid = NewEnterId();
-            string logname = NewUser(enterid, "坐席");
+            string logname = NewUser(enterid, "坐席", functions: 0x104);
             string name = Site.Unique("客户");
             string answer = Save(enterid, logname, "0", name, logname);
 
@@ -180,7 +197,7 @@ namespace ALVENEX.Tests
         public void SaveVistorRefusesAUserWithoutTheRight(string id, string refusal)
         {
             int enterid = NewEnterId();
-            string logname = NewUser(enterid, "坐席", functions: 0x4);
+            string logname = NewUser(enterid, "坐席");
             string name = Site.Unique("客户");
             Assert.Equal(refusal, Save(enterid, logname, id, name, logname));
             Assert.Equal(0, Site.Query("select Id from tbl_vistor where name=@p0", name).Rows.Count);
@@ -190,7 +207,7 @@ namespace ALVENEX.Tests
         public void SaveVistorRefusesAddingOwnCustomerWhenTheRuleSaysSo()
         {
             int enterid = NewEnterId();
-            string logname = NewUser(enterid, "坐席", linManPower: "10000000000");
+            string logname = NewUser(enterid, "坐席", functions: 0x100, linManPower: "10000000000");
             string name = Site.Unique("客户");
             Assert.Equal("归属本人禁止添加", Save(enterid, logname, "0", name, logname));
             Assert.Equal(0, Site.Query("select Id from tbl_vistor where name=@p0", name).Rows.Count);
@@ -202,9 +219,16 @@ namespace ALVENEX.Tests
             int enterid = NewEnterId();
             string name = Site.Unique("客户");
             long id = NewVistor(enterid, name, "0");
-            JArray list = JArray.Parse(Site.Get(Crm + "getvistorByid&id=" + id));
+            JArray list = JArray.Parse(Site.Get(Crm + "getvistorByid&id=" + id + "&logname=" + NewUser(enterid, "坐席")));
             Assert.Equal(name, (string)list.Single()["name"]);
             Assert.Equal("0.00", (string)list.Single()["FinalPrice"]);
+        }
+
+        [Fact]
+        public void VistorByIdAnswersNothingToAnotherEnterprise()
+        {
+            long id = NewVistor(NewEnterId(), Site.Unique("客户"), "0");
+            Assert.Equal("[]", Site.Get(Crm + "getvistorByid&id=" + id + "&logname=" + NewUser(NewEnterId(), "坐席")));
         }
 
         [Theory]
@@ -229,6 +253,19 @@ namespace ALVENEX.Tests
             long id = NewVistor(enterid, Site.Unique("客户"), logname);
             Assert.Equal("删除成功!", Site.Get(Crm + "deletevistor&id=" + id + "&logname=" + logname + "&enterid=" + enterid));
             Assert.Equal(0, Site.Query("select Id from tbl_vistor where Id=@p0", id).Rows.Count);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void DeleteVistorNeedsAUserOfTheCustomersEnterprise(bool userOfAnother)
+        {
+            int enterid = NewEnterId(), other = NewEnterId();
+            long id = NewVistor(enterid, Site.Unique("客户"), "0");
+            string logname = userOfAnother ? NewUser(other, "坐席") : Site.Unique("nobody");
+            int asked = userOfAnother ? other : enterid;
+            Assert.Equal("删除失败!", Site.Get(Crm + "deletevistor&id=" + id + "&logname=" + logname + "&enterid=" + asked));
+            Assert.Equal(1, Site.Query("select Id from tbl_vistor where Id=@p0", id).Rows.Count);
         }
 
         [Fact]

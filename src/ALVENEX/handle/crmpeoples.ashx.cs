@@ -114,6 +114,10 @@ namespace ALVENEX.handle
 
 
             }
+            else
+            {
+                return "[]"; //logname 不存在
+            }
 
             if ((Convert.ToInt32(functions.ToString()) & 0x100) > 0)
             {
@@ -283,11 +287,18 @@ namespace ALVENEX.handle
                         CommonMethod.writeLogo("上传头像文件名无效：", newfilename);
                         return "";
                     }
+                    //只保存图片类型（不含可带脚本的svg）
+                    string mimetype = MimeMapping.GetMimeMapping(savefullpath);
+                    if (!mimetype.StartsWith("image/", StringComparison.OrdinalIgnoreCase) || mimetype.Equals("image/svg+xml", StringComparison.OrdinalIgnoreCase))
+                    {
+                        CommonMethod.writeLogo("上传头像文件类型无效：", oldfilename);
+                        return "";
+                    }
                     context.Request.Files[0].SaveAs(savefullpath);//文件保存
                 }
 
                 string savename = virtorHead + newfilename;//客户端图标保存名称:文件夹名+文件名
-                string savestr = "[{\"oldfileName\":\"" + oldfilename + "\",\"newfileName\":\"" + savename + "\"}]";
+                string savestr = "[{\"oldfileName\":\"" + HttpUtility.JavaScriptStringEncode(oldfilename) + "\",\"newfileName\":\"" + savename + "\"}]";
 
                 return savestr;
             }
@@ -428,8 +439,9 @@ namespace ALVENEX.handle
                 enterid = context.Request["enterid"].ToString();
             }
 
-            string sql = "select Id,logname,`name` from tbl_user where 1=1 and ActiveState=0";
-            DataTable dt = CommonMethod.GetDataTable(sql);
+            string sql = "select Id,logname,`name` from tbl_user where 1=1 and ActiveState=0 and EnterID = @enterid";
+            MySqlParameter[] para = { new MySqlParameter("@enterid", MySqlDbType.VarChar){ Value = enterid } };
+            DataTable dt = CommonMethod.GetDataTable_MySqlParameter(sql, para);
             context.Response.Clear();
             context.Response.Write(CommonMethod.DataTableToJson(dt));
             context.Response.End();
@@ -520,7 +532,7 @@ namespace ALVENEX.handle
 
                 //根据Logname及EnterID查询用户权限
                 string sqluser = @"
-                select * 
+                select *, (select PosName from TBL_Pos where Id = rights) as PosName 
                 from tbl_user 
                 where 1=1 
                   and ActiveState = 0 
@@ -540,13 +552,13 @@ namespace ALVENEX.handle
                     functions = dtuser.Rows[0]["functions"].ToString().Trim();  //权限
                     rights = dtuser.Rows[0]["rights"].ToString().Trim();  //职位
                     name1 = dtuser.Rows[0]["name"].ToString().Trim();  //姓名
-                    PosName = name1; 
+                    PosName = dtuser.Rows[0]["PosName"].ToString().Trim();  //职位名称
                 }
                 string ytavatar = context.Request["avatar"].ToString();
 
                 if (id != "0")
                 {
-                    if ((Convert.ToInt32(functions)&0x4) > 0)
+                    if ((Convert.ToInt32(functions) & 0x100) == 0)
                     {
                         prompt = "你没有编辑的权限";
                         context.Response.Write(prompt);
@@ -555,7 +567,7 @@ namespace ALVENEX.handle
                 }
                 else//新增时
                 {
-                    if ((Convert.ToInt32(functions) & 0x4) > 0)
+                    if ((Convert.ToInt32(functions) & 0x100) == 0)
                     {
                         prompt = "你没有添加的权限";
                         context.Response.Write(prompt);
@@ -760,14 +772,14 @@ namespace ALVENEX.handle
                     //座机号与坐席不一致不允许操作
                     if (dt.Select(string.Format("phone='{0}'", phone), "Id desc").Length > 0)
                     {
-                        if (dt.Select(string.Format("phone='{0}'", phone), "Id desc")[0]["Kfname"].ToString() != PosName && LinManPower.Length > 10)
+                        if (dt.Select(string.Format("phone='{0}'", phone), "Id desc")[0]["Kfname"].ToString() != name1 && LinManPower.Length > 10)
                         {
                             if (LinManPower.ToString().Substring(9, 1) == "1") save = "0";
                         }
                     }
                     if (dt.Select(string.Format("phone='{0}'", phone1), "Id desc").Length > 0)
                     {
-                        if (dt.Select(string.Format("phone='{0}'", phone1), "Id desc")[0]["Kfname"].ToString() != PosName && LinManPower.Length > 10)
+                        if (dt.Select(string.Format("phone='{0}'", phone1), "Id desc")[0]["Kfname"].ToString() != name1 && LinManPower.Length > 10)
                         {
                             if (LinManPower.Substring(9, 1) == "1") save = "0";
                         }
@@ -775,14 +787,14 @@ namespace ALVENEX.handle
 
                     if (dt.Select(string.Format("phone='{0}'", call), "Id desc").Length > 0)
                     {
-                        if (dt.Select(string.Format("phone='{0}'", call), "Id desc")[0]["Kfname"].ToString() != PosName && LinManPower.Length > 10)
+                        if (dt.Select(string.Format("phone='{0}'", call), "Id desc")[0]["Kfname"].ToString() != name1 && LinManPower.Length > 10)
                         {
                             if (LinManPower.Substring(9, 1) == "1") save = "0";
                         }
                     }
                     if (dt.Select(string.Format("phone='{0}'", call1), "Id desc").Length > 0)
                     {
-                        if (dt.Select(string.Format("phone='{0}'", call1), "Id desc")[0]["Kfname"].ToString() != PosName && LinManPower.Length > 10)
+                        if (dt.Select(string.Format("phone='{0}'", call1), "Id desc")[0]["Kfname"].ToString() != name1 && LinManPower.Length > 10)
                         {
                             if (LinManPower.Substring(9, 1) == "1") save = "0";
                         }
@@ -840,8 +852,8 @@ namespace ALVENEX.handle
                         MySqlParameter[] para = insertPara.ToArray();
                         saveresult = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sqlstr, para);
 
-                        //查询最新voistorid
-                        lastvisitorid = MyEnum.DBDB.ExecuteScalar(CommandType.Text, "select max(Vistorid) from tbl_Vistor", new MySqlParameter[] { }).ToString();
+                        //本次新增的visitorid
+                        lastvisitorid = visitorid;
                     }
                 }
 
@@ -926,10 +938,12 @@ namespace ALVENEX.handle
                        IFNULL(FinancingRemark,'') as FinancingRemark,
                        IFNULL(FinalPrice,0) as FinalPrice 
                 from tbl_Vistor 
-                where id = @id";
+                where id = @id 
+                  and EnterID = (select EnterID from tbl_user where ActiveState = 0 and logname = @logname)";
             MySqlParameter[] para = new MySqlParameter[]
             {
                 new MySqlParameter("@id", MySqlDbType.VarChar){ Value = Id },
+                new MySqlParameter("@logname", MySqlDbType.VarChar){ Value = (context.Request["logname"] ?? "").Trim() },
             };
             DataTable dt = CommonMethod.GetDataTable_MySqlParameter(sql, para);
 
@@ -975,7 +989,7 @@ namespace ALVENEX.handle
 
             //根据Logname及EnterID查询用户权限
             string sqluser = @"
-                select * 
+                select *, (select PosName from TBL_Pos where Id = rights) as PosName 
                 from tbl_user 
                 where 1=1 
                   and ActiveState = 0 
@@ -994,7 +1008,12 @@ namespace ALVENEX.handle
                 functions = dtuser.Rows[0]["functions"].ToString().Trim();  //权限
                 rights = dtuser.Rows[0]["rights"].ToString().Trim();  //职位
                 name = dtuser.Rows[0]["name"].ToString().Trim();  //姓名
-                PosName = name;
+                PosName = dtuser.Rows[0]["PosName"].ToString().Trim();  //职位名称
+            }
+            else
+            {
+                context.Response.Write("删除失败!"); //logname 不属该企业
+                return;
             }
 
 
@@ -1036,11 +1055,12 @@ namespace ALVENEX.handle
                 }
             }
 
-            //删除客户
-            string strsql = "delete from tbl_Vistor where id = @id";
+            //删除客户（仅本企业）
+            string strsql = "delete from tbl_Vistor where id = @id and EnterID = @enterid";
             MySqlParameter[] param2 =
             {
-                new MySqlParameter("@id",id)
+                new MySqlParameter("@id",id),
+                new MySqlParameter("@enterid", MySqlDbType.VarChar){ Value=(enterid?.Trim()??"")}
             };
             int i = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, strsql, param2);
 
@@ -1086,8 +1106,8 @@ namespace ALVENEX.handle
                     DataRow[] drs = ds.Tables[0].Select("id =" + roleID);
                     string kfright = "," + drs[0]["kfright"].ToString();
 
-                    int i = kfright.IndexOf("," + functionID);
-                    rightStr = kfright.Substring(i + 1, 3);
+                    int i = (kfright + ",").IndexOf("," + functionID + ",");
+                    if (i >= 0) rightStr = kfright.Substring(i + 1, 3);
                 }
             }
             catch (Exception)

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Web;
 using System.Data;
 using System.IO;
+using MySql.Data.MySqlClient;
 
 namespace ALVENEX.handle
 {
@@ -168,7 +169,9 @@ namespace ALVENEX.handle
                     oldfileName2Extension2 = System.IO.Path.GetExtension(oldfileName2);
                     newfileName2 += oldfileName2Extension2;
                     string savedFileName2 = System.Web.HttpUtility.UrlDecode(newfileName2,System.Text.Encoding.UTF8).Replace("ftt1_", "");
-                    if (!MimeMapping.GetMimeMapping(savedFileName2).StartsWith("image/", StringComparison.OrdinalIgnoreCase))
+                    //只保存图片类型（不含可带脚本的svg）
+                    string mimetype = MimeMapping.GetMimeMapping(savedFileName2);
+                    if (!mimetype.StartsWith("image/", StringComparison.OrdinalIgnoreCase) || mimetype.Equals("image/svg+xml", StringComparison.OrdinalIgnoreCase))
                     {
                         CommonMethod.writeLogo("上传头像文件类型无效：", oldfileName2);
                         return "";
@@ -177,7 +180,7 @@ namespace ALVENEX.handle
                     context.Request.Files[0].SaveAs(toFile2);
                 }
                 string toFiles = dic + newfileName2; 
-                string result = "[{\"oldfileName\":\"" + oldfileName2 + "\",\"newfileName\":\"" + toFiles + "\"}]";
+                string result = "[{\"oldfileName\":\"" + HttpUtility.JavaScriptStringEncode(oldfileName2) + "\",\"newfileName\":\"" + toFiles + "\"}]";
                 return result;
             }
             catch(Exception ex)
@@ -273,8 +276,8 @@ namespace ALVENEX.handle
                 enterid = context.Request["enterid"].ToString();
             }
 
-            string sql = "select Id,logname,`name` from tbl_user where 1=1 and ActiveState=0";
-            DataTable dt = CommonMethod.GetDataTable(sql);
+            string sql = "select Id,logname,`name` from tbl_user where 1=1 and ActiveState=0 and EnterID=@enterid";
+            DataTable dt = CommonMethod.GetDataTable_MySqlParameter(sql, new MySqlParameter[] { new MySqlParameter("@enterid", enterid) });
             context.Response.Clear();
             context.Response.Write(CommonMethod.DataTableToJson(dt));
             context.Response.End();
@@ -447,7 +450,7 @@ namespace ALVENEX.handle
                     {
                         sql = "insert into tbl_Vistor(EnterID,type,name,sex,vistorID,ip,VistorCity,company,position,Officephone,Officephone1,Mobilephone,Mobilephone1,fax,fax1,email,qq,msn,Postcode,industry,CapitalKind,PeopleQty,CustomerType,website,Address,ComAddress,explains,LinkManProperty,Userid,addtime,BeforeUserid,avatar) values('" + SqlText(MyCode.gb2312_iso8859(enterid)) + "','" + SqlText(MyCode.gb2312_iso8859(type)) + "','" + SqlText(MyCode.gb2312_iso8859(sname0)) + "','" + SqlText(MyCode.gb2312_iso8859(sex)) + "','" + SqlText(MyCode.gb2312_iso8859(visitid)) + "','" + SqlText(MyCode.gb2312_iso8859(ip)) + "','" + SqlText(MyCode.gb2312_iso8859(area)) + "','" + SqlText(MyCode.gb2312_iso8859(company)) + "','" + SqlText(MyCode.gb2312_iso8859(position)) + "','" + SqlText(MyCode.gb2312_iso8859(officephone)) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(officephone1))) + "','" + SqlText(MyCode.gb2312_iso8859(mobilephone)) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(mobilephone1))) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(fax))) + "','" + SqlText(MyCode.gb2312_iso8859(fax1)) + "','" + SqlText(MyCode.gb2312_iso8859(email)) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(qq))) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(msn))) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(postcode))) + "','" + SqlText(MyCode.gb2312_iso8859(industry)) + "','" + SqlText(MyCode.gb2312_iso8859(captalkind)) + "','" + SqlText(MyCode.gb2312_iso8859(peopleqty)) + "','" + SqlText(MyCode.gb2312_iso8859(customertype)) + "','" + SqlText(MyCode.gb2312_iso8859(website)) + "','" + SqlText(MyCode.ConvertBaseStr(address)) + "','" + SqlText(MyCode.gb2312_iso8859(comaddress)) + "','" + SqlText(MyCode.gb2312_iso8859(explains)) + "','" + SqlText(MyCode.gb2312_iso8859(linkmanproperty)) + "','" + SqlText(MyCode.gb2312_iso8859(userid)) + "','" + SqlText(MyCode.gb2312_iso8859(addtime)) + "','" + SqlText(MyCode.gb2312_iso8859(Beforeuserids)) + "','" + SqlText(MyCode.gb2312_iso8859(avatar)) + "')";
                         flags = MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, sql);
-                        newvisitid = MyEnum.DBDB.ExecuteScalar(System.Data.CommandType.Text, "select max(Vistorid) from tbl_Vistor").ToString();
+                        newvisitid = visitid;
                     }
                 }
                 if (isSave.Equals("1"))
@@ -503,8 +506,8 @@ namespace ALVENEX.handle
                 visitorid = context.Request["visitorid"].ToString();
             }
 
-            string sql = "select id,EnterID,type,name,sex,vistorID,ip,VistorCity,company,position,Officephone,Officephone1,Mobilephone,Mobilephone1,fax,fax1,email,qq,msn,Postcode,industry,CapitalKind,PeopleQty,CustomerType,website,Address,ComAddress,explains,LinkManProperty,Userid,addtime,BeforeUserid,avatar from tbl_Vistor where id='" + SqlText(id) + "' ";
-            DataTable dt = CommonMethod.GetDataTable(sql);
+            string sql = "select id,EnterID,type,name,sex,vistorID,ip,VistorCity,company,position,Officephone,Officephone1,Mobilephone,Mobilephone1,fax,fax1,email,qq,msn,Postcode,industry,CapitalKind,PeopleQty,CustomerType,website,Address,ComAddress,explains,LinkManProperty,Userid,addtime,BeforeUserid,avatar from tbl_Vistor where id=@id and EnterID=(select EnterID from tbl_user where ActiveState=0 and logname=@logname)";
+            DataTable dt = CommonMethod.GetDataTable_MySqlParameter(sql, new MySqlParameter[] { new MySqlParameter("@id", id), new MySqlParameter("@logname", (context.Request["logname"] ?? "").Trim()) });
             context.Response.Write(CommonMethod.DataTableToJson(dt));
         }
         #endregion
@@ -541,6 +544,11 @@ namespace ALVENEX.handle
                 lineManPower = dtuser.Rows[0]["LinManPower"].ToString().Trim();
                 name = dtuser.Rows[0]["name"].ToString().Trim();
             }
+            else
+            {
+                context.Response.Write("删除失败!");
+                return;
+            }
             sql = "select * from tbl_Vistor where id='" + SqlText(id) + "'";
             DataTable dt = CommonMethod.GetDataTable(sql);
             if (dt != null && dt.Rows.Count > 0)
@@ -565,8 +573,8 @@ namespace ALVENEX.handle
                     return;
                 }
             }
-            sql = "delete from tbl_Vistor where id = '" + SqlText(id) + "'";
-            int state = MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, sql);
+            sql = "delete from tbl_Vistor where id = @id and EnterID = @enterid";
+            int state = MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, sql, new MySqlParameter("@id", id), new MySqlParameter("@enterid", enterid.Trim()));
             if (state > 0)
             {
                 context.Response.Write("删除成功!");
