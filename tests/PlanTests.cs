@@ -7,10 +7,10 @@ namespace ALVENEX.Tests
 {
     public class PlanTests
     {
-        private static string User(string name, int power = 0)
+        private static string User(string name, int power = 0, int enterid = 1)
         {
             string logname = Site.Unique("pl");
-            Site.Exec("insert into tbl_user(logname,name,plantaskselectpower) values(@p0,@p1,@p2)", logname, name, power);
+            Site.Exec("insert into tbl_user(logname,name,plantaskselectpower,EnterID) values(@p0,@p1,@p2,@p3)", logname, name, power, enterid);
             return logname;
         }
 
@@ -62,6 +62,16 @@ namespace ALVENEX.Tests
         }
 
         [Fact]
+        public void PlansAreHiddenFromOtherEnterprisesAndFromNoLogname()
+        {
+            string title = Site.Unique("plan");
+            Add(title, User("甲"));
+            Assert.Null(Listed(User("乙", 1, 2), "2031-05-10", title));
+            Assert.DoesNotContain(title, Site.Get("handle/plan.ashx?action=list&sattime=2031-05-10"));
+            Assert.Equal("[]", Site.Get("handle/plan.ashx?action=getplandatelist&yymm=2031-05"));
+        }
+
+        [Fact]
         public void DateListGivesEachDayOfTheMonthsPlans()
         {
             string a = User("张三");
@@ -79,6 +89,15 @@ namespace ALVENEX.Tests
         }
 
         [Fact]
+        public void DateListMarksTheMonthsDaysOfAPlanAcrossIt()
+        {
+            string a = User("张三");
+            Site.Exec("insert into tbl_plan(Title,SubmitName,StartTime,EndTime,SubmitTime) values('p',@p0,'2031-04-30 09:00:00','2031-06-01 17:00:00',now())", a);
+            Assert.Equal(Enumerable.Range(1, 31).Select(d => "2031-05-" + d.ToString("00")),
+                JArray.Parse(Site.Get("handle/plan.ashx?action=getplandatelist&logname=" + a + "&yymm=2031-05")).Select(d => (string)d));
+        }
+
+        [Fact]
         public void EditChangesThePlan()
         {
             string a = User("张三"), title = Site.Unique("plan"), id = Add(title, a);
@@ -87,6 +106,17 @@ namespace ALVENEX.Tests
             form["Level"] = "1";
             Assert.Equal("ok", Site.Post("handle/plan.ashx?action=edit", form));
             Assert.Equal("普通", (string)Listed(a, "2031-05-11", title + "e")["Level"]);
+        }
+
+        [Fact]
+        public void EditKeepsTheStateOfAFinishedPlan()
+        {
+            string a = User("张三"), title = Site.Unique("plan"), id = Add(title, a);
+            Assert.Equal("ok", Site.Get("handle/plan.ashx?action=end&state=2&ids=" + id));
+            Dictionary<string, string> form = Form(title, a, "");
+            form["id"] = id;
+            Assert.Equal("ok", Site.Post("handle/plan.ashx?action=edit", form));
+            Assert.Equal("已完成", (string)Listed(a, "2031-05-11", title)["State"]);
         }
 
         [Fact]
@@ -102,9 +132,20 @@ namespace ALVENEX.Tests
         public void DeleteRemovesThePlan()
         {
             string a = User("张三"), title = Site.Unique("plan"), id = Add(title, a);
-            Assert.Equal("ok", Site.Get("handle/plan.ashx?action=delete&id=" + id));
+            Assert.Equal("ok", Site.Get("handle/plan.ashx?action=delete&logname=" + a + "&id=" + id));
             Assert.Null(Listed(a, "2031-05-11", title));
-            Assert.Equal("no", Site.Get("handle/plan.ashx?action=delete&id=" + id));
+            Assert.Equal("no", Site.Get("handle/plan.ashx?action=delete&logname=" + a + "&id=" + id));
+        }
+
+        [Fact]
+        public void OthersCannotEditOrDeleteAPlan()
+        {
+            string a = User("张三"), b = User("李四", 1), title = Site.Unique("plan"), id = Add(title, a);
+            Dictionary<string, string> form = Form(title + "e", b, "");
+            form["id"] = id;
+            Assert.Equal("no", Site.Post("handle/plan.ashx?action=edit", form));
+            Assert.Equal("no", Site.Get("handle/plan.ashx?action=delete&logname=" + b + "&id=" + id));
+            Assert.NotNull(Listed(a, "2031-05-11", title));
         }
 
         [Fact]

@@ -54,7 +54,7 @@ namespace ALVENEX.handle
             string result = "";
             try
             {
-                string str_manwhere = context.Request["logname"] != null ? " and a.SubmitName='" + SqlText(context.Request["logname"].ToString()) + "'" : "";
+                string str_manwhere = context.Request["logname"] != null ? " and a.SubmitName='" + SqlText(context.Request["logname"].ToString()) + "'" : " and 1=0";
                 string str_timewhere = "";
                 if ((context.Request["starttime"] != null) && (context.Request["endtime"] != null))
                 {
@@ -75,7 +75,7 @@ namespace ALVENEX.handle
                 }
                 if ((context.Request["sattxt"] != null) && (!context.Request["sattxt"].ToString().Equals("")))
                 {
-                    str_timewhere += " and (title like '%" + SqlText(context.Request["sattxt"].ToString()) + "%' or  description like '%" + SqlText(context.Request["sattxt"].ToString()) + "%' or address like '%" + SqlText(context.Request["sattxt"].ToString()) + "%' or companyname like '%" + SqlText(context.Request["sattxt"].ToString()) + "%' or  mobilephone like '%" + SqlText(context.Request["sattxt"].ToString()) + "%' or phone like '%" + SqlText(context.Request["sattxt"].ToString()) + "%' or customername like '%" + SqlText(context.Request["sattxt"].ToString()) + "%') ";
+                    str_timewhere += " and (title like '%" + SqlText(context.Request["sattxt"].ToString()) + "%' or  description like '%" + SqlText(context.Request["sattxt"].ToString()) + "%' or Adress like '%" + SqlText(context.Request["sattxt"].ToString()) + "%' or companyname like '%" + SqlText(context.Request["sattxt"].ToString()) + "%' or  mobilephone like '%" + SqlText(context.Request["sattxt"].ToString()) + "%' or phone like '%" + SqlText(context.Request["sattxt"].ToString()) + "%' or customername like '%" + SqlText(context.Request["sattxt"].ToString()) + "%') ";
                 }
 
                 string str_sql = "select a.id,a.Title,a.ExecuteMan,(case a.Level when 1 then '普通' when 2 then '重要' end) Level,(case a.State when 1 then '计划中' when 2 then '已完成' when 3 then '结束' when 4 then '取消' end) State,(case a.Type when 1 then '任务' when 2 then '约会' when 3 then '会议' when 4 then '打电话' end) Type,"
@@ -91,7 +91,7 @@ namespace ALVENEX.handle
                         string str_man_name = "";
                         for (int i = 0; i <= str_man.Length - 1; i++)
                         {
-                            DataRow[] sat_dr = dtuser.Select("logname='" + str_man[i].ToString() + "'");
+                            DataRow[] sat_dr = dtuser.Select("logname='" + str_man[i].ToString().Replace("'", "''") + "'");
                             if (sat_dr.Length > 0)
                             {
                                 str_man_name += sat_dr[0]["name"].ToString() + ",";
@@ -228,7 +228,6 @@ namespace ALVENEX.handle
             string str_starttime = HttpContext.Current.Server.UrlDecode(context.Request["starttime"].ToString());
             string str_level = context.Request["Level"].ToString();
             string str_endtime = HttpContext.Current.Server.UrlDecode(context.Request["endtime"].ToString());
-            string str_satue = "1";
             string str_executeman = HttpContext.Current.Server.UrlDecode(context.Request["executeman"].ToString());
             string str_submitman = HttpContext.Current.Server.UrlDecode(context.Request["submitman"].ToString());
             string str_customername = HttpContext.Current.Server.UrlDecode(context.Request["customername"].ToString());
@@ -247,23 +246,21 @@ namespace ALVENEX.handle
                                          ,EndTime='{3}'
                                          ,Level={4}
                                          ,ExecuteMan='{5}'
-                                         ,State={6}
-                                         ,CustomerName='{7}'
-                                         ,Phone='{8}'
-                                         ,MobilePhone='{9}'
-                                         ,CompanyName='{10}'
-                                         ,Adress='{11}'
-                                         ,Description='{12}'
-                                         ,NoticeType={13}
-                                         ,NoticeTime='{14}'
-                                         where id={15} ",
+                                         ,CustomerName='{6}'
+                                         ,Phone='{7}'
+                                         ,MobilePhone='{8}'
+                                         ,CompanyName='{9}'
+                                         ,Adress='{10}'
+                                         ,Description='{11}'
+                                         ,NoticeType={12}
+                                         ,NoticeTime='{13}'
+                                         where id={14} and SubmitName=@SubmitName ",
                                            SqlText(str_tltleinfo),
                                            SqlNumbers(str_typeleixing),
                                            SqlText(str_starttime),
                                            SqlText(str_endtime),
                                            SqlNumbers(str_level),
                                            SqlText(str_executeman),
-                                           str_satue,
                                            SqlText(str_customername),
                                            SqlText(str_phonenumber),
                                            SqlText(str_mobilephonenumber),
@@ -275,7 +272,7 @@ namespace ALVENEX.handle
                                            SqlNumbers(str_id)
                                            );
 
-            int result = CommonMethod.ExecuteSql(MyCode.gb2312_iso8859(str_sql));
+            int result = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, MyCode.gb2312_iso8859(str_sql), new MySql.Data.MySqlClient.MySqlParameter("@SubmitName", MyCode.gb2312_iso8859(str_submitman)));
             if (result > 0)
             {
                 context.Response.Write("ok");
@@ -299,8 +296,8 @@ namespace ALVENEX.handle
         public void deletepaln(HttpContext context)
         {
             string str_id = context.Request["id"].ToString();
-            string strsql = "delete from tbl_plan where id in(" + SqlNumbers(str_id) + ")";
-            int result = CommonMethod.ExecuteSql(strsql);
+            string strsql = "delete from tbl_plan where id in(" + SqlNumbers(str_id) + ") and SubmitName=@SubmitName";
+            int result = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, strsql, new MySql.Data.MySqlClient.MySqlParameter("@SubmitName", MyCode.gb2312_iso8859(context.Request["logname"] ?? "")));
             if (result > 0)
             {
                 context.Response.Write("ok");

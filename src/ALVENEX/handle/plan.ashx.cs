@@ -57,6 +57,7 @@ namespace ALVENEX.handle
         {
             string retStr = "";
             string str_SelectPower = "";
+            object EnterID = DBNull.Value;
             try
             {
                 //查看用户是否有查看企业下所有计划任务的权限
@@ -71,6 +72,7 @@ namespace ALVENEX.handle
                     if (SelectPowerdt != null && SelectPowerdt.Rows.Count > 0)
                     {
                         str_SelectPower = SelectPowerdt.Rows[0]["plantaskselectpower"].ToString();
+                        EnterID = SelectPowerdt.Rows[0]["EnterID"];
                     }
                 }
                 List<MySqlParameter> list = new List<MySqlParameter>();
@@ -89,13 +91,18 @@ namespace ALVENEX.handle
                     string logname = context.Request["logname"].ToString().Trim();
                     if (str_SelectPower == "1")
                     {
-                        sb.Append(" and 1=1 ");
+                        sb.Append(" and b.EnterID=@EnterID ");
+                        list.Add(new MySqlParameter("@EnterID", MySql.Data.MySqlClient.MySqlDbType.Int32) { Value = EnterID });
                     }
                     else
                     {
                         sb.Append(" and a.SubmitName=@SubmitName ");
                         list.Add(new MySqlParameter("@SubmitName", MySql.Data.MySqlClient.MySqlDbType.VarChar) { Value = logname });
                     }
+                }
+                else
+                {
+                    sb.Append(" and 1=0 ");
                 }
                 if (context.Request["sattime"] != null)
                 {
@@ -208,11 +215,15 @@ namespace ALVENEX.handle
                     sb.Append(" and a.SubmitName=@SubmitName ");
                     list.Add(new MySqlParameter("@SubmitName", MySql.Data.MySqlClient.MySqlDbType.VarChar) { Value = logname });
                 }
+                else
+                {
+                    sb.Append(" and 1=0 ");
+                }
 
                 // 添加时间范围过滤条件
                 if (!string.IsNullOrEmpty(firstDayOfMonth) && !string.IsNullOrEmpty(lastDayOfMonth))
                 {
-                    sb.Append(" and a.StartTime>=@FirstDayOfMonth and a.EndTime<=@LastDayOfMonth ");
+                    sb.Append(" and a.StartTime<=@LastDayOfMonth and a.EndTime>=@FirstDayOfMonth ");
                     list.Add(new MySqlParameter("@FirstDayOfMonth", MySql.Data.MySqlClient.MySqlDbType.DateTime) { Value = firstDayOfMonth });
                     list.Add(new MySqlParameter("@LastDayOfMonth", MySql.Data.MySqlClient.MySqlDbType.DateTime) { Value = lastDayOfMonth + " 23:59:59" });
                 }
@@ -224,14 +235,16 @@ namespace ALVENEX.handle
 
                 // 存储有计划的日期
                 List<string> planDays = new List<string>();
+                DateTime monthFirst = Convert.ToDateTime(firstDayOfMonth);
+                DateTime monthLast = Convert.ToDateTime(lastDayOfMonth);
 
                 foreach (DataRow row in dt.Rows)
                 {
                     DateTime startDate = Convert.ToDateTime(row["StartTime"].ToString());
                     DateTime endDate = Convert.ToDateTime(row["EndTime"].ToString());
 
-                    // 遍历计划的每一天
-                    for (DateTime date = startDate; date <= endDate; date = date.AddDays(1))
+                    // 遍历计划在该月内的每一天
+                    for (DateTime date = startDate > monthFirst ? startDate : monthFirst; date <= endDate && date <= monthLast; date = date.AddDays(1))
                     {
                         string dateStr = date.ToString("yyyy-MM-dd");
 
@@ -367,7 +380,6 @@ namespace ALVENEX.handle
             string StartTime = HttpContext.Current.Server.UrlDecode(context.Request["starttime"].ToString());
             string Level = context.Request["Level"].ToString();
             string EndTime = HttpContext.Current.Server.UrlDecode(context.Request["endtime"].ToString());
-            string State = "1";
             string ExecuteMan = HttpContext.Current.Server.UrlDecode(context.Request["executeman"].ToString());
             string SubmitMan = HttpContext.Current.Server.UrlDecode(context.Request["submitman"].ToString());
             string CustomerName = HttpContext.Current.Server.UrlDecode(context.Request["customername"].ToString());
@@ -385,7 +397,6 @@ namespace ALVENEX.handle
                    ,EndTime=@EndTime
                    ,Level=@Level
                    ,ExecuteMan=@ExecuteMan
-                   ,State=@State
                    ,CustomerName=@CustomerName
                    ,Phone=@Phone
                    ,MobilePhone=@MobilePhone
@@ -394,11 +405,10 @@ namespace ALVENEX.handle
                    ,Description=@Description
                    ,NoticeType=@NoticeType
                    ,NoticeTime=@NoticeTime
-                   where id=@Id";
+                   where id=@Id and SubmitName=@SubmitName";
             List<MySqlParameter> list_update = new List<MySqlParameter>();
             list_update.Add(new MySqlParameter("@Type", MySqlDbType.VarChar) { Value = Type });
             list_update.Add(new MySqlParameter("@Level", MySqlDbType.VarChar) { Value = Level });
-            list_update.Add(new MySqlParameter("@State", MySqlDbType.VarChar) { Value = State });
             list_update.Add(new MySqlParameter("@NoticeType", MySqlDbType.VarChar) { Value = NoticeType });
             list_update.Add(new MySqlParameter("@Id", MySqlDbType.VarChar) { Value = Id });
             list_update.Add(new MySqlParameter("@Title", MySqlDbType.VarChar) { Value = Title ?? "", });
@@ -409,6 +419,7 @@ namespace ALVENEX.handle
             list_update.Add(new MySqlParameter("@CompanyName", MySqlDbType.VarChar) { Value = CompanyName ?? "", });
             list_update.Add(new MySqlParameter("@Adress", MySqlDbType.VarChar) { Value = Address ?? "", });
             list_update.Add(new MySqlParameter("@Description", MySqlDbType.VarChar) { Value = Description ?? "", });
+            list_update.Add(new MySqlParameter("@SubmitName", MySqlDbType.VarChar) { Value = SubmitMan ?? "", });
             list_update.Add(new MySqlParameter("@StartTime", MySqlDbType.VarChar) { Value = StartTime });
             list_update.Add(new MySqlParameter("@EndTime", MySqlDbType.VarChar) { Value = EndTime });
             list_update.Add(new MySqlParameter("@NoticeTime", MySqlDbType.VarChar) { Value = NoticeTime });
@@ -534,7 +545,8 @@ namespace ALVENEX.handle
                 parameters.Add(new MySqlParameter(paramName, MySqlDbType.Int32) { Value = idList[i] });
             }
 
-            string sql = $"delete from tbl_plan where id in ({paramNames})";
+            string sql = $"delete from tbl_plan where id in ({paramNames}) and SubmitName=@SubmitName";
+            parameters.Add(new MySqlParameter("@SubmitName", MySqlDbType.VarChar) { Value = context.Request["logname"]?.ToString().Trim() ?? "" });
 
             // 执行删除
             int res = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql, parameters.ToArray());
