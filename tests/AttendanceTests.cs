@@ -65,6 +65,21 @@ namespace ALVENEX.Tests
             Assert.Equal(expected, Checkin(NewUser(0, NewDept(), punches.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))));
         }
 
+        // Slot 2 ends at 23:50, so its 30 min window runs past midnight: late in slot 2.
+        [Fact]
+        public void CheckinginSlotWindowPastMidnight()
+        {
+            Site.Exec("update tbl_checktime set TimeTwoEnd='23:50:00'");
+            try
+            {
+                Assert.Equal("1-0-0", Checkin(NewUser(0, NewDept(), "1@08:55", "0@12:00", "1@13:10", "0@23:50")));
+            }
+            finally
+            {
+                Site.Exec("update tbl_checktime set TimeTwoEnd='18:00:00'");
+            }
+        }
+
         [Theory]
         [InlineData("&logname=nobody", "0-0-0")]
         [InlineData("", "")]
@@ -155,6 +170,7 @@ namespace ALVENEX.Tests
 
         [Theory]
         [InlineData("&subtype=3&networktype=wifi&Latitude=39.95", "2", 1)]
+        [InlineData("&subtype=3&networktype=wifi", "2", 1)]
         [InlineData("&subtype=2&Latitude=39.95", "0", 0)]
         public void UploadWifiPunchAndHourlyLocation(string query, string locationType, int punches)
         {
@@ -176,14 +192,16 @@ namespace ALVENEX.Tests
             Assert.Equal(0, Punches(who[1]));
         }
 
+        // Out of range; no shift that month; an unknown account; no subtype (neither in nor out).
         [Theory]
-        [InlineData("2024-03", "", "&Latitude=39.95", "[{\"result\":\"不在打卡范围内,距离打卡范围相差3188米\"}]")]
-        [InlineData("2024-04", "", "&Latitude=39.9166", "[{\"result\":\"请先设置班次\"}]")]
-        [InlineData("2024-03", "x", "&Latitude=39.9166", "")]
+        [InlineData("2024-03", "", "&subtype=1&Latitude=39.95", "[{\"result\":\"不在打卡范围内,距离打卡范围相差3188米\"}]")]
+        [InlineData("2024-04", "", "&subtype=1&Latitude=39.9166", "[{\"result\":\"请先设置班次\"}]")]
+        [InlineData("2024-03", "x", "&subtype=1&Latitude=39.9166", "[{\"result\":\"no\"}]")]
+        [InlineData("2024-03", "", "&Latitude=39.9166", "[{\"result\":\"no\"}]")]
         public void UploadRefusedClockIn(string shiftMonth, string accountSuffix, string query, string expected)
         {
             string[] who = NewPuncher(shiftMonth);
-            Assert.Equal(expected, Upload(who[0] + accountSuffix, who[1], "&subtype=1" + query));
+            Assert.Equal(expected, Upload(who[0] + accountSuffix, who[1], query));
             Assert.Equal(0, Punches(who[1]));
         }
     }

@@ -96,11 +96,11 @@ namespace ALVENEX.handle
                         {
                             mac = getManyState(usertable.Rows[i]["classid"].ToString(), dataset, new_userrow, usertable.Rows[i]["logname"].ToString(), time);
                         }
-                        if (type == "0" && mac == "迟到")
+                        if (type == "0" && (mac == "迟到" || mac == "迟到-早退"))
                         {
                             state = state + usertable.Rows[i]["name"].ToString() + "-" + usertable.Rows[i]["DeptName"].ToString() + "-" + usertable.Rows[i]["ImageUrl"].ToString() + "%";
                         }
-                        else if (type == "1" && mac == "早退")
+                        else if (type == "1" && (mac == "早退" || mac == "迟到-早退"))
                         {
                             state = state + usertable.Rows[i]["name"].ToString() + "-" + usertable.Rows[i]["DeptName"].ToString() + "-" + usertable.Rows[i]["ImageUrl"].ToString() + "%";
                         }
@@ -213,7 +213,7 @@ namespace ALVENEX.handle
                         {
                             mac = getManyState(usertable.Rows[i]["classid"].ToString(), new_dt, new_userrow1, usertable.Rows[i]["logname"].ToString(), time);
                         }
-                        if (type == "0" && mac == "迟到")
+                        if (type == "0" && (mac == "迟到" || mac == "迟到-早退"))
                         {
                             dr = dt.NewRow();
                             dr["id"] = Guid.NewGuid().ToString();
@@ -223,7 +223,7 @@ namespace ALVENEX.handle
                             dr["state"] = "迟到";
                             dt.Rows.Add(dr);
                         }
-                        else if (type == "1" && mac == "早退")
+                        else if (type == "1" && (mac == "早退" || mac == "迟到-早退"))
                         {
                             dr = dt.NewRow();
                             dr["id"] = Guid.NewGuid().ToString();
@@ -333,6 +333,11 @@ namespace ALVENEX.handle
                         {
                             lose++;
                         }
+                        else if (mac == "迟到-早退")
+                        {
+                            late++;
+                            leave++;
+                        }
                     }
                 }
             }
@@ -441,6 +446,11 @@ namespace ALVENEX.handle
                         else if (mac == "缺卡")
                         {
                             lose++;
+                        }
+                        else if (mac == "迟到-早退")
+                        {
+                            late++;
+                            leave++;
                         }
                     }
                 }
@@ -628,6 +638,10 @@ namespace ALVENEX.handle
                 dtE = new_dt.Rows[0][timesets[i] + "End"].ToString();//下限
                 up = addLimitTime(dtS, timeget, 0) + ":" + dtS.Split(':')[2];//最早可以打卡的上班卡时间
                 down = addLimitTime(dtE, timeget, 1) + ":" + dtE.Split(':')[2];//最晚可以打卡的下班卡时间
+                if (down.Split(':')[0].Equals("24"))
+                {
+                    down = "23:59:59";
+                }
                 rows = dstime.Select(" attendtype=1 and attendtime >= '" + date + " " + up + "' and attendtime <='" + date + " " + down + "' ");
                 time1 = rows.Length != 0 ? rows[0]["attendtime"].ToString() : "";
                 rows = dstime.Select(" attendtype=0 and attendtime >= '" + date + " " + up + "' and attendtime <='" + date + " " + down + "' ");

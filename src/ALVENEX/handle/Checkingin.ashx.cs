@@ -397,7 +397,7 @@ namespace ALVENEX.handle
                             check = getManyState(dtuser.Rows[i]["classid"].ToString(), checkdt, dsruler, dtuser.Rows[i]["logname"].ToString(), date);
                         }
 
-                        if (sta == "0" && check == "迟到")
+                        if (sta == "0" && (check == "迟到" || check == "迟到-早退"))
                         {
                             PigDr = PigDt.NewRow();
                             PigDr["id"] = Guid.NewGuid().ToString();
@@ -407,7 +407,7 @@ namespace ALVENEX.handle
                             PigDr["state"] = "迟到";
                             PigDt.Rows.Add(PigDr);
                         }
-                        else if (sta == "1" && check == "早退")
+                        else if (sta == "1" && (check == "早退" || check == "迟到-早退"))
                         {
                             PigDr = PigDt.NewRow();
                             PigDr["id"] = Guid.NewGuid().ToString();
@@ -795,7 +795,7 @@ namespace ALVENEX.handle
                 inttime0 = int.Parse(timearray[0]) + inttime0;
                 inttime1 = int.Parse(timearray[1]) + inttime1;
                 // Carries into the hour without wrapping at 24, so "23:30" plus 45 returns
-                // "24:15". getTime relies on that hour to clamp the window end.
+                // "24:15". getTime and howManyState rely on that hour to clamp the window end.
                 if (inttime1 >= 60)
                 {
                     inttime0 += 1;
@@ -983,6 +983,11 @@ namespace ALVENEX.handle
 
                 startres = addLimitTime(startnuber, val, 0) + ":" + startnuber.Split(':')[2];
                 endres = addLimitTime(endnumber, val, 1) + ":" + endnumber.Split(':')[2];
+                // An end hour of "24" is clamped to the last second of the day, as in getTime.
+                if (endres.Split(':')[0].Equals("24"))
+                {
+                    endres = "23:59:59";
+                }
 
                 string datefilter = EscapeFilterLiteral(date);
                 // Each slot window is the slot's begin and end widened by check_timeget minutes.

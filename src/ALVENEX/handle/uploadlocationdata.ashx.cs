@@ -93,7 +93,12 @@ namespace ALVENEX.handle
                     DataTable dt_xx = CommonMethod.GetDataTable_MySqlParameter(SQL_CustomerVisit, parCustomer);
 
                     string str2 = "";
-                    if (networktype != "wifi")
+                    // An unknown account or a punch that is neither in (1) nor out (3) records nothing.
+                    if (dt_xx.Rows.Count == 0 || s == -1)
+                    {
+                        str2 = "no";
+                    }
+                    else if (networktype != "wifi")
                     {
                         str2 = isRang(logname, LocationDate, s, attendtime, Latitude, Longitude, dt_xx.Rows[0]["Id"].ToString());
                     }
@@ -266,6 +271,7 @@ namespace ALVENEX.handle
             catch (Exception ex)
             {
                 writeLogo("data 异常=", ex.ToString());
+                context.Response.Write("[{\"result\":\"no\"}]");
             }
         }
         /// <summary>
@@ -439,7 +445,8 @@ namespace ALVENEX.handle
                     string inlat = inlnglat.Split('-')[1];
                     string inlng = inlnglat.Split('-')[0];
 
-                    double str_d_c = GeoBaiduPhone.GetDistance(Double.Parse(latphone), Double.Parse(lngphone), Double.Parse(inlat), Double.Parse(inlng));
+                    // The distance is not used for wifi; a punch without coordinates leaves it 0.
+                    double str_d_c = latphone.Length > 0 && lngphone.Length > 0 ? GeoBaiduPhone.GetDistance(Double.Parse(latphone), Double.Parse(lngphone), Double.Parse(inlat), Double.Parse(inlng)) : 0;
 
                     if (check_method == "2" || check_method == "5")
                     {

@@ -82,13 +82,17 @@ namespace ALVENEX.handle
                 int result = 0;//返回值大于0成功
                 if (subtype != "2")
                 {
-                    //若按上/下班，首先检测是否在范围内，再记录
-                    string isin = isRang(logname, LocationDate, classtype, attendtime, Latitude, Longitude);
+                    //若按上/下班，首先检测是否在范围内，再记录；未知企业账号或无上下班类型时不记录
+                    DataTable enterpriseid = CommonMethod.GetDataTable("select * from tbl_enterpriseu where Acount='" + sqlEscape(name) + "'");
+                    string isin = "no";
+                    if (enterpriseid.Rows.Count > 0 && classtype != -1)
+                    {
+                        isin = isRang(logname, LocationDate, classtype, attendtime, Latitude, Longitude);
+                    }
                     if (isin.Contains("1-"))
                     {
                         if (logname.Length > 0)
                         {
-                            DataTable enterpriseid = CommonMethod.GetDataTable("select * from tbl_enterpriseu where Acount='" + sqlEscape(name) + "'");
                             if (enterpriseid.Rows.Count > 0 && Latitude.Length > 0)
                             {
                                 string strSql = "insert into tbl_location(EnterID,logname,Latitude,Longitude,LocationDate,UploadDate,SubType,Adress,LocationType,distance)values(" + enterpriseid.Rows[0]["Id"].ToString() + ",'" + sqlEscape(logname) + "','" + sqlEscape(Latitude) + "','" + sqlEscape(Longitude) + "','" + sqlEscape(LocationDate) + "','" + DateTime.Now.ToString() + "','" + sqlEscape(subtype) + "','" + MyCode.gb2312_iso8859(sqlEscape(Adress)) + "','" + sqlEscape(LocationType) + "','" + isin.Replace("1-", "").ToString() + "')";
@@ -137,6 +141,7 @@ namespace ALVENEX.handle
             catch (Exception ee)
             {
                 writeLogo("data 异常=", ee.ToString());
+                context.Response.Write("[{\"result\":\"no\"}]");
             }
 
         }
@@ -154,7 +159,7 @@ namespace ALVENEX.handle
         public string isRang(string logname, string LocationDate, int classtype, string attendtime, string latphone, string lngphone)
         {
             string message = "";
-            DataTable dtclass = CommonMethod.GetDataTable("select classid from tbl_user where logname='" + sqlEscape(logname) + "'");
+            DataTable dtclass = CommonMethod.GetDataTable("select classid,EnterID from tbl_user where logname='" + sqlEscape(logname) + "'");
             if (dtclass.Rows.Count > 0)
             {
                 string classid = dtclass.Rows[0]["classid"].ToString();
@@ -174,7 +179,7 @@ namespace ALVENEX.handle
                     if (Math.Abs(distance - 39) < double.Parse(positionrang))
                     {
                         //打卡范围内，记录考勤信息
-                        int a = CommonMethod.ExecuteSql(MyCode.gb2312_iso8859("insert into tbl_attendinfo(logname,attendtype,attendtime,attendclass,attenddate,enterid)values('" + sqlEscape(logname) + "'," + classtype + ",'" + sqlEscape(attendtime) + "','手机打卡','" + sqlEscape(attendtime) + "',65)"));
+                        int a = CommonMethod.ExecuteSql(MyCode.gb2312_iso8859("insert into tbl_attendinfo(logname,attendtype,attendtime,attendclass,attenddate,enterid)values('" + sqlEscape(logname) + "'," + classtype + ",'" + sqlEscape(attendtime) + "','手机打卡','" + sqlEscape(attendtime) + "','" + sqlEscape(dtclass.Rows[0]["EnterID"].ToString()) + "')"));
                         message = "1-" + Math.Ceiling(Math.Abs(distance - 39)).ToString();
                     }
                     else
