@@ -47,6 +47,29 @@ namespace ALVENEX.Tests
             Assert.Contains("{{}," + "{" + p + "X," + p + "Y}}", text);
         }
 
+        /// <summary>The lists after the '*' of phoneType.ashx, "{..}-{..}-{..}", as JSON arrays: levels 1, 2, 3.</summary>
+        private static JArray Levels(string text)
+        {
+            string lists = text.Substring(text.IndexOf('*') + 1).Replace("}-{", "},{");
+            return JArray.Parse("[" + Regex.Replace(lists, @"[^{},]+", "\"$0\"").Replace('{', '[').Replace('}', ']') + "]");
+        }
+
+        [Fact]
+        public void LinkedLevelThreeGroupsFollowTheLevelOneTypes()
+        {
+            string p = Site.Unique("ct");
+            Type(p + "E", 1, 0, 1, -1); // first, with no level-2 types
+            long a = Type(p + "A", 1, 0, 1);
+            Type(p + "C", 3, Type(p + "B", 2, a, 1), 1);
+            long record = Site.Exec("insert into tbl_callrecord(calltype1,calltype2,calltype3) values('','','')");
+            Union(1);
+            JArray levels = Levels(Site.Get("handle/phoneType.ashx?id=" + record));
+            Assert.Equal(levels[0].Count(), levels[2].Count());
+            Assert.Equal("[]", levels[2][0].ToString(Newtonsoft.Json.Formatting.None));
+            int i = levels[0].Values<string>().ToList().IndexOf(p + "A");
+            Assert.Equal("[[\"" + p + "C\"]]", levels[2][i].ToString(Newtonsoft.Json.Formatting.None));
+        }
+
         [Fact]
         public void RecordTypesAndFlatLists()
         {

@@ -17,8 +17,9 @@ namespace ALVENEX.handle
     {
 
         /// <summary>
-        /// Any failure after the settings read is logged and whatever was built so far is still
-        /// written. A missing id or unknown record therefore yields an empty reply.
+        /// Any failure after the settings read is logged, the status set to 500, and whatever was
+        /// built so far is still written. A missing id or unknown record therefore yields an empty
+        /// reply.
         /// </summary>
         public void ProcessRequest(HttpContext context)
         {
@@ -37,7 +38,7 @@ namespace ALVENEX.handle
             try
             {
                 // A request without "id" makes the indexer return null. ToString then throws, and
-                // the catch below sends an empty reply.
+                // the catch below sends an empty reply with status 500.
                 string id = context.Request["id"].ToString();
                 DataTable dt = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_callrecord where id=@id", new MySqlParameter[] { new MySqlParameter("@id", id) }).Tables[0];
                 // Empty category values are sent as the literal "null" so the three
@@ -66,7 +67,7 @@ namespace ALVENEX.handle
                                 {
                                     if (i1 == 0)
                                     {
-                                        str = str + "{" + MyCode.iso8859_gb2312(dt1.Rows[i1]["calltype"].ToString()) + ",";
+                                        str = str + "{" + MyCode.iso8859_gb2312(dt1.Rows[i1]["calltype"].ToString()) + (dt1.Rows.Count == 1 ? "}" : ",");
                                     }
                                     else if (i1 == dt1.Rows.Count - 1)
                                     {
@@ -90,7 +91,7 @@ namespace ALVENEX.handle
                                 {
                                     if (i1 == 0)
                                     {
-                                        str = str + "{" + MyCode.iso8859_gb2312(dt2.Rows[i1]["calltype"].ToString()) + ",";
+                                        str = str + "{" + MyCode.iso8859_gb2312(dt2.Rows[i1]["calltype"].ToString()) + (dt2.Rows.Count == 1 ? "}" : ",");
                                     }
                                     else if (i1 == dt2.Rows.Count - 1)
                                     {
@@ -114,7 +115,7 @@ namespace ALVENEX.handle
                                 {
                                     if (i1 == 0)
                                     {
-                                        str = str + "{" + MyCode.iso8859_gb2312(dt3.Rows[i1]["calltype"].ToString()) + ",";
+                                        str = str + "{" + MyCode.iso8859_gb2312(dt3.Rows[i1]["calltype"].ToString()) + (dt3.Rows.Count == 1 ? "}" : ",");
                                     }
                                     else if (i1 == dt3.Rows.Count - 1)
                                     {
@@ -176,11 +177,7 @@ namespace ALVENEX.handle
                                     if (j == dt2.Rows.Count - 1)
                                     {
                                         str = str + MyCode.iso8859_gb2312(dt2.Rows[j]["calltype"].ToString());
-                                            // idlist2 records level-2 ids with "," inside one
-                                            // parent's group and "-" after its last child. For
-                                            // example, children 5 and 6 under the first parent and
-                                            // 7 under the second give "5,6-7-".
-                                            idlist2 = idlist2 + dt2.Rows[j]["id"].ToString() + "-";
+                                            idlist2 = idlist2 + dt2.Rows[j]["id"].ToString();
 
                                     }
                                     else
@@ -190,6 +187,11 @@ namespace ALVENEX.handle
                                     }
                                 }
                                 str = str + "}";
+                                // idlist2 records level-2 ids with "," inside one parent's group
+                                // and "-" after it, also after a parent without children. For
+                                // example, children 5 and 6 under the first parent, none under the
+                                // second and 7 under the third give "5,6--7-".
+                                idlist2 = idlist2 + "-";
                                 if (l != idlist.Count - 1)
                                 {
                                     str = str + ",";
@@ -200,16 +202,15 @@ namespace ALVENEX.handle
                         }
                         else if (level == 3)
                         {
-                            // The trailing "-" makes Split produce a final empty element. "5,6-7-"
-                            // splits into "5,6", "7" and "".
+                            // The trailing "-" makes Split produce a final empty element, which is
+                            // skipped. "5,6--7-" splits into "5,6", "", "7" and "".
                             string[] sidlist2 = idlist2.Split('-');
                             str = str + "-";
                             str = str + "{";
-                            for (int k = 0; k < sidlist2.Length; k++)
+                            for (int k = 0; k < sidlist2.Length - 1; k++)
                             {
-                                // Splitting an empty group yields a single empty string, so the
-                                // inner loop still runs once for it.
-                                string[] ssidlist2 = sidlist2[k].Split(',');
+                                // A parent without children gets an empty group.
+                                string[] ssidlist2 = sidlist2[k] == "" ? new string[0] : sidlist2[k].Split(',');
                                 str = str + "{";
                                 for (int ssk = 0; ssk < ssidlist2.Length; ssk++)
                                 {
@@ -240,7 +241,7 @@ namespace ALVENEX.handle
                                     }
                                 }
                                 str = str + "}";
-                                if (k != sidlist2.Length - 1)
+                                if (k != sidlist2.Length - 2)
                                 {
                                     str = str + ",";
                                 }
@@ -254,6 +255,7 @@ namespace ALVENEX.handle
             catch (Exception ex)
             {
                 msg.writeLogo("phoneType", ex.Message);
+                context.Response.StatusCode = 500;
             }
             context.Response.Write(str);
         }

@@ -37,7 +37,7 @@ namespace ALVENEX.handle
             string sql = "";
             try
             {
-                // A missing id makes this throw. The catch logs it, and the response is empty.
+                // A missing id makes this throw. The catch logs it; the response is empty (500).
                 string RecordId = context.Request["id"].ToString();
                 sql = "select * from tbl_callrecord where id=@RecordId";
                 MySqlParameter[] paras ={
@@ -227,11 +227,7 @@ namespace ALVENEX.handle
                                     if (k == dt.Rows.Count - 1)
                                     {
                                         strBack += MyCode.iso8859_gb2312(dt.Rows[k]["calltype"].ToString());
-                                        // The last child of each parent ends with "-" instead of
-                                        // ",". That marks the parent boundary that level 3 splits
-                                        // on. A parent with no children adds nothing to
-                                        // UpperIdStr.
-                                        UpperIdStr += dt.Rows[k]["id"].ToString() + "-";
+                                        UpperIdStr += dt.Rows[k]["id"].ToString();
                                     }
                                     else
                                     {
@@ -240,6 +236,9 @@ namespace ALVENEX.handle
                                     }
                                 }
                                 strBack += "}";
+                                // Each parent's children end with "-", the parent boundary that
+                                // level 3 splits on. A parent with no children adds "-" alone.
+                                UpperIdStr += "-";
 
                                 if (j != UpperIdList.Count - 1)
                                 {
@@ -251,24 +250,24 @@ namespace ALVENEX.handle
                         else if (i == 3)
                         {
                             // UpperIdStr closes every parent's list of children with "-", so
-                            // splitting leaves a trailing empty entry. Example: children 10,11
-                            // under the first level-1 type and 12 under the second give
-                            // "10,11-12-". That splits into "10,11", "12" and "", which is three
-                            // level-3 groups.
+                            // splitting leaves a trailing empty entry, which is skipped. Example:
+                            // children 10,11 under the first level-1 type, none under the second
+                            // and 12 under the third give "10,11--12-". That splits into "10,11",
+                            // "", "12" and "", which is three level-3 groups, one per level-1 type.
                             string[] UpperId = UpperIdStr.Split('-');
 
                             strBack += "-";
                             strBack += "{";
-                            for (int j = 0; j < UpperId.Length; j++)
+                            for (int j = 0; j < UpperId.Length - 1; j++)
                             {
-                                string[] UpperId2 = UpperId[j].Split(',');
+                                // A parent with no children gets an empty group.
+                                string[] UpperId2 = UpperId[j] == "" ? new string[0] : UpperId[j].Split(',');
 
                                 strBack += "{";
                                 for (int k = 0; k < UpperId2.Length; k++)
                                 {
-                                    // The empty entry left by the trailing "-" becomes -1, so it
-                                    // still parses and is queried like any other id, producing its
-                                    // own group.
+                                    // An empty entry becomes -1, so it still parses and is queried
+                                    // like any other id, producing its own group.
                                     string v = UpperId2[k] == "" ? "-1" : UpperId2[k];
 
                                     int result;
@@ -314,7 +313,7 @@ namespace ALVENEX.handle
                                 }
                                 strBack += "}";
 
-                                if (j != UpperId.Length - 1)
+                                if (j != UpperId.Length - 2)
                                 {
                                     strBack += ",";
                                 }
@@ -327,10 +326,11 @@ namespace ALVENEX.handle
             }
             catch (Exception ex)
             {
-                // Only the message is logged. The response below still writes whatever strBack
-                // held when the exception was thrown. That is empty if the record lookup failed,
-                // and a partial string if it failed later.
+                // The message is logged and the reply is marked failed (status 500). The response
+                // below still writes whatever strBack held when the exception was thrown. That is
+                // empty if the record lookup failed, and a partial string if it failed later.
                 CommonMethod.writeLogo("phoneType", ex.Message);
+                context.Response.StatusCode = 500;
             }
 
             context.Response.Write(strBack);

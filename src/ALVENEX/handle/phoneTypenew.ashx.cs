@@ -81,7 +81,7 @@ namespace ALVENEX.handle
                         calltype1 = MyCode.gb2312_iso8859(context.Request["calltype1"].ToString());
                         if (!string.IsNullOrEmpty(calltype1))
                         {
-                            string[] s = calltype1.Split('-');
+                            string[] s = calltype1.Split(new[] { '-' }, 2);
                             if (s.Length > 1)
                             {
                                 calltype1 = s[1];
@@ -94,7 +94,7 @@ namespace ALVENEX.handle
                         calltype2 = MyCode.gb2312_iso8859(context.Request["calltype2"].ToString());
                         if (!string.IsNullOrEmpty(calltype2))
                         {
-                            string[] s = calltype2.Split('-');
+                            string[] s = calltype2.Split(new[] { '-' }, 2);
                             if (s.Length > 1)
                             {
                                 calltype2 = s[1];
@@ -144,8 +144,8 @@ namespace ALVENEX.handle
                             string show=dtlevel.Rows[j]["id"].ToString() + "-" + MyCode.iso8859_gb2312(dtlevel.Rows[j]["calltype"].ToString());
                             sb.Append("{");
                             sb.Append("\"id\":\"" + dtlevel.Rows[j]["id"].ToString() + "\",");
-                            sb.Append("\"show\":\"" + show + "\",");
-                            sb.Append("\"calltype\":\"" + MyCode.iso8859_gb2312(dtlevel.Rows[j]["calltype"].ToString()) + "\",");
+                            sb.Append("\"show\":" + JsonConvert.ToString(show) + ",");
+                            sb.Append("\"calltype\":" + JsonConvert.ToString(MyCode.iso8859_gb2312(dtlevel.Rows[j]["calltype"].ToString())) + ",");
                             sb.Append("\"calltypelevel\":\"" + dtlevel.Rows[j]["calltypelevel"].ToString() + "\",");
                             sb.Append("\"uppercalltypeid\":\"" + dtlevel.Rows[j]["uppercalltypeid"].ToString() + "\",");
                             sb.Append("\"uniontype\":\"" + dtlevel.Rows[j]["uniontype"].ToString() + "\"");
@@ -186,8 +186,8 @@ namespace ALVENEX.handle
                                     string show = dtlevel3.Rows[j]["id"].ToString() + "-" + MyCode.iso8859_gb2312(dtlevel3.Rows[j]["calltype"].ToString());
                                     sb.Append("{");
                                     sb.Append("\"id\":\"" + dtlevel3.Rows[j]["id"].ToString() + "\",");
-                                    sb.Append("\"show\":\"" + show + "\",");
-                                    sb.Append("\"calltype\":\"" + MyCode.iso8859_gb2312(dtlevel3.Rows[j]["calltype"].ToString()) + "\",");
+                                    sb.Append("\"show\":" + JsonConvert.ToString(show) + ",");
+                                    sb.Append("\"calltype\":" + JsonConvert.ToString(MyCode.iso8859_gb2312(dtlevel3.Rows[j]["calltype"].ToString())) + ",");
                                     sb.Append("\"calltypelevel\":\"" + dtlevel3.Rows[j]["calltypelevel"].ToString() + "\",");
                                     sb.Append("\"uppercalltypeid\":\"" + dtlevel3.Rows[j]["uppercalltypeid"].ToString() + "\",");
                                     sb.Append("\"uniontype\":\"" + dtlevel3.Rows[j]["uniontype"].ToString() + "\"");
@@ -227,8 +227,8 @@ namespace ALVENEX.handle
                                             string show = dtlevel5.Rows[j]["id"].ToString() + "-" + MyCode.iso8859_gb2312(dtlevel5.Rows[j]["calltype"].ToString());
                                             sb.Append("{");
                                             sb.Append("\"id\":\"" + dtlevel5.Rows[j]["id"].ToString() + "\",");
-                                            sb.Append("\"show\":\"" + show + "\",");
-                                            sb.Append("\"calltype\":\"" + MyCode.iso8859_gb2312(dtlevel5.Rows[j]["calltype"].ToString()) + "\",");
+                                            sb.Append("\"show\":" + JsonConvert.ToString(show) + ",");
+                                            sb.Append("\"calltype\":" + JsonConvert.ToString(MyCode.iso8859_gb2312(dtlevel5.Rows[j]["calltype"].ToString())) + ",");
                                             sb.Append("\"calltypelevel\":\"" + dtlevel5.Rows[j]["calltypelevel"].ToString() + "\",");
                                             sb.Append("\"uppercalltypeid\":\"" + dtlevel5.Rows[j]["uppercalltypeid"].ToString() + "\",");
                                             sb.Append("\"uniontype\":\"" + dtlevel5.Rows[j]["uniontype"].ToString() + "\"");
@@ -263,8 +263,8 @@ namespace ALVENEX.handle
                                                 string show = dtlevel6.Rows[j]["id"].ToString() + "-" + MyCode.iso8859_gb2312(dtlevel6.Rows[j]["calltype"].ToString());
                                                 sb.Append("{");
                                                 sb.Append("\"id\":\"" + dtlevel6.Rows[j]["id"].ToString() + "\",");
-                                                sb.Append("\"show\":\"" + show + "\",");
-                                                sb.Append("\"calltype\":\"" + MyCode.iso8859_gb2312(dtlevel6.Rows[j]["calltype"].ToString()) + "\",");
+                                                sb.Append("\"show\":" + JsonConvert.ToString(show) + ",");
+                                                sb.Append("\"calltype\":" + JsonConvert.ToString(MyCode.iso8859_gb2312(dtlevel6.Rows[j]["calltype"].ToString())) + ",");
                                                 sb.Append("\"calltypelevel\":\"" + dtlevel6.Rows[j]["calltypelevel"].ToString() + "\",");
                                                 sb.Append("\"uppercalltypeid\":\"" + dtlevel6.Rows[j]["uppercalltypeid"].ToString() + "\",");
                                                 sb.Append("\"uniontype\":\"" + dtlevel6.Rows[j]["uniontype"].ToString() + "\"");
@@ -309,8 +309,8 @@ namespace ALVENEX.handle
                                             string show = dtlevel7.Rows[j]["id"].ToString() + "-" + MyCode.iso8859_gb2312(dtlevel7.Rows[j]["calltype"].ToString());
                                             sb.Append("{");
                                             sb.Append("\"id\":\"" + dtlevel7.Rows[j]["id"].ToString() + "\",");
-                                            sb.Append("\"show\":\"" + show + "\",");
-                                            sb.Append("\"calltype\":\"" + MyCode.iso8859_gb2312(dtlevel7.Rows[j]["calltype"].ToString()) + "\",");
+                                            sb.Append("\"show\":" + JsonConvert.ToString(show) + ",");
+                                            sb.Append("\"calltype\":" + JsonConvert.ToString(MyCode.iso8859_gb2312(dtlevel7.Rows[j]["calltype"].ToString())) + ",");
                                             sb.Append("\"calltypelevel\":\"" + dtlevel7.Rows[j]["calltypelevel"].ToString() + "\",");
                                             sb.Append("\"uppercalltypeid\":\"" + dtlevel7.Rows[j]["uppercalltypeid"].ToString() + "\",");
                                             sb.Append("\"uniontype\":\"" + dtlevel7.Rows[j]["uniontype"].ToString() + "\"");
