@@ -40,7 +40,7 @@ namespace ALVENEX.handle
                     endplan(context);
                     break;
                 case "delete":
-                    deletepaln(context);
+                    deleteplan(context);
                     break;
                 default: break;
             }
@@ -293,7 +293,7 @@ namespace ALVENEX.handle
             context.Response.Write(result > 0 ? "ok" : "no");
         }
 
-        public void deletepaln(HttpContext context)
+        public void deleteplan(HttpContext context)
         {
             string str_id = context.Request["id"].ToString();
             string strsql = "delete from tbl_plan where id in(" + SqlNumbers(str_id) + ") and SubmitName=@SubmitName";

@@ -40,7 +40,7 @@ namespace ALVENEX.handle
                     endplan(context);
                     break;
                 case "delete":
-                    deletepaln(context);
+                    deleteplan(context);
                     break;
                 case "getplandatelist":
                     context.Response.Write(getplandatelist(context));
@@ -507,7 +507,7 @@ namespace ALVENEX.handle
         /// app进行删除日程操作
         /// </summary>
         /// <param name="context"></param>
-        public void deletepaln(HttpContext context)
+        public void deleteplan(HttpContext context)
         {
             string ids = context.Request["id"]?.ToString().Trim() ?? "";
             if (string.IsNullOrEmpty(ids))
