@@ -125,7 +125,7 @@ namespace ALVENEX.handle
                     {
                         string str = dr["ExecuteMan"].ToString();
                         string[] executemanid = str.Split(',');
-                        string execuemanname = "";
+                        string executemanname = "";
                         for (int i = 0; i <= executemanid.Length - 1; i++)
                         {
 
@@ -137,12 +137,12 @@ namespace ALVENEX.handle
                             DataRow[] drs = dtuser.Select("logname='" + strexecuteman.Replace("'", "''") + "'");
                             if (drs.Length > 0)
                             {
-                                execuemanname += drs[0]["name"].ToString() + ",";
+                                executemanname += drs[0]["name"].ToString() + ",";
                             }
                         }
-                        if (execuemanname.Length > 0)
+                        if (executemanname.Length > 0)
                         {
-                            dr["ExecuteMan"] = execuemanname.Substring(0, execuemanname.Length - 1);
+                            dr["ExecuteMan"] = executemanname.Substring(0, executemanname.Length - 1);
                         }
                     }
                     dt.AcceptChanges();
