@@ -117,7 +117,7 @@ namespace ALVENEX.handle
         public void addplan(HttpContext context)
         {
 
-            string str_tltleinfo = HttpContext.Current.Server.UrlDecode(context.Request["titleinfo"].ToString());
+            string str_titleinfo = HttpContext.Current.Server.UrlDecode(context.Request["titleinfo"].ToString());
             string str_typeleixing = context.Request["TypeLeiXing"].ToString();
             string str_starttime = HttpContext.Current.Server.UrlDecode(context.Request["starttime"].ToString());
             string str_level = context.Request["Level"].ToString();
@@ -189,7 +189,7 @@ namespace ALVENEX.handle
                                            ,'{17}'
                                            )",
                                            str_enterid,
-                                           SqlText(str_tltleinfo),
+                                           SqlText(str_titleinfo),
                                            SqlNumbers(str_typeleixing),
                                            SqlText(str_starttime),
                                            SqlText(str_endtime),
@@ -223,7 +223,7 @@ namespace ALVENEX.handle
         public void editplan(HttpContext context)
         {
             string str_id = context.Request["id"].ToString();
-            string str_tltleinfo = HttpContext.Current.Server.UrlDecode(context.Request["titleinfo"].ToString());
+            string str_titleinfo = HttpContext.Current.Server.UrlDecode(context.Request["titleinfo"].ToString());
             string str_typeleixing = context.Request["TypeLeiXing"].ToString();
             string str_starttime = HttpContext.Current.Server.UrlDecode(context.Request["starttime"].ToString());
             string str_level = context.Request["Level"].ToString();
@@ -255,7 +255,7 @@ namespace ALVENEX.handle
                                          ,NoticeType={12}
                                          ,NoticeTime='{13}'
                                          where id={14} and SubmitName=@SubmitName ",
-                                           SqlText(str_tltleinfo),
+                                           SqlText(str_titleinfo),
                                            SqlNumbers(str_typeleixing),
                                            SqlText(str_starttime),
                                            SqlText(str_endtime),
