@@ -122,7 +122,7 @@ namespace ALVENEX.handle
             string str_starttime = HttpContext.Current.Server.UrlDecode(context.Request["starttime"].ToString());
             string str_level = context.Request["Level"].ToString();
             string str_endtime = HttpContext.Current.Server.UrlDecode(context.Request["endtime"].ToString());
-            string str_satue = "1";
+            string str_state = "1";
             string str_executeman = HttpContext.Current.Server.UrlDecode(context.Request["executeman"].ToString());
             string str_submitman = HttpContext.Current.Server.UrlDecode(context.Request["submitman"].ToString());
             string str_customername = HttpContext.Current.Server.UrlDecode(context.Request["customername"].ToString());
@@ -195,7 +195,7 @@ namespace ALVENEX.handle
                                            SqlText(str_endtime),
                                            SqlNumbers(str_level),
                                            SqlText(str_executeman),
-                                           str_satue,
+                                           str_state,
                                            SqlText(str_customername),
                                            SqlText(str_phonenumber),
                                            SqlText(str_mobilephonenumber),
