@@ -91,10 +91,10 @@ namespace ALVENEX.handle
                         string str_man_name = "";
                         for (int i = 0; i <= str_man.Length - 1; i++)
                         {
-                            DataRow[] sat_dr = dtuser.Select("logname='" + str_man[i].ToString().Replace("'", "''") + "'");
-                            if (sat_dr.Length > 0)
+                            DataRow[] drs = dtuser.Select("logname='" + str_man[i].ToString().Replace("'", "''") + "'");
+                            if (drs.Length > 0)
                             {
-                                str_man_name += sat_dr[0]["name"].ToString() + ",";
+                                str_man_name += drs[0]["name"].ToString() + ",";
                             }
                         }
                         if (str_man_name.Length > 0)
