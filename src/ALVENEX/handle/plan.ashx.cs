@@ -106,9 +106,9 @@ namespace ALVENEX.handle
                 }
                 if (context.Request["sattime"] != null)
                 {
-                    string yymm = context.Request["sattime"].ToString().Trim();
-                    string searchmintime = yymm + " 00:00:00";
-                    string searchmaxtime = yymm + " 23:59:59";
+                    string day = context.Request["sattime"].ToString().Trim();
+                    string searchmintime = day + " 00:00:00";
+                    string searchmaxtime = day + " 23:59:59";
                     sb.Append(" and a.StartTime<=@EndTime and a.EndTime>=@StartTime ");
                     list.Add(new MySqlParameter("@EndTime", MySql.Data.MySqlClient.MySqlDbType.DateTime) { Value = searchmaxtime });
                     list.Add(new MySqlParameter("@StartTime", MySql.Data.MySqlClient.MySqlDbType.DateTime) { Value = searchmintime });
