@@ -43,12 +43,12 @@ namespace ALVENEX.handle
                 DataTable dt = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_callrecord where id=@id", new MySqlParameter[] { new MySqlParameter("@id", id) }).Tables[0];
                 // Empty category values are sent as the literal "null" so the three
                 // backtick-separated fields are never blank.
-                string callopr = MyCode.iso8859_gb2312(dt.Rows[0]["calltype1"].ToString()) == "" ? "null" : MyCode.iso8859_gb2312(dt.Rows[0]["calltype1"].ToString());
-                string callphone = MyCode.iso8859_gb2312(dt.Rows[0]["calltype2"].ToString()) == "" ? "null" : MyCode.iso8859_gb2312(dt.Rows[0]["calltype2"].ToString());
-                string callhost = MyCode.iso8859_gb2312(dt.Rows[0]["calltype3"].ToString()) == "" ? "null" : MyCode.iso8859_gb2312(dt.Rows[0]["calltype3"].ToString());
+                string calltype1 = MyCode.iso8859_gb2312(dt.Rows[0]["calltype1"].ToString()) == "" ? "null" : MyCode.iso8859_gb2312(dt.Rows[0]["calltype1"].ToString());
+                string calltype2 = MyCode.iso8859_gb2312(dt.Rows[0]["calltype2"].ToString()) == "" ? "null" : MyCode.iso8859_gb2312(dt.Rows[0]["calltype2"].ToString());
+                string calltype3 = MyCode.iso8859_gb2312(dt.Rows[0]["calltype3"].ToString()) == "" ? "null" : MyCode.iso8859_gb2312(dt.Rows[0]["calltype3"].ToString());
                 // For example, values A, empty and C give "A`null`C*". The mode prefix is added in
                 // front of this afterwards.
-                str = str + callopr + "`" + callphone + "`" + callhost + "*";
+                str = str + calltype1 + "`" + calltype2 + "`" + calltype3 + "*";
                 if (calluniontype == "0")
                 {
                     // Flat mode: each level is an independent list ordered by sequence, and the
