@@ -254,7 +254,7 @@ namespace ALVENEX.handle
             }
             catch (Exception ex)
             {
-                msg.writeLogo("phoneType", ex.Message);
+                CommonMethod.writeLogo("phoneType", ex.Message);
                 context.Response.StatusCode = 500;
             }
             context.Response.Write(str);
