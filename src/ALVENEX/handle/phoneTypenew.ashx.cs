@@ -210,13 +210,13 @@ namespace ALVENEX.handle
                                 var dtlevel4 = CommonMethod.GetDataTable_MySqlParameter(strsqlLevel4, paramLevel4);
                                 if (dtlevel4 != null && dtlevel4.Rows.Count > 0)
                                 {
-                                    int existLevel3Id = Convert.ToInt32(dtlevel4.Rows[0]["id"]);
+                                    int level2CallTypeId = Convert.ToInt32(dtlevel4.Rows[0]["id"]);
                                     string strsqlLevel5 = @"select * from tbl_calltype 
                                                where calltypelevel=3 
                                                and uniontype=1 
                                                and uppercalltypeid=@SecondLevelId 
                                                order by sequence";
-                                    var paramLevel5 = new[]{new MySqlParameter("@SecondLevelId",existLevel3Id)};
+                                    var paramLevel5 = new[]{new MySqlParameter("@SecondLevelId",level2CallTypeId)};
                                     var dtlevel5 = CommonMethod.GetDataTable_MySqlParameter(strsqlLevel5, paramLevel5);
                                     if (dtlevel5 != null && dtlevel5.Rows.Count > 0)
                                     {
