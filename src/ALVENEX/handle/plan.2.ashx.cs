@@ -91,7 +91,7 @@ namespace ALVENEX.handle
                         string str_man_name = "";
                         for (int i = 0; i <= str_man.Length - 1; i++)
                         {
-                            DataRow[] drs = dtuser.Select("logname='" + str_man[i].ToString().Replace("'", "''") + "'");
+                            DataRow[] drs = dtuser.Select("logname='" + str_man[i].Replace("'", "''") + "'");
                             if (drs.Length > 0)
                             {
                                 str_man_name += drs[0]["name"].ToString() + ",";

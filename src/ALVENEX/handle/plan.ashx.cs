@@ -129,7 +129,7 @@ namespace ALVENEX.handle
                         for (int i = 0; i <= executemanid.Length - 1; i++)
                         {
 
-                            string strexecuteman = executemanid[i].ToString().Trim();
+                            string strexecuteman = executemanid[i].Trim();
                             if (string.IsNullOrEmpty(strexecuteman))
                             {
                                 continue;
