@@ -39,7 +39,7 @@ namespace ALVENEX.Common
         }
 
         /// <summary>Signs in with app key, timestamp and sha256(appkey + timestamp + mastersecret); returns the token.</summary>
-        public static string GetAppGeTuioken()
+        public static string GetAppGeTuiToken()
         {
             string timestamp = ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds).ToString();
             string sign;
@@ -66,13 +66,13 @@ namespace ALVENEX.Common
                 { "audience", new JObject { { "cid", new JArray(touserid) } } },
                 { "push_message", new JObject { { "notification", new JObject { { "title", title }, { "body", body }, { "click_type", "payload" }, { "payload", payload.ToString(Newtonsoft.Json.Formatting.None) } } } } }
             };
-            return Send("POST", "/push/single/cid", GetAppGeTuioken(), message);
+            return Send("POST", "/push/single/cid", GetAppGeTuiToken(), message);
         }
 
         /// <summary>The service's answer on the status of the client id cid.</summary>
         public static string GetGeTuiuserstatus(string cid)
         {
-            return Send("GET", "/user/status/" + Uri.EscapeDataString(cid), GetAppGeTuioken(), null);
+            return Send("GET", "/user/status/" + Uri.EscapeDataString(cid), GetAppGeTuiToken(), null);
         }
     }
 }

@@ -42,7 +42,7 @@ namespace ALVENEX.handle
             string toback = "";
             try
             {
-                toback = AppGeTuiHelper.GetAppGeTuioken();
+                toback = AppGeTuiHelper.GetAppGeTuiToken();
             }
             catch (Exception ex)
             {

@@ -34,7 +34,7 @@ namespace ALVENEX.handle
             string responseContent = "";
             try
             {
-                responseContent = AppGeTuiHelper.GetAppGeTuioken();
+                responseContent = AppGeTuiHelper.GetAppGeTuiToken();
             }
             catch (Exception ex)
             {
