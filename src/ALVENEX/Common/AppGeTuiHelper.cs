@@ -57,7 +57,7 @@ namespace ALVENEX.Common
         }
 
         /// <summary>Pushes title and body to the client id touserid, with gourl, type and logname as payload; returns the service's answer.</summary>
-        public static string GeTuioPush(string touserid, string title, string body, string gourl, string type, string logname)
+        public static string GeTuiPush(string touserid, string title, string body, string gourl, string type, string logname)
         {
             JObject payload = new JObject { { "gourl", gourl }, { "type", type }, { "logname", logname } };
             JObject message = new JObject

@@ -93,7 +93,7 @@ namespace ALVENEX.handle
                 toback = Task.Run(() =>
                    {
                        return
-                       AppGeTuiHelper.GeTuioPush(touserid, title, body, gourl, type, logname);
+                       AppGeTuiHelper.GeTuiPush(touserid, title, body, gourl, type, logname);
                    }).Result;
                 CommonMethod.writeLogo("个推推送返回结果===", toback);
             }

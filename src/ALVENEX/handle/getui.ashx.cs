@@ -78,7 +78,7 @@ namespace ALVENEX.handle
                 {
                     gourl = context.Request["gourl"].ToString();
                 }
-                responseContent = Task.Run(() => AppGeTuiHelper.GeTuioPush(touserid, title, body, gourl, type, logname)).Result;
+                responseContent = Task.Run(() => AppGeTuiHelper.GeTuiPush(touserid, title, body, gourl, type, logname)).Result;
                 CommonMethod.writeLogo("个推推送返回结果===",responseContent);
             }
             catch (Exception ex)
