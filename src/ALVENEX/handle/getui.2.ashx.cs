@@ -114,7 +114,6 @@ namespace ALVENEX.handle
             string toback = "";
             try
             {
-                string pp = context.Request.QueryString["cid"];
                 string cid = "";
                 if (context.Request["cid"] != null)
                 {

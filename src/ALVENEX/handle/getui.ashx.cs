@@ -95,8 +95,6 @@ namespace ALVENEX.handle
             string responseContent = "";
             try
             {
-                 string  aa = context.Request.QueryString["cid"];
-
                 string cid = "";
 
                 if (context.Request["cid"] != null)
