@@ -61,10 +61,10 @@ namespace ALVENEX.handle
             MySql.Data.MySqlClient.MySqlParameter[] parameters = {
                 new MySql.Data.MySqlClient.MySqlParameter("@NoticeId", MySql.Data.MySqlClient.MySqlDbType.VarChar){ Value = strNoticeId}
             };
-            DataTable DTnotice_dt = CommonMethod.GetDataTable_MySqlParameter(notice_sql, parameters);
-            if (DTnotice_dt != null && DTnotice_dt.Rows.Count > 0)
+            DataTable notice_dt = CommonMethod.GetDataTable_MySqlParameter(notice_sql, parameters);
+            if (notice_dt != null && notice_dt.Rows.Count > 0)
             {
-                retStr = MyCode.iso8859_gb2312(DTnotice_dt.Rows[0]["notice_content"].ToString());
+                retStr = MyCode.iso8859_gb2312(notice_dt.Rows[0]["notice_content"].ToString());
             }
             return retStr;
         }
