@@ -32,7 +32,7 @@ namespace ALVENEX
 
         private void LoadAllUser()
         {
-            string streamurl = Request.Url.GetLeftPart(UriPartial.Authority);
+            string siteurl = Request.Url.GetLeftPart(UriPartial.Authority);
             string sql = "select * from tbl_user where 1=1 and activestate=0 and  enterid=" + Session["enterid"].ToString();
             DataTable dt = CommonMethod.GetDataTable(sql);
 
@@ -41,7 +41,7 @@ namespace ALVENEX
             {
                 strlstdata += "<table border=\"0\">\r\n";
                 strlstdata += "<tr onclick=\"window.location.href='talk.aspx?logname=" + JsAttributeEncode(dr["logname"].ToString()) + "';\">\r\n";
-                strlstdata += "<td width=\"15%\" style=\"padding:0.12rem;\" valign=\"top\" align=\"right\"><img onclick='alert(this.width);' class=\"img\" class=\"img\" src=\"" + HttpUtility.HtmlAttributeEncode(dr["ImageUrl"].ToString().Length > 0 ? streamurl.Split(':')[0] + ":" + streamurl.Split(':')[1] + ":100" + dr["ImageUrl"].ToString() : streamurl.Split(':')[0] + ":" + streamurl.Split(':')[1] + ":8081/gif/inner_send.gif") + "\" width=\"40\" height=\"40\" alt=\"\"></td>\r\n";
+                strlstdata += "<td width=\"15%\" style=\"padding:0.12rem;\" valign=\"top\" align=\"right\"><img onclick='alert(this.width);' class=\"img\" class=\"img\" src=\"" + HttpUtility.HtmlAttributeEncode(dr["ImageUrl"].ToString().Length > 0 ? siteurl.Split(':')[0] + ":" + siteurl.Split(':')[1] + ":100" + dr["ImageUrl"].ToString() : siteurl.Split(':')[0] + ":" + siteurl.Split(':')[1] + ":8081/gif/inner_send.gif") + "\" width=\"40\" height=\"40\" alt=\"\"></td>\r\n";
                 strlstdata += "<td><p>" + HttpUtility.HtmlEncode(MyCode.iso8859_gb2312(dr["name"].ToString())) + "</p></td>\r\n";
                 strlstdata += "</tr>\r\n";
                 strlstdata += "</table>\r\n";
