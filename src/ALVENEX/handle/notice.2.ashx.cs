@@ -35,18 +35,14 @@ namespace ALVENEX.handle
         /// </summary>
         public string getNoticeList()
         {
-            string result;
             string sql = @"select notice_no,notice_name,notice_content,(select name from tbl_user where logname = n.send_man) send_man,send_time,file_name from tbl_notice n where DATE_ADD(send_time,INTERVAL active_day DAY)>=NOW() order by send_time desc ";
-            result = CommonMethod.DataTableToJson(CommonMethod.GetDataTable(sql));
-            return result;
+            return CommonMethod.DataTableToJson(CommonMethod.GetDataTable(sql));
         }
 
         public string getNoticeListnew()
         {
-            string result;
             string sql = @"select id,notice_no,notice_name,notice_content,(select name from tbl_user where logname = n.send_man) send_man,send_time,file_name from tbl_notice n where DATE_ADD(send_time,INTERVAL active_day DAY)>=NOW() order by send_time desc ";
-            result = CommonMethod.DataTableToJsonWithJsonNet(CommonMethod.GetDataTable(sql));
-            return result;
+            return CommonMethod.DataTableToJsonWithJsonNet(CommonMethod.GetDataTable(sql));
         }
         public string getNoticeListByID(HttpContext context)
         {
