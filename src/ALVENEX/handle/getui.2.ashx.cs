@@ -42,7 +42,7 @@ namespace ALVENEX.handle
             string toback = "";
             try
             {
-                toback = AppGeTuiHelper.GetAppGeTuioken();
+                toback = AppGeTuiHelper.GetAppGeTuiToken();
             }
             catch (Exception ex)
             {
@@ -93,7 +93,7 @@ namespace ALVENEX.handle
                 toback = Task.Run(() =>
                    {
                        return
-                       AppGeTuiHelper.GeTuioPush(touserid, title, body, gourl, type, logname);
+                       AppGeTuiHelper.GeTuiPush(touserid, title, body, gourl, type, logname);
                    }).Result;
                 CommonMethod.writeLogo("个推推送返回结果===", toback);
             }
@@ -114,7 +114,6 @@ namespace ALVENEX.handle
             string toback = "";
             try
             {
-                string pp = context.Request.QueryString["cid"];
                 string cid = "";
                 if (context.Request["cid"] != null)
                 {

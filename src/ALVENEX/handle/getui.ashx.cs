@@ -34,7 +34,7 @@ namespace ALVENEX.handle
             string responseContent = "";
             try
             {
-                responseContent = AppGeTuiHelper.GetAppGeTuioken();
+                responseContent = AppGeTuiHelper.GetAppGeTuiToken();
             }
             catch (Exception ex)
             {
@@ -78,7 +78,7 @@ namespace ALVENEX.handle
                 {
                     gourl = context.Request["gourl"].ToString();
                 }
-                responseContent = Task.Run(() => AppGeTuiHelper.GeTuioPush(touserid, title, body, gourl, type, logname)).Result;
+                responseContent = Task.Run(() => AppGeTuiHelper.GeTuiPush(touserid, title, body, gourl, type, logname)).Result;
                 CommonMethod.writeLogo("个推推送返回结果===",responseContent);
             }
             catch (Exception ex)
@@ -95,8 +95,6 @@ namespace ALVENEX.handle
             string responseContent = "";
             try
             {
-                 string  aa = context.Request.QueryString["cid"];
-
                 string cid = "";
 
                 if (context.Request["cid"] != null)
