@@ -848,14 +848,14 @@ namespace ALVENEX.handle
             // first is harmless because the inserted names contain no digits.
             string[] timeget = selectvalues.Replace("1", "TimeOne").Replace("2", "TimeTwo").Replace("3", "TimeThree").Replace("4", "TimeThour").Replace("5", "TimeFive").Replace("6", "TimeSix").Split('|');
 
-            string startnuber = dsserch.Rows[0][timeget[0] + "begin"].ToString();
+            string startnumber = dsserch.Rows[0][timeget[0] + "begin"].ToString();
             // Length − 2 is the last real slot only while timeget ends with '|', because the split
             // leaves a trailing empty entry. howManyState loops to Length − 1 for the same reason.
             string endnumber = dsserch.Rows[0][timeget[timeget.Length - 2] + "End"].ToString();
             // Stored times must be "hh:mm:ss". addLimitTime uses only hours and minutes, so the
             // seconds are appended back. With begin "09:00:00" and margin "30" this gives
             // "08:30:00".
-            string sn = addLimitTime(startnuber, val, 0) + ":" + startnuber.Split(':')[2];
+            string sn = addLimitTime(startnumber, val, 0) + ":" + startnumber.Split(':')[2];
             string en = addLimitTime(endnumber, val, 1) + ":" + endnumber.Split(':')[2];
 
             string reslut = "";
@@ -965,7 +965,7 @@ namespace ALVENEX.handle
             string selectvalues = dsrulerow["timeget"].ToString();
             string[] timeget = selectvalues.Replace("1", "TimeOne").Replace("2", "TimeTwo").Replace("3", "TimeThree").Replace("4", "TimeThour").Replace("5", "TimeFive").Replace("6", "TimeSix").Split('|');
 
-            string startnuber = "";
+            string startnumber = "";
             string endnumber = "";
 
             string startres = "";
@@ -978,10 +978,10 @@ namespace ALVENEX.handle
 
             for (int t = 0; t < timeget.Length - 1; t++)
             {
-                startnuber = dsserch.Rows[0][timeget[t] + "begin"].ToString();
+                startnumber = dsserch.Rows[0][timeget[t] + "begin"].ToString();
                 endnumber = dsserch.Rows[0][timeget[t] + "End"].ToString();
 
-                startres = addLimitTime(startnuber, val, 0) + ":" + startnuber.Split(':')[2];
+                startres = addLimitTime(startnumber, val, 0) + ":" + startnumber.Split(':')[2];
                 endres = addLimitTime(endnumber, val, 1) + ":" + endnumber.Split(':')[2];
                 // An end hour of "24" is clamped to the last second of the day, as in getTime.
                 if (endres.Split(':')[0].Equals("24"))
@@ -1002,7 +1002,7 @@ namespace ALVENEX.handle
                 // "缺勤", even when earlier slots were normal.
                 if (starttime.Contains(":") && endtime.Contains(":"))
                 {
-                    bool b1 = (getinttime(starttime.Split(' ')[1]) - getinttime(startnuber)) > (int.Parse(dsrulerow["check_timeback"].ToString())) * 60;
+                    bool b1 = (getinttime(starttime.Split(' ')[1]) - getinttime(startnumber)) > (int.Parse(dsrulerow["check_timeback"].ToString())) * 60;
                     bool b2 = (getinttime(endnumber) - getinttime(endtime.Split(' ')[1])) > (int.Parse(dsrulerow["check_timego"].ToString())) * 60;
                     if (b1 && !b2)
                     {
@@ -1320,10 +1320,10 @@ namespace ALVENEX.handle
             string selectvalues = dsrulerow["timeget"].ToString();
             string[] timeget = selectvalues.Replace("1", "TimeOne").Replace("2", "TimeTwo").Replace("3", "TimeThree").Replace("4", "TimeThour").Replace("5", "TimeFive").Replace("6", "TimeSix").Split('|');
 
-            string startnuber = dsserch.Rows[0][timeget[0] + "begin"].ToString();
+            string startnumber = dsserch.Rows[0][timeget[0] + "begin"].ToString();
             string endnumber = dsserch.Rows[0][timeget[timeget.Length - 2] + "End"].ToString();
             // Uses the slot's own begin time, not the window widened by check_timeget.
-            bool b1 = (getinttime(up) - getinttime(startnuber)) > (int.Parse(dsrulerow["check_timeback"].ToString())) * 60;
+            bool b1 = (getinttime(up) - getinttime(startnumber)) > (int.Parse(dsrulerow["check_timeback"].ToString())) * 60;
             bool b2 = (getinttime(endnumber) - getinttime(down)) > (int.Parse(dsrulerow["check_timego"].ToString())) * 60;
             if (b1 && !b2)
             {
