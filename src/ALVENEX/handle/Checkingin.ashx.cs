@@ -858,7 +858,7 @@ namespace ALVENEX.handle
             string sn = addLimitTime(startnumber, val, 0) + ":" + startnumber.Split(':')[2];
             string en = addLimitTime(endnumber, val, 1) + ":" + endnumber.Split(':')[2];
 
-            string reslut = "";
+            string result = "";
 
             DataRow[] timerowone = null;
             DateTime startdate = DateTime.Parse(date + " " + sn);
@@ -881,7 +881,7 @@ namespace ALVENEX.handle
                     timerowone = dstime.Select(" attendtype=1 and attendtime >= '" + startdate.ToString() + "' and attendtime <='" + enddata.ToString() + "' ");
                     // Rows keep the attendtime order of the SQL query, so [0] is the earliest
                     // matching clock-in.
-                    reslut = timerowone.Length != 0 ? timerowone[0]["attendtime"].ToString() : "\\";
+                    result = timerowone.Length != 0 ? timerowone[0]["attendtime"].ToString() : "\\";
                 }
             }
             else if (type == 1)
@@ -890,7 +890,7 @@ namespace ALVENEX.handle
                 {
                     timerowone = dstime.Select(" attendtype=0 and attendtime >= '" + startdate.ToString() + "' and attendtime <= '" + enddata.ToString() + "' ");
                     // The last element is the latest matching clock-out.
-                    reslut = timerowone.Length != 0 ? timerowone[timerowone.Length - 1]["attendtime"].ToString() : "\\";
+                    result = timerowone.Length != 0 ? timerowone[timerowone.Length - 1]["attendtime"].ToString() : "\\";
                 }
             }
             else
@@ -898,13 +898,13 @@ namespace ALVENEX.handle
                 if (dstime != null && dstime.Rows.Count > 0)
                 {
                     timerowone = dstime.Select(" attendtime >= '" + startdate.ToString() + "' and attendtime <='" + enddata.ToString() + "' ");
-                    reslut = timerowone.Length + "";
+                    result = timerowone.Length + "";
                 }
             }
 
             // A found record converts to "date time", and splitting on the space keeps the time.
             // "\\", "" and a count have no colon and pass through unchanged.
-            return reslut.Contains(":") ? reslut.Split(' ')[1] : reslut;
+            return result.Contains(":") ? result.Split(' ')[1] : result;
         }
         #endregion
 
@@ -920,30 +920,30 @@ namespace ALVENEX.handle
             string selectvalues = dsrulerow["timeget"].ToString();
             string[] timeget = selectvalues.Replace("1", "TimeOne").Replace("2", "TimeTwo").Replace("3", "TimeThree").Replace("4", "TimeThour").Replace("5", "TimeFive").Replace("6", "TimeSix").Split('|');
 
-            string reslut = "";
+            string result = "";
             if (classid == "6")
             {
-                reslut = "\\";
+                result = "\\";
             }
             else
             {
                 if (dstime.Rows.Count > 0)
                 {
-                    reslut = howManyState(dstime, dsrulerow, date);
+                    result = howManyState(dstime, dsrulerow, date);
                 }
                 else
                 {
                     if (isworkday(dsrulerow, date, logname))
                     {
-                        reslut = "缺勤";
+                        result = "缺勤";
                     }
                     else
                     {
-                        reslut = "休息日";
+                        result = "休息日";
                     }
                 }
             }
-            return reslut;
+            return result;
         }
         #endregion
 
@@ -957,7 +957,7 @@ namespace ALVENEX.handle
         private string howManyState(DataTable dstime, DataRow dsrulerow, string date)
         {
 
-            string reslut = "";
+            string result = "";
 
             DataTable dsserch = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_checktime").Tables[0];
 
@@ -1006,41 +1006,41 @@ namespace ALVENEX.handle
                     bool b2 = (getinttime(endnumber) - getinttime(endtime.Split(' ')[1])) > (int.Parse(dsrulerow["check_timego"].ToString())) * 60;
                     if (b1 && !b2)
                     {
-                        reslut = "迟到";
+                        result = "迟到";
                         break;
                     }
                     else if (!b1 & b2)
                     {
-                        reslut = "早退";
+                        result = "早退";
                         break;
                     }
                     else if (b1 & b2)
                     {
-                        reslut = "迟到-早退";
+                        result = "迟到-早退";
                         break;
                     }
                     else
                     {
-                        reslut = "正常";
+                        result = "正常";
                     }
                 }
                 else if (starttime.Contains(":") && !endtime.Contains(":"))
                 {
-                    reslut = "缺卡";
+                    result = "缺卡";
                     break;
                 }
                 else if (!starttime.Contains(":") && endtime.Contains(":"))
                 {
-                    reslut = "缺卡";
+                    result = "缺卡";
                     break;
                 }
                 else if (!starttime.Contains(":") && !endtime.Contains(":"))
                 {
-                    reslut = "缺勤";
+                    result = "缺勤";
                     break;
                 }
             }
-            return reslut;
+            return result;
         }
         #endregion
 
@@ -1209,46 +1209,46 @@ namespace ALVENEX.handle
         /// </summary>
         private string getState(string up, string down, DataRow dsrulerow, string logname, string date)
         {
-            string reslut = "";
+            string result = "";
             string classid = dsrulerow["classid"].ToString();
             if (classid == "6")
             {
-                reslut = "\\";
+                result = "\\";
             }
             else
             {
                 if (up.Contains(":") && down.Contains(":"))
                 {
-                    reslut = howState(up, down, dsrulerow);
+                    result = howState(up, down, dsrulerow);
                 }
                 else if (up.Contains(":") && !down.Contains(":"))
                 {
                     if (CompareData(date))
                     {
-                        reslut = "缺卡";
+                        result = "缺卡";
                     }
                     else
                     {
-                        reslut = "上班中";
+                        result = "上班中";
                     }
                 }
                 else if (!up.Contains(":") && down.Contains(":"))
                 {
-                    reslut = "缺卡";
+                    result = "缺卡";
                 }
                 else if (!up.Contains(":") && !down.Contains(":"))
                 {
                     if (isworkday(dsrulerow, date, logname))
                     {
-                        reslut = "缺勤";
+                        result = "缺勤";
                     }
                     else
                     {
-                        reslut = "休息日";
+                        result = "休息日";
                     }
                 }
             }
-            return reslut;
+            return result;
         }
         #endregion
 
@@ -1315,7 +1315,7 @@ namespace ALVENEX.handle
         /// </summary>
         private string howState(string up, string down, DataRow dsrulerow)
         {
-            string reslut = "";
+            string result = "";
             DataTable dsserch = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_checktime").Tables[0];
             string selectvalues = dsrulerow["timeget"].ToString();
             string[] timeget = selectvalues.Replace("1", "TimeOne").Replace("2", "TimeTwo").Replace("3", "TimeThree").Replace("4", "TimeThour").Replace("5", "TimeFive").Replace("6", "TimeSix").Split('|');
@@ -1327,21 +1327,21 @@ namespace ALVENEX.handle
             bool b2 = (getinttime(endnumber) - getinttime(down)) > (int.Parse(dsrulerow["check_timego"].ToString())) * 60;
             if (b1 && !b2)
             {
-                reslut = "迟到";
+                result = "迟到";
             }
             else if (!b1 & b2)
             {
-                reslut = "早退";
+                result = "早退";
             }
             else if (b1 & b2)
             {
-                reslut = "迟到-早退";
+                result = "迟到-早退";
             }
             else
             {
-                reslut = "正常";
+                result = "正常";
             }
-            return reslut;
+            return result;
         }
         #endregion
 
