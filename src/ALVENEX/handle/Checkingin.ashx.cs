@@ -1073,12 +1073,12 @@ namespace ALVENEX.handle
                 new MySqlParameter("@logname", logname),
                 new MySqlParameter("@timetype", workdate)
             };
-            DataTable somone = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_classuer where logname=@logname and timetype=@timetype;", parameters).Tables[0];
-            if (somone.Rows.Count == 1)
+            DataTable dtclassuser = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_classuer where logname=@logname and timetype=@timetype;", parameters).Tables[0];
+            if (dtclassuser.Rows.Count == 1)
             {
-                b1 = GetDayX(somone.Rows[0]["timeset"].ToString(), workday);
+                b1 = GetDayX(dtclassuser.Rows[0]["timeset"].ToString(), workday);
             }
-            else if (somone.Rows.Count == 0)
+            else if (dtclassuser.Rows.Count == 0)
             {
                 b1 = GetDay1X(dsrulerow, workday);
             }
