@@ -1160,7 +1160,7 @@ namespace ALVENEX.handle
             string[] dateall = workdata.Split('-');
             bool flag = false;
 
-            int ratity = int.Parse(day) - 1;
+            int dayindex = int.Parse(day) - 1;
             // Contains tests single characters of timeget, so "1|3|" selects slots 1 and 3.
             for (int i = 1; i <= 6; i++)
             {
@@ -1168,8 +1168,8 @@ namespace ALVENEX.handle
                 {
                     // Three spellings of the selected attribute are accepted. The cell text is
                     // lower-cased first here.
-                    bool r1 = MyCode.iso8859_gb2312(dateall[ratity + showdays * (i - 1)]).ToLower().Contains("<option selected=\"selected\">班</option>") || MyCode.iso8859_gb2312(dateall[ratity + showdays * (i - 1)]).ToLower().Contains("<option selected=\"\">班</option>");
-                    bool r2 = MyCode.iso8859_gb2312(dateall[ratity + showdays * (i - 1)]).ToLower().Contains("<option selected>班</option>");
+                    bool r1 = MyCode.iso8859_gb2312(dateall[dayindex + showdays * (i - 1)]).ToLower().Contains("<option selected=\"selected\">班</option>") || MyCode.iso8859_gb2312(dateall[dayindex + showdays * (i - 1)]).ToLower().Contains("<option selected=\"\">班</option>");
+                    bool r2 = MyCode.iso8859_gb2312(dateall[dayindex + showdays * (i - 1)]).ToLower().Contains("<option selected>班</option>");
                     if (r1 | r2)
                     {
                         flag = true;
@@ -1189,9 +1189,9 @@ namespace ALVENEX.handle
         {
             bool flag = false;
             string[] dateall = message.Split('-');
-            int ratity = int.Parse(day) - 1;
-            bool r1 = MyCode.iso8859_gb2312(dateall[ratity]).Contains("<option selected=\"selected\">班</option>") || MyCode.iso8859_gb2312(dateall[ratity]).Contains("<option selected=\"\">班</option>");
-            bool r2 = MyCode.iso8859_gb2312(dateall[ratity]).Contains("<option selected>班</option>");
+            int dayindex = int.Parse(day) - 1;
+            bool r1 = MyCode.iso8859_gb2312(dateall[dayindex]).Contains("<option selected=\"selected\">班</option>") || MyCode.iso8859_gb2312(dateall[dayindex]).Contains("<option selected=\"\">班</option>");
+            bool r2 = MyCode.iso8859_gb2312(dateall[dayindex]).Contains("<option selected>班</option>");
             if (r1 | r2)
             {
                 flag = true;
