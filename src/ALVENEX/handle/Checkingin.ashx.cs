@@ -862,23 +862,23 @@ namespace ALVENEX.handle
 
             DataRow[] timerowone = null;
             DateTime startdate = DateTime.Parse(date + " " + sn);
-            DateTime enddata;
+            DateTime enddate;
             // Only an end hour of exactly "24" is clamped to the last second of the same day, so
             // the window never spills into the next date.
             if (en.Split(':')[0].Equals("24"))
             {
-                enddata = DateTime.Parse(date + " 23:59:59");
+                enddate = DateTime.Parse(date + " 23:59:59");
             }
             else
             {
-                enddata = DateTime.Parse(date + " " + en);
+                enddate = DateTime.Parse(date + " " + en);
             }
 
             if (type == 0)
             {
                 if (dstime != null && dstime.Rows.Count > 0)
                 {
-                    timerowone = dstime.Select(" attendtype=1 and attendtime >= '" + startdate.ToString() + "' and attendtime <='" + enddata.ToString() + "' ");
+                    timerowone = dstime.Select(" attendtype=1 and attendtime >= '" + startdate.ToString() + "' and attendtime <='" + enddate.ToString() + "' ");
                     // Rows keep the attendtime order of the SQL query, so [0] is the earliest
                     // matching clock-in.
                     result = timerowone.Length != 0 ? timerowone[0]["attendtime"].ToString() : "\\";
@@ -888,7 +888,7 @@ namespace ALVENEX.handle
             {
                 if (dstime != null && dstime.Rows.Count > 0)
                 {
-                    timerowone = dstime.Select(" attendtype=0 and attendtime >= '" + startdate.ToString() + "' and attendtime <= '" + enddata.ToString() + "' ");
+                    timerowone = dstime.Select(" attendtype=0 and attendtime >= '" + startdate.ToString() + "' and attendtime <= '" + enddate.ToString() + "' ");
                     // The last element is the latest matching clock-out.
                     result = timerowone.Length != 0 ? timerowone[timerowone.Length - 1]["attendtime"].ToString() : "\\";
                 }
@@ -897,7 +897,7 @@ namespace ALVENEX.handle
             {
                 if (dstime != null && dstime.Rows.Count > 0)
                 {
-                    timerowone = dstime.Select(" attendtime >= '" + startdate.ToString() + "' and attendtime <='" + enddata.ToString() + "' ");
+                    timerowone = dstime.Select(" attendtime >= '" + startdate.ToString() + "' and attendtime <='" + enddate.ToString() + "' ");
                     result = timerowone.Length + "";
                 }
             }
