@@ -465,15 +465,15 @@ namespace ALVENEX.handle
         /// 加上考勤限制实际
         /// </summary>
         /// <param name="time">时间点</param>
-        /// <param name="timelimt">弹性分钟数</param>
+        /// <param name="timelimit">弹性分钟数</param>
         /// <param name="type">0上班，其他下班</param>
         /// <returns>调整后的时:分</returns>
-        private string addLimitTime(string time, string timelimt, int type)
+        private string addLimitTime(string time, string timelimit, int type)
         {
             string timeS = "";
-            Double m1 = Int32.Parse(timelimt) / 60;
+            Double m1 = Int32.Parse(timelimit) / 60;
             Int32 h = (Int32)Math.Floor(m1);
-            int m = Int32.Parse(timelimt) - h * 60;
+            int m = Int32.Parse(timelimit) - h * 60;
             string h_1 = "", m_1 = "";
             string[] times = time.Split(':');
             if (type == 0)//上班

@@ -765,16 +765,16 @@ namespace ALVENEX.handle
         /// gives 0 h 45 min, 30 − 45 = −15, so it borrows an hour and returns "07:45". "17:30" plus
         /// "45" returns "18:15".
         /// </summary>
-        private string addLimitTime(string time, string timelimt, int type)
+        private string addLimitTime(string time, string timelimit, int type)
         {
             string s = "";
 
             // Both operands are int, so the division truncates before the result reaches double.
             // For "150" this gives 2 hours, and the next line leaves 150 − 120 = 30 minutes.
-            double doubletime = (int.Parse(timelimt)) / 60;
+            double doubletime = (int.Parse(timelimit)) / 60;
             int inttime0 = (int)Math.Floor(doubletime);
 
-            int inttime1 = int.Parse(timelimt) - inttime0 * 60;
+            int inttime1 = int.Parse(timelimit) - inttime0 * 60;
 
             string h = "";
             string m = "";
