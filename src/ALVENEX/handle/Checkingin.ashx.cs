@@ -841,17 +841,17 @@ namespace ALVENEX.handle
 
             string selectvalues = dsrulerow["timeget"].ToString();
 
-            DataTable dsserch = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_checktime").Tables[0];
+            DataTable dtchecktime = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_checktime").Tables[0];
 
             // timeget digits 1 to 6 become the column prefixes of the single tbl_checktime row.
             // "1|2|" becomes "TimeOne|TimeTwo|" and then ["TimeOne","TimeTwo",""]. Replacing "1"
             // first is harmless because the inserted names contain no digits.
             string[] timeget = selectvalues.Replace("1", "TimeOne").Replace("2", "TimeTwo").Replace("3", "TimeThree").Replace("4", "TimeThour").Replace("5", "TimeFive").Replace("6", "TimeSix").Split('|');
 
-            string startnumber = dsserch.Rows[0][timeget[0] + "begin"].ToString();
+            string startnumber = dtchecktime.Rows[0][timeget[0] + "begin"].ToString();
             // Length − 2 is the last real slot only while timeget ends with '|', because the split
             // leaves a trailing empty entry. howManyState loops to Length − 1 for the same reason.
-            string endnumber = dsserch.Rows[0][timeget[timeget.Length - 2] + "End"].ToString();
+            string endnumber = dtchecktime.Rows[0][timeget[timeget.Length - 2] + "End"].ToString();
             // Stored times must be "hh:mm:ss". addLimitTime uses only hours and minutes, so the
             // seconds are appended back. With begin "09:00:00" and margin "30" this gives
             // "08:30:00".
@@ -959,7 +959,7 @@ namespace ALVENEX.handle
 
             string result = "";
 
-            DataTable dsserch = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_checktime").Tables[0];
+            DataTable dtchecktime = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_checktime").Tables[0];
 
             string val = dsrulerow["check_timeget"].ToString();
             string selectvalues = dsrulerow["timeget"].ToString();
@@ -978,8 +978,8 @@ namespace ALVENEX.handle
 
             for (int t = 0; t < timeget.Length - 1; t++)
             {
-                startnumber = dsserch.Rows[0][timeget[t] + "begin"].ToString();
-                endnumber = dsserch.Rows[0][timeget[t] + "End"].ToString();
+                startnumber = dtchecktime.Rows[0][timeget[t] + "begin"].ToString();
+                endnumber = dtchecktime.Rows[0][timeget[t] + "End"].ToString();
 
                 startres = addLimitTime(startnumber, val, 0) + ":" + startnumber.Split(':')[2];
                 endres = addLimitTime(endnumber, val, 1) + ":" + endnumber.Split(':')[2];
@@ -1316,12 +1316,12 @@ namespace ALVENEX.handle
         private string howState(string up, string down, DataRow dsrulerow)
         {
             string result = "";
-            DataTable dsserch = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_checktime").Tables[0];
+            DataTable dtchecktime = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_checktime").Tables[0];
             string selectvalues = dsrulerow["timeget"].ToString();
             string[] timeget = selectvalues.Replace("1", "TimeOne").Replace("2", "TimeTwo").Replace("3", "TimeThree").Replace("4", "TimeThour").Replace("5", "TimeFive").Replace("6", "TimeSix").Split('|');
 
-            string startnumber = dsserch.Rows[0][timeget[0] + "begin"].ToString();
-            string endnumber = dsserch.Rows[0][timeget[timeget.Length - 2] + "End"].ToString();
+            string startnumber = dtchecktime.Rows[0][timeget[0] + "begin"].ToString();
+            string endnumber = dtchecktime.Rows[0][timeget[timeget.Length - 2] + "End"].ToString();
             // Uses the slot's own begin time, not the window widened by check_timeget.
             bool b1 = (getinttime(up) - getinttime(startnumber)) > (int.Parse(dsrulerow["check_timeback"].ToString())) * 60;
             bool b2 = (getinttime(endnumber) - getinttime(down)) > (int.Parse(dsrulerow["check_timego"].ToString())) * 60;
