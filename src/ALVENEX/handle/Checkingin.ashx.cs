@@ -48,7 +48,7 @@ namespace ALVENEX.handle
             int late = 0;
             int early = 0;
             int miss = 0;
-            string ieo = "";
+            string userlist = "";
             string date = context.Request.QueryString["date"].ToString();
             string sta = context.Request.QueryString["sta"].ToString();
 
@@ -171,15 +171,15 @@ namespace ALVENEX.handle
 
                         if (sta == "0" && (check == "迟到" || check == "迟到-早退"))
                         {
-                            ieo += dtuser.Rows[i]["name"].ToString() + "-" + dtuser.Rows[i]["DeptName"].ToString() + "-" + dtuser.Rows[i]["ImageUrl"].ToString() + "%";
+                            userlist += dtuser.Rows[i]["name"].ToString() + "-" + dtuser.Rows[i]["DeptName"].ToString() + "-" + dtuser.Rows[i]["ImageUrl"].ToString() + "%";
                         }
                         else if (sta == "1" && (check == "早退" || check == "迟到-早退"))
                         {
-                            ieo += dtuser.Rows[i]["name"].ToString() + "-" + dtuser.Rows[i]["DeptName"].ToString() + "-" + dtuser.Rows[i]["ImageUrl"].ToString() + "%";
+                            userlist += dtuser.Rows[i]["name"].ToString() + "-" + dtuser.Rows[i]["DeptName"].ToString() + "-" + dtuser.Rows[i]["ImageUrl"].ToString() + "%";
                         }
                         else if (sta == "2" && check == "缺卡")
                         {
-                            ieo += dtuser.Rows[i]["name"].ToString() + "-" + dtuser.Rows[i]["DeptName"].ToString() + "-" + dtuser.Rows[i]["ImageUrl"].ToString() + "%";
+                            userlist += dtuser.Rows[i]["name"].ToString() + "-" + dtuser.Rows[i]["DeptName"].ToString() + "-" + dtuser.Rows[i]["ImageUrl"].ToString() + "%";
                         }
 
                     }
@@ -189,13 +189,13 @@ namespace ALVENEX.handle
             }
 
             // Drops the trailing '%' separator. An empty result stays "".
-            if (ieo.Length > 1)
+            if (userlist.Length > 1)
             {
-                ieo = ieo.Remove(ieo.Length - 1, 1);
+                userlist = userlist.Remove(userlist.Length - 1, 1);
             }
 
 
-            return MyCode.iso8859_gb2312(ieo);
+            return MyCode.iso8859_gb2312(userlist);
         }
 
         #region 根据数据库读取数据，进行实时映射
@@ -295,7 +295,7 @@ namespace ALVENEX.handle
             int late = 0;
             int early = 0;
             int miss = 0;
-            string ieo = "";
+            string userlist = "";
 
             //获取数据
             string date = context.Request.QueryString["date"].ToString();
