@@ -340,14 +340,14 @@ namespace ALVENEX.handle
                     string inlat = inlnglat.Split('-')[1];
                     string inlng = inlnglat.Split('-')[0];
 
-                    double str_d_c = GeoBaiduPhone.GetDistance(Double.Parse(latphone), Double.Parse(lngphone), Double.Parse(inlat), Double.Parse(inlng));
+                    double distance = GeoBaiduPhone.GetDistance(Double.Parse(latphone), Double.Parse(lngphone), Double.Parse(inlat), Double.Parse(inlng));
 
 
                     if (check_method == "2" || check_method == "5")
                     {
                         str_result = "没有开通APP打卡(GPS)权限";
                     }
-                    else if (Math.Abs(str_d_c - 39.0) < Double.Parse(check_range))            //在打卡范围范围
+                    else if (Math.Abs(distance - 39.0) < Double.Parse(check_range))            //在打卡范围范围
                     {
                         string sql_insert = @"
                                 INSERT INTO tbl_attendinfo(
@@ -367,11 +367,11 @@ namespace ALVENEX.handle
                        };
 
                         int int_i = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql_insert, parm_insert);
-                        str_result = "1-" + Math.Ceiling(Math.Abs(str_d_c - 39.0)).ToString();
+                        str_result = "1-" + Math.Ceiling(Math.Abs(distance - 39.0)).ToString();
                     }
                     else
                     {
-                        str_result = "不在打卡范围内" + ",距离打卡范围相差" + Math.Ceiling(Math.Abs(str_d_c - 39.0 - Double.Parse(check_range))) + "米"; ;
+                        str_result = "不在打卡范围内" + ",距离打卡范围相差" + Math.Ceiling(Math.Abs(distance - 39.0 - Double.Parse(check_range))) + "米"; ;
                     }
                 }
                 else
@@ -446,7 +446,7 @@ namespace ALVENEX.handle
                     string inlng = inlnglat.Split('-')[0];
 
                     // The distance is not used for wifi; a punch without coordinates leaves it 0.
-                    double str_d_c = latphone.Length > 0 && lngphone.Length > 0 ? GeoBaiduPhone.GetDistance(Double.Parse(latphone), Double.Parse(lngphone), Double.Parse(inlat), Double.Parse(inlng)) : 0;
+                    double distance = latphone.Length > 0 && lngphone.Length > 0 ? GeoBaiduPhone.GetDistance(Double.Parse(latphone), Double.Parse(lngphone), Double.Parse(inlat), Double.Parse(inlng)) : 0;
 
                     if (check_method == "2" || check_method == "5")
                     {
