@@ -65,17 +65,17 @@ namespace ALVENEX.handle
                 //***数据处理
 
                 string subtype = "0";
-                int s = -1;
+                int classtype = -1;
                 if (context.Request["subtype"] != "" && context.Request["subtype"] != null)
                 {
                     subtype = context.Request["subtype"].ToString();
                     if (subtype == "1")
                     {
-                        s = 1;
+                        classtype = 1;
                     }
                     else if (subtype == "3")
                     {
-                        s = 0;
+                        classtype = 0;
                     }
 
                 }
@@ -94,17 +94,17 @@ namespace ALVENEX.handle
 
                     string str2 = "";
                     // An unknown account or a punch that is neither in (1) nor out (3) records nothing.
-                    if (dt_xx.Rows.Count == 0 || s == -1)
+                    if (dt_xx.Rows.Count == 0 || classtype == -1)
                     {
                         str2 = "no";
                     }
                     else if (networktype != "wifi")
                     {
-                        str2 = isRang(logname, LocationDate, s, attendtime, Latitude, Longitude, dt_xx.Rows[0]["Id"].ToString());
+                        str2 = isRang(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dt_xx.Rows[0]["Id"].ToString());
                     }
                     else
                     {
-                        str2 = isRang_wifi(logname, LocationDate, s, attendtime, Latitude, Longitude, dt_xx.Rows[0]["Id"].ToString());
+                        str2 = isRang_wifi(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dt_xx.Rows[0]["Id"].ToString());
                         LocationType = "2";
                     }
                     if (str2.Contains("1-"))
