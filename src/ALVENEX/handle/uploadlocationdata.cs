@@ -50,8 +50,8 @@ namespace ALVENEX.handle
                 {
                     type = context.Request["type"].ToString();
                 }
-                string sss = "Adress=" + Adress + "--Latitude=" + Latitude + "--Longitude" + Longitude;
-                CommonMethod.writeLogo("获取定位信息:", sss);
+                string msg = "Adress=" + Adress + "--Latitude=" + Latitude + "--Longitude" + Longitude;
+                CommonMethod.writeLogo("获取定位信息:", msg);
 
 
 
