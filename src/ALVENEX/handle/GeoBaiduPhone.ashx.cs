@@ -28,7 +28,7 @@ namespace ALVENEX.handle
 
         private static double Rad(double d)
         {
-            return d * Math.PI / (double)180;
+            return d * Math.PI / 180;
         }
     }
 }
