@@ -90,21 +90,21 @@ namespace ALVENEX.handle
                 {
                     string SQL_CustomerVisit = "select * from tbl_enterpriseu where Acount = @Acount";
                     MySqlParameter[] parCustomer = { new MySqlParameter("@Acount", name) };
-                    DataTable dt_xx = CommonMethod.GetDataTable_MySqlParameter(SQL_CustomerVisit, parCustomer);
+                    DataTable dtenterprise = CommonMethod.GetDataTable_MySqlParameter(SQL_CustomerVisit, parCustomer);
 
                     string str2 = "";
                     // An unknown account or a punch that is neither in (1) nor out (3) records nothing.
-                    if (dt_xx.Rows.Count == 0 || classtype == -1)
+                    if (dtenterprise.Rows.Count == 0 || classtype == -1)
                     {
                         str2 = "no";
                     }
                     else if (networktype != "wifi")
                     {
-                        str2 = isRang(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dt_xx.Rows[0]["Id"].ToString());
+                        str2 = isRang(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dtenterprise.Rows[0]["Id"].ToString());
                     }
                     else
                     {
-                        str2 = isRang_wifi(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dt_xx.Rows[0]["Id"].ToString());
+                        str2 = isRang_wifi(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dtenterprise.Rows[0]["Id"].ToString());
                         LocationType = "2";
                     }
                     if (str2.Contains("1-"))
@@ -113,7 +113,7 @@ namespace ALVENEX.handle
                         {
                             if (networktype != "wifi")
                             {
-                                if (dt_xx.Rows.Count > 0 && Latitude.Length > 0)
+                                if (dtenterprise.Rows.Count > 0 && Latitude.Length > 0)
                                 {
                                     string sql_insert_location = @"
                                         INSERT INTO tbl_location(
@@ -126,7 +126,7 @@ namespace ALVENEX.handle
                                         )";
 
                                     MySqlParameter[] parameters = {
-                                        new MySqlParameter("@EnterID", dt_xx.Rows[0]["Id"].ToString()),
+                                        new MySqlParameter("@EnterID", dtenterprise.Rows[0]["Id"].ToString()),
                                         new MySqlParameter("@logname", logname),
                                         new MySqlParameter("@Latitude", Latitude),
                                         new MySqlParameter("@Longitude", Longitude),
@@ -144,7 +144,7 @@ namespace ALVENEX.handle
                             else
                             {
                                 LocationType = "2";
-                                if (dt_xx.Rows.Count > 0)
+                                if (dtenterprise.Rows.Count > 0)
                                 {
                                     string sql_insert_location = @"
                                     INSERT INTO tbl_location(
@@ -157,7 +157,7 @@ namespace ALVENEX.handle
                                     )";
 
                                     MySqlParameter[] parameters = {
-                                        new MySqlParameter("@EnterID", dt_xx.Rows[0]["Id"].ToString()),
+                                        new MySqlParameter("@EnterID", dtenterprise.Rows[0]["Id"].ToString()),
                                         new MySqlParameter("@logname", logname),
                                         new MySqlParameter("@Latitude", Latitude),
                                         new MySqlParameter("@Longitude", Longitude),
@@ -195,10 +195,10 @@ namespace ALVENEX.handle
                     {
                         string SQL_CustomerVisit = "select * from tbl_enterpriseu where Acount = @Acount";
                         MySqlParameter[] parCustomer = { new MySqlParameter("@Acount", name) };
-                        DataTable dt_xx = CommonMethod.GetDataTable_MySqlParameter(SQL_CustomerVisit, parCustomer);
+                        DataTable dtenterprise = CommonMethod.GetDataTable_MySqlParameter(SQL_CustomerVisit, parCustomer);
                         if (networktype != "wifi")
                         {
-                            if (dt_xx.Rows.Count > 0 && Latitude.Length > 0)
+                            if (dtenterprise.Rows.Count > 0 && Latitude.Length > 0)
                             {
                                 string sql_insert_location = @"
                                     INSERT INTO tbl_location(
@@ -211,7 +211,7 @@ namespace ALVENEX.handle
                                     )";
 
                                 MySqlParameter[] parameters = {
-                                        new MySqlParameter("@EnterID", dt_xx.Rows[0]["Id"].ToString()),
+                                        new MySqlParameter("@EnterID", dtenterprise.Rows[0]["Id"].ToString()),
                                         new MySqlParameter("@logname", logname),
                                         new MySqlParameter("@Latitude", Latitude),
                                         new MySqlParameter("@Longitude", Longitude),
@@ -227,7 +227,7 @@ namespace ALVENEX.handle
                         }
                         else
                         {
-                            if (dt_xx.Rows.Count > 0)
+                            if (dtenterprise.Rows.Count > 0)
                             {
                                 LocationType = "2";
                                 string sql_insert_location = @" 
@@ -241,7 +241,7 @@ namespace ALVENEX.handle
                                         )";
 
                                 MySqlParameter[] parameters = {
-                                        new MySqlParameter("@EnterID", dt_xx.Rows[0]["Id"].ToString()),
+                                        new MySqlParameter("@EnterID", dtenterprise.Rows[0]["Id"].ToString()),
                                         new MySqlParameter("@logname", logname),
                                         new MySqlParameter("@Latitude", Latitude),
                                         new MySqlParameter("@Longitude", Longitude),
