@@ -772,9 +772,9 @@ namespace ALVENEX.handle
             // Both operands are int, so the division truncates before the result reaches double.
             // For "150" this gives 2 hours, and the next line leaves 150 − 120 = 30 minutes.
             double doubletime = (int.Parse(timelimit)) / 60;
-            int inttime0 = (int)Math.Floor(doubletime);
+            int hours = (int)Math.Floor(doubletime);
 
-            int inttime1 = int.Parse(timelimit) - inttime0 * 60;
+            int minutes = int.Parse(timelimit) - hours * 60;
 
             string h = "";
             string m = "";
@@ -782,43 +782,43 @@ namespace ALVENEX.handle
             string[] timearray = time.Split(':');
             if (type == 0)
             {
-                inttime0 = int.Parse(timearray[0]) - inttime0;
-                inttime1 = int.Parse(timearray[1]) - inttime1;
-                if (inttime1 < 0)
+                hours = int.Parse(timearray[0]) - hours;
+                minutes = int.Parse(timearray[1]) - minutes;
+                if (minutes < 0)
                 {
-                    inttime0 -= 1;
-                    inttime1 = 60 - Math.Abs(inttime1);
+                    hours -= 1;
+                    minutes = 60 - Math.Abs(minutes);
                 }
             }
             else
             {
-                inttime0 = int.Parse(timearray[0]) + inttime0;
-                inttime1 = int.Parse(timearray[1]) + inttime1;
+                hours = int.Parse(timearray[0]) + hours;
+                minutes = int.Parse(timearray[1]) + minutes;
                 // Carries into the hour without wrapping at 24, so "23:30" plus 45 returns
                 // "24:15". getTime and howManyState rely on that hour to clamp the window end.
-                if (inttime1 >= 60)
+                if (minutes >= 60)
                 {
-                    inttime0 += 1;
-                    inttime1 = Math.Abs(inttime1) - 60;
+                    hours += 1;
+                    minutes = Math.Abs(minutes) - 60;
                 }
             }
 
-            if (inttime0 < 10)
+            if (hours < 10)
             {
-                h = "0" + inttime0;
+                h = "0" + hours;
             }
             else
             {
-                h = inttime0 + "";
+                h = hours + "";
             }
 
-            if (inttime1 < 10)
+            if (minutes < 10)
             {
-                m = "0" + inttime1;
+                m = "0" + minutes;
             }
             else
             {
-                m = inttime1 + "";
+                m = minutes + "";
             }
 
             return h + ":" + m;
