@@ -1002,19 +1002,19 @@ namespace ALVENEX.handle
                 // "缺勤", even when earlier slots were normal.
                 if (starttime.Contains(":") && endtime.Contains(":"))
                 {
-                    bool b1 = (getinttime(starttime.Split(' ')[1]) - getinttime(startnumber)) > (int.Parse(dsrulerow["check_timeback"].ToString())) * 60;
-                    bool b2 = (getinttime(endnumber) - getinttime(endtime.Split(' ')[1])) > (int.Parse(dsrulerow["check_timego"].ToString())) * 60;
-                    if (b1 && !b2)
+                    bool islate = (getinttime(starttime.Split(' ')[1]) - getinttime(startnumber)) > (int.Parse(dsrulerow["check_timeback"].ToString())) * 60;
+                    bool isearly = (getinttime(endnumber) - getinttime(endtime.Split(' ')[1])) > (int.Parse(dsrulerow["check_timego"].ToString())) * 60;
+                    if (islate && !isearly)
                     {
                         result = "迟到";
                         break;
                     }
-                    else if (!b1 & b2)
+                    else if (!islate & isearly)
                     {
                         result = "早退";
                         break;
                     }
-                    else if (b1 & b2)
+                    else if (islate & isearly)
                     {
                         result = "迟到-早退";
                         break;
@@ -1323,17 +1323,17 @@ namespace ALVENEX.handle
             string startnumber = dtchecktime.Rows[0][timeget[0] + "begin"].ToString();
             string endnumber = dtchecktime.Rows[0][timeget[timeget.Length - 2] + "End"].ToString();
             // Uses the slot's own begin time, not the window widened by check_timeget.
-            bool b1 = (getinttime(up) - getinttime(startnumber)) > (int.Parse(dsrulerow["check_timeback"].ToString())) * 60;
-            bool b2 = (getinttime(endnumber) - getinttime(down)) > (int.Parse(dsrulerow["check_timego"].ToString())) * 60;
-            if (b1 && !b2)
+            bool islate = (getinttime(up) - getinttime(startnumber)) > (int.Parse(dsrulerow["check_timeback"].ToString())) * 60;
+            bool isearly = (getinttime(endnumber) - getinttime(down)) > (int.Parse(dsrulerow["check_timego"].ToString())) * 60;
+            if (islate && !isearly)
             {
                 result = "迟到";
             }
-            else if (!b1 & b2)
+            else if (!islate & isearly)
             {
                 result = "早退";
             }
-            else if (b1 & b2)
+            else if (islate & isearly)
             {
                 result = "迟到-早退";
             }
