@@ -847,7 +847,7 @@ namespace ALVENEX.handle
                 }
                 else if (up.Contains(":") && !down.Contains(":"))
                 {
-                    if (CompareData(date))
+                    if (CompareDate(date))
                     {
                         state = "缺卡";
                     }
@@ -875,7 +875,7 @@ namespace ALVENEX.handle
             return state;
         }
 
-        private Boolean CompareData(string data1)
+        private Boolean CompareDate(string data1)
         {
             string[] data1_1 = data1.Split('-');
             string[] data1_2 = DateTime.Now.ToString("yyyy-MM-dd").Split('-');

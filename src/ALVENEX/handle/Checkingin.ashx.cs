@@ -1223,7 +1223,7 @@ namespace ALVENEX.handle
                 }
                 else if (up.Contains(":") && !down.Contains(":"))
                 {
-                    if (CompareData(date))
+                    if (CompareDate(date))
                     {
                         result = "缺卡";
                     }
@@ -1257,7 +1257,7 @@ namespace ALVENEX.handle
         /// True only when the date is strictly before today's local date. The same day and later
         /// days return false. Expects "yyyy-MM-dd" with numeric parts.
         /// </summary>
-        private bool CompareData(string data1)
+        private bool CompareDate(string data1)
         {
             //当现在的时间大于 签到的时间 说明次数签到时间已过 判断为缺席
 
