@@ -875,9 +875,9 @@ namespace ALVENEX.handle
             return state;
         }
 
-        private Boolean CompareDate(string data1)
+        private Boolean CompareDate(string date1)
         {
-            string[] data1_1 = data1.Split('-');
+            string[] data1_1 = date1.Split('-');
             string[] data1_2 = DateTime.Now.ToString("yyyy-MM-dd").Split('-');
 
             if (Int32.Parse(data1_1[0]) < Int32.Parse(data1_2[0]))

@@ -1257,11 +1257,11 @@ namespace ALVENEX.handle
         /// True only when the date is strictly before today's local date. The same day and later
         /// days return false. Expects "yyyy-MM-dd" with numeric parts.
         /// </summary>
-        private bool CompareDate(string data1)
+        private bool CompareDate(string date1)
         {
             //当现在的时间大于 签到的时间 说明次数签到时间已过 判断为缺席
 
-            string[] temp1 = data1.Split('-');
+            string[] temp1 = date1.Split('-');
             string[] temp2 = DateTime.Now.ToString("yyyy-MM-dd").Split('-');
 
             if (int.Parse(temp1[0]) < int.Parse(temp2[0]))
