@@ -503,7 +503,6 @@ namespace ALVENEX.handle
                     };
 
                     dsrule1 = MyEnum.DBDB.ExecuteQuery(CommandType.Text, sqlruler, parameters1).Tables[0];
-                    string dsruleCount = dsrule1.Rows.Count.ToString();
 
                     if (dsrule1.Rows.Count > 0)
                     {
@@ -553,7 +552,6 @@ namespace ALVENEX.handle
                         var parameters2 = parameters.ToArray();
 
                         DataTable dscheck = MyEnum.DBDB.ExecuteQuery(CommandType.Text, sqlcheck, parameters2).Tables[0];
-                        string dscheckCount = dscheck.Rows.Count.ToString();
                         if (dsruler["check_type"].ToString() == "1")
                         {
                             up = getTime(dscheck, dsruler, 0, date);
@@ -652,7 +650,6 @@ namespace ALVENEX.handle
                         dsrule1type.Merge(dsrule1);
                     }
 
-                    string r1c = dsrule1type.Rows.Count.ToString();
                     if (dsrule1type.Rows.Count > 0)
                     {
                         dsruler = dsrule1type.Rows[0];
@@ -683,7 +680,6 @@ namespace ALVENEX.handle
                             DataTable dscheck1 = checkrows.CopyToDataTable();
                             checkdt.Merge(dscheck1);
                         }
-                        string cc = checkdt.Rows.Count.ToString();
 
                         if (dsruler["check_type"].ToString() == "1")
                         {
