@@ -366,7 +366,7 @@ namespace ALVENEX.handle
                         new MySqlParameter("@enterid", EnterID)
                        };
 
-                        int int_i = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql_insert, parm_insert);
+                        MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql_insert, parm_insert);
                         str_result = "1-" + Math.Ceiling(Math.Abs(distance - 39.0)).ToString();
                     }
                     else
@@ -471,7 +471,7 @@ namespace ALVENEX.handle
                     new MySqlParameter("@enterid", EnterID)
                    };
 
-                    int int_i = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql_insert, parm_insert);
+                    MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql_insert, parm_insert);
                     str_result = "1-";
                     }
 
