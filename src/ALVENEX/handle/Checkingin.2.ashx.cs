@@ -736,15 +736,15 @@ namespace ALVENEX.handle
         /// <returns>天数</returns>
         public static int getDaysOfMonth(int year, int month)
         {
-            bool isRn = false;
+            bool isleapyear = false;
             int days = 0;
             if (year % 100 == 0 && year % 400 == 0)
             {
-                isRn = true;
+                isleapyear = true;
             }
             else if (year % 100 != 0 && year % 4 == 0)
             {
-                isRn = true;
+                isleapyear = true;
             }
             switch (month)
             {
@@ -764,7 +764,7 @@ namespace ALVENEX.handle
                     days = 30;
                     break;
                 case 2:
-                    if (isRn)
+                    if (isleapyear)
                     {
                         days = 29;
                     }

@@ -1090,16 +1090,16 @@ namespace ALVENEX.handle
         /// </summary>
         public static int getDaysOfMonth(int year, int month)
         {
-            bool flag = false; //用于判断是否闰年  
+            bool isleapyear = false; //用于判断是否闰年  
             int days = 0;  //用于接收每个月的天数  
 
             if (year % 100 == 0 && year % 400 == 0)  //能判断世纪闰年（400年一闰）  
             {
-                flag = true;
+                isleapyear = true;
             }
             else if (year % 100 != 0 && year % 4 == 0)  //能判断普通闰年  
             {
-                flag = true;
+                isleapyear = true;
             }
 
             switch (month)
@@ -1120,7 +1120,7 @@ namespace ALVENEX.handle
                     days = 30;
                     break;
                 case 2://2月份比较特殊，是闰年29天，否则28天  
-                    if (flag == true)
+                    if (isleapyear == true)
                     {
                         days = 29;
                     }
