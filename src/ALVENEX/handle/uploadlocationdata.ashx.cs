@@ -92,22 +92,22 @@ namespace ALVENEX.handle
                     MySqlParameter[] parCustomer = { new MySqlParameter("@Acount", name) };
                     DataTable dtenterprise = CommonMethod.GetDataTable_MySqlParameter(SQL_CustomerVisit, parCustomer);
 
-                    string str2 = "";
+                    string rangeresult = "";
                     // An unknown account or a punch that is neither in (1) nor out (3) records nothing.
                     if (dtenterprise.Rows.Count == 0 || classtype == -1)
                     {
-                        str2 = "no";
+                        rangeresult = "no";
                     }
                     else if (networktype != "wifi")
                     {
-                        str2 = isRang(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dtenterprise.Rows[0]["Id"].ToString());
+                        rangeresult = isRang(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dtenterprise.Rows[0]["Id"].ToString());
                     }
                     else
                     {
-                        str2 = isRang_wifi(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dtenterprise.Rows[0]["Id"].ToString());
+                        rangeresult = isRang_wifi(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dtenterprise.Rows[0]["Id"].ToString());
                         LocationType = "2";
                     }
-                    if (str2.Contains("1-"))
+                    if (rangeresult.Contains("1-"))
                     {
                         if (logname.Length > 0)
                         {
@@ -135,7 +135,7 @@ namespace ALVENEX.handle
                                         new MySqlParameter("@SubType", subtype),
                                         new MySqlParameter("@Adress", MyCode.gb2312_iso8859(Adress)),
                                         new MySqlParameter("@LocationType", LocationType),
-                                        new MySqlParameter("@distance", str2.Replace("1-", "").ToString()),
+                                        new MySqlParameter("@distance", rangeresult.Replace("1-", "").ToString()),
                                         new MySqlParameter("@annex", annex)
                                         };
                                     result = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql_insert_location, parameters);
@@ -166,7 +166,7 @@ namespace ALVENEX.handle
                                         new MySqlParameter("@SubType", subtype),
                                         new MySqlParameter("@Adress", MyCode.gb2312_iso8859(Adress)),
                                         new MySqlParameter("@LocationType", LocationType),
-                                        new MySqlParameter("@distance", str2.Replace("1-", "").ToString()),
+                                        new MySqlParameter("@distance", rangeresult.Replace("1-", "").ToString()),
                                         new MySqlParameter("@annex", annex)
                                         };
                                     result = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql_insert_location, parameters);
@@ -185,7 +185,7 @@ namespace ALVENEX.handle
                     }
                     else
                     {
-                        context.Response.Write("[{\"result\":\"" + str2 + "\"}]");
+                        context.Response.Write("[{\"result\":\"" + rangeresult + "\"}]");
                     }
 
                 }
