@@ -84,18 +84,18 @@ namespace ALVENEX.handle
                 {
                     //若按上/下班，首先检测是否在范围内，再记录；未知企业账号或无上下班类型时不记录
                     DataTable enterpriseid = CommonMethod.GetDataTable("select * from tbl_enterpriseu where Acount='" + sqlEscape(name) + "'");
-                    string isin = "no";
+                    string rangeresult = "no";
                     if (enterpriseid.Rows.Count > 0 && classtype != -1)
                     {
-                        isin = isRang(logname, LocationDate, classtype, attendtime, Latitude, Longitude);
+                        rangeresult = isRang(logname, LocationDate, classtype, attendtime, Latitude, Longitude);
                     }
-                    if (isin.Contains("1-"))
+                    if (rangeresult.Contains("1-"))
                     {
                         if (logname.Length > 0)
                         {
                             if (enterpriseid.Rows.Count > 0 && Latitude.Length > 0)
                             {
-                                string strSql = "insert into tbl_location(EnterID,logname,Latitude,Longitude,LocationDate,UploadDate,SubType,Adress,LocationType,distance)values(" + enterpriseid.Rows[0]["Id"].ToString() + ",'" + sqlEscape(logname) + "','" + sqlEscape(Latitude) + "','" + sqlEscape(Longitude) + "','" + sqlEscape(LocationDate) + "','" + DateTime.Now.ToString() + "','" + sqlEscape(subtype) + "','" + MyCode.gb2312_iso8859(sqlEscape(Adress)) + "','" + sqlEscape(LocationType) + "','" + isin.Replace("1-", "").ToString() + "')";
+                                string strSql = "insert into tbl_location(EnterID,logname,Latitude,Longitude,LocationDate,UploadDate,SubType,Adress,LocationType,distance)values(" + enterpriseid.Rows[0]["Id"].ToString() + ",'" + sqlEscape(logname) + "','" + sqlEscape(Latitude) + "','" + sqlEscape(Longitude) + "','" + sqlEscape(LocationDate) + "','" + DateTime.Now.ToString() + "','" + sqlEscape(subtype) + "','" + MyCode.gb2312_iso8859(sqlEscape(Adress)) + "','" + sqlEscape(LocationType) + "','" + rangeresult.Replace("1-", "").ToString() + "')";
                                 result = CommonMethod.ExecuteSql(strSql);
                             }
                         }
@@ -111,7 +111,7 @@ namespace ALVENEX.handle
                     }
                     else
                     {
-                        context.Response.Write("[{\"result\":\"" + isin + "\"}]");
+                        context.Response.Write("[{\"result\":\"" + rangeresult + "\"}]");
                     }
                 }
                 else
