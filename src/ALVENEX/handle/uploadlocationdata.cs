@@ -83,9 +83,9 @@ namespace ALVENEX.handle
                 if (subtype != "2")
                 {
                     //若按上/下班，首先检测是否在范围内，再记录；未知企业账号或无上下班类型时不记录
-                    DataTable enterpriseid = CommonMethod.GetDataTable("select * from tbl_enterpriseu where Acount='" + sqlEscape(name) + "'");
+                    DataTable dtenterprise = CommonMethod.GetDataTable("select * from tbl_enterpriseu where Acount='" + sqlEscape(name) + "'");
                     string rangeresult = "no";
-                    if (enterpriseid.Rows.Count > 0 && classtype != -1)
+                    if (dtenterprise.Rows.Count > 0 && classtype != -1)
                     {
                         rangeresult = isRang(logname, LocationDate, classtype, attendtime, Latitude, Longitude);
                     }
@@ -93,9 +93,9 @@ namespace ALVENEX.handle
                     {
                         if (logname.Length > 0)
                         {
-                            if (enterpriseid.Rows.Count > 0 && Latitude.Length > 0)
+                            if (dtenterprise.Rows.Count > 0 && Latitude.Length > 0)
                             {
-                                string strSql = "insert into tbl_location(EnterID,logname,Latitude,Longitude,LocationDate,UploadDate,SubType,Adress,LocationType,distance)values(" + enterpriseid.Rows[0]["Id"].ToString() + ",'" + sqlEscape(logname) + "','" + sqlEscape(Latitude) + "','" + sqlEscape(Longitude) + "','" + sqlEscape(LocationDate) + "','" + DateTime.Now.ToString() + "','" + sqlEscape(subtype) + "','" + MyCode.gb2312_iso8859(sqlEscape(Adress)) + "','" + sqlEscape(LocationType) + "','" + rangeresult.Replace("1-", "").ToString() + "')";
+                                string strSql = "insert into tbl_location(EnterID,logname,Latitude,Longitude,LocationDate,UploadDate,SubType,Adress,LocationType,distance)values(" + dtenterprise.Rows[0]["Id"].ToString() + ",'" + sqlEscape(logname) + "','" + sqlEscape(Latitude) + "','" + sqlEscape(Longitude) + "','" + sqlEscape(LocationDate) + "','" + DateTime.Now.ToString() + "','" + sqlEscape(subtype) + "','" + MyCode.gb2312_iso8859(sqlEscape(Adress)) + "','" + sqlEscape(LocationType) + "','" + rangeresult.Replace("1-", "").ToString() + "')";
                                 result = CommonMethod.ExecuteSql(strSql);
                             }
                         }
@@ -118,10 +118,10 @@ namespace ALVENEX.handle
                 {//不按上/下班排班默认直接添加
                     if (logname.Length > 0)
                     {
-                        DataTable enterpriseid = CommonMethod.GetDataTable("select * from tbl_enterpriseu where Acount='" + sqlEscape(name) + "'");
-                        if (enterpriseid.Rows.Count > 0 && Latitude.Length > 0)
+                        DataTable dtenterprise = CommonMethod.GetDataTable("select * from tbl_enterpriseu where Acount='" + sqlEscape(name) + "'");
+                        if (dtenterprise.Rows.Count > 0 && Latitude.Length > 0)
                         {
-                            string strSql = "insert into tbl_location(EnterID,logname,Latitude,Longitude,LocationDate,UploadDate,SubType,Adress,LocationType)values(" + enterpriseid.Rows[0]["Id"].ToString() + ",'" + sqlEscape(logname) + "','" + sqlEscape(Latitude) + "','" + sqlEscape(Longitude) + "','" + sqlEscape(LocationDate) + "','" + DateTime.Now.ToString() + "','" + sqlEscape(subtype) + "','" + MyCode.gb2312_iso8859(sqlEscape(Adress)) + "','" + sqlEscape(LocationType) + "')";
+                            string strSql = "insert into tbl_location(EnterID,logname,Latitude,Longitude,LocationDate,UploadDate,SubType,Adress,LocationType)values(" + dtenterprise.Rows[0]["Id"].ToString() + ",'" + sqlEscape(logname) + "','" + sqlEscape(Latitude) + "','" + sqlEscape(Longitude) + "','" + sqlEscape(LocationDate) + "','" + DateTime.Now.ToString() + "','" + sqlEscape(subtype) + "','" + MyCode.gb2312_iso8859(sqlEscape(Adress)) + "','" + sqlEscape(LocationType) + "')";
                             result = CommonMethod.ExecuteSql(strSql);
                            
                         }
