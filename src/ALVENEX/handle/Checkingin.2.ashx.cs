@@ -465,15 +465,15 @@ namespace ALVENEX.handle
         /// 加上考勤限制实际
         /// </summary>
         /// <param name="time">时间点</param>
-        /// <param name="timelimt">弹性分钟数</param>
+        /// <param name="timelimit">弹性分钟数</param>
         /// <param name="type">0上班，其他下班</param>
         /// <returns>调整后的时:分</returns>
-        private string addLimitTime(string time, string timelimt, int type)
+        private string addLimitTime(string time, string timelimit, int type)
         {
             string timeS = "";
-            Double m1 = Int32.Parse(timelimt) / 60;
+            Double m1 = Int32.Parse(timelimit) / 60;
             Int32 h = (Int32)Math.Floor(m1);
-            int m = Int32.Parse(timelimt) - h * 60;
+            int m = Int32.Parse(timelimit) - h * 60;
             string h_1 = "", m_1 = "";
             string[] times = time.Split(':');
             if (type == 0)//上班
@@ -736,15 +736,15 @@ namespace ALVENEX.handle
         /// <returns>天数</returns>
         public static int getDaysOfMonth(int year, int month)
         {
-            bool isRn = false;
+            bool isleapyear = false;
             int days = 0;
             if (year % 100 == 0 && year % 400 == 0)
             {
-                isRn = true;
+                isleapyear = true;
             }
             else if (year % 100 != 0 && year % 4 == 0)
             {
-                isRn = true;
+                isleapyear = true;
             }
             switch (month)
             {
@@ -764,7 +764,7 @@ namespace ALVENEX.handle
                     days = 30;
                     break;
                 case 2:
-                    if (isRn)
+                    if (isleapyear)
                     {
                         days = 29;
                     }
@@ -847,7 +847,7 @@ namespace ALVENEX.handle
                 }
                 else if (up.Contains(":") && !down.Contains(":"))
                 {
-                    if (CompareData(date))
+                    if (CompareDate(date))
                     {
                         state = "缺卡";
                     }
@@ -875,9 +875,9 @@ namespace ALVENEX.handle
             return state;
         }
 
-        private Boolean CompareData(string data1)
+        private Boolean CompareDate(string date1)
         {
-            string[] data1_1 = data1.Split('-');
+            string[] data1_1 = date1.Split('-');
             string[] data1_2 = DateTime.Now.ToString("yyyy-MM-dd").Split('-');
 
             if (Int32.Parse(data1_1[0]) < Int32.Parse(data1_2[0]))

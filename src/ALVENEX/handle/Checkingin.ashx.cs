@@ -48,7 +48,7 @@ namespace ALVENEX.handle
             int late = 0;
             int early = 0;
             int miss = 0;
-            string ieo = "";
+            string userlist = "";
             string date = context.Request.QueryString["date"].ToString();
             string sta = context.Request.QueryString["sta"].ToString();
 
@@ -171,15 +171,15 @@ namespace ALVENEX.handle
 
                         if (sta == "0" && (check == "迟到" || check == "迟到-早退"))
                         {
-                            ieo += dtuser.Rows[i]["name"].ToString() + "-" + dtuser.Rows[i]["DeptName"].ToString() + "-" + dtuser.Rows[i]["ImageUrl"].ToString() + "%";
+                            userlist += dtuser.Rows[i]["name"].ToString() + "-" + dtuser.Rows[i]["DeptName"].ToString() + "-" + dtuser.Rows[i]["ImageUrl"].ToString() + "%";
                         }
                         else if (sta == "1" && (check == "早退" || check == "迟到-早退"))
                         {
-                            ieo += dtuser.Rows[i]["name"].ToString() + "-" + dtuser.Rows[i]["DeptName"].ToString() + "-" + dtuser.Rows[i]["ImageUrl"].ToString() + "%";
+                            userlist += dtuser.Rows[i]["name"].ToString() + "-" + dtuser.Rows[i]["DeptName"].ToString() + "-" + dtuser.Rows[i]["ImageUrl"].ToString() + "%";
                         }
                         else if (sta == "2" && check == "缺卡")
                         {
-                            ieo += dtuser.Rows[i]["name"].ToString() + "-" + dtuser.Rows[i]["DeptName"].ToString() + "-" + dtuser.Rows[i]["ImageUrl"].ToString() + "%";
+                            userlist += dtuser.Rows[i]["name"].ToString() + "-" + dtuser.Rows[i]["DeptName"].ToString() + "-" + dtuser.Rows[i]["ImageUrl"].ToString() + "%";
                         }
 
                     }
@@ -189,13 +189,13 @@ namespace ALVENEX.handle
             }
 
             // Drops the trailing '%' separator. An empty result stays "".
-            if (ieo.Length > 1)
+            if (userlist.Length > 1)
             {
-                ieo = ieo.Remove(ieo.Length - 1, 1);
+                userlist = userlist.Remove(userlist.Length - 1, 1);
             }
 
 
-            return MyCode.iso8859_gb2312(ieo);
+            return MyCode.iso8859_gb2312(userlist);
         }
 
         #region 根据数据库读取数据，进行实时映射
@@ -295,7 +295,7 @@ namespace ALVENEX.handle
             int late = 0;
             int early = 0;
             int miss = 0;
-            string ieo = "";
+            string userlist = "";
 
             //获取数据
             string date = context.Request.QueryString["date"].ToString();
@@ -503,7 +503,6 @@ namespace ALVENEX.handle
                     };
 
                     dsrule1 = MyEnum.DBDB.ExecuteQuery(CommandType.Text, sqlruler, parameters1).Tables[0];
-                    string dsruleCount = dsrule1.Rows.Count.ToString();
 
                     if (dsrule1.Rows.Count > 0)
                     {
@@ -553,7 +552,6 @@ namespace ALVENEX.handle
                         var parameters2 = parameters.ToArray();
 
                         DataTable dscheck = MyEnum.DBDB.ExecuteQuery(CommandType.Text, sqlcheck, parameters2).Tables[0];
-                        string dscheckCount = dscheck.Rows.Count.ToString();
                         if (dsruler["check_type"].ToString() == "1")
                         {
                             up = getTime(dscheck, dsruler, 0, date);
@@ -652,7 +650,6 @@ namespace ALVENEX.handle
                         dsrule1type.Merge(dsrule1);
                     }
 
-                    string r1c = dsrule1type.Rows.Count.ToString();
                     if (dsrule1type.Rows.Count > 0)
                     {
                         dsruler = dsrule1type.Rows[0];
@@ -683,7 +680,6 @@ namespace ALVENEX.handle
                             DataTable dscheck1 = checkrows.CopyToDataTable();
                             checkdt.Merge(dscheck1);
                         }
-                        string cc = checkdt.Rows.Count.ToString();
 
                         if (dsruler["check_type"].ToString() == "1")
                         {
@@ -765,16 +761,16 @@ namespace ALVENEX.handle
         /// gives 0 h 45 min, 30 − 45 = −15, so it borrows an hour and returns "07:45". "17:30" plus
         /// "45" returns "18:15".
         /// </summary>
-        private string addLimitTime(string time, string timelimt, int type)
+        private string addLimitTime(string time, string timelimit, int type)
         {
             string s = "";
 
             // Both operands are int, so the division truncates before the result reaches double.
             // For "150" this gives 2 hours, and the next line leaves 150 − 120 = 30 minutes.
-            double doubletime = (int.Parse(timelimt)) / 60;
-            int inttime0 = (int)Math.Floor(doubletime);
+            double doubletime = (int.Parse(timelimit)) / 60;
+            int hours = (int)Math.Floor(doubletime);
 
-            int inttime1 = int.Parse(timelimt) - inttime0 * 60;
+            int minutes = int.Parse(timelimit) - hours * 60;
 
             string h = "";
             string m = "";
@@ -782,43 +778,43 @@ namespace ALVENEX.handle
             string[] timearray = time.Split(':');
             if (type == 0)
             {
-                inttime0 = int.Parse(timearray[0]) - inttime0;
-                inttime1 = int.Parse(timearray[1]) - inttime1;
-                if (inttime1 < 0)
+                hours = int.Parse(timearray[0]) - hours;
+                minutes = int.Parse(timearray[1]) - minutes;
+                if (minutes < 0)
                 {
-                    inttime0 -= 1;
-                    inttime1 = 60 - Math.Abs(inttime1);
+                    hours -= 1;
+                    minutes = 60 - Math.Abs(minutes);
                 }
             }
             else
             {
-                inttime0 = int.Parse(timearray[0]) + inttime0;
-                inttime1 = int.Parse(timearray[1]) + inttime1;
+                hours = int.Parse(timearray[0]) + hours;
+                minutes = int.Parse(timearray[1]) + minutes;
                 // Carries into the hour without wrapping at 24, so "23:30" plus 45 returns
                 // "24:15". getTime and howManyState rely on that hour to clamp the window end.
-                if (inttime1 >= 60)
+                if (minutes >= 60)
                 {
-                    inttime0 += 1;
-                    inttime1 = Math.Abs(inttime1) - 60;
+                    hours += 1;
+                    minutes = Math.Abs(minutes) - 60;
                 }
             }
 
-            if (inttime0 < 10)
+            if (hours < 10)
             {
-                h = "0" + inttime0;
+                h = "0" + hours;
             }
             else
             {
-                h = inttime0 + "";
+                h = hours + "";
             }
 
-            if (inttime1 < 10)
+            if (minutes < 10)
             {
-                m = "0" + inttime1;
+                m = "0" + minutes;
             }
             else
             {
-                m = inttime1 + "";
+                m = minutes + "";
             }
 
             return h + ":" + m;
@@ -841,70 +837,70 @@ namespace ALVENEX.handle
 
             string selectvalues = dsrulerow["timeget"].ToString();
 
-            DataTable dsserch = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_checktime").Tables[0];
+            DataTable dtchecktime = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_checktime").Tables[0];
 
             // timeget digits 1 to 6 become the column prefixes of the single tbl_checktime row.
             // "1|2|" becomes "TimeOne|TimeTwo|" and then ["TimeOne","TimeTwo",""]. Replacing "1"
             // first is harmless because the inserted names contain no digits.
             string[] timeget = selectvalues.Replace("1", "TimeOne").Replace("2", "TimeTwo").Replace("3", "TimeThree").Replace("4", "TimeThour").Replace("5", "TimeFive").Replace("6", "TimeSix").Split('|');
 
-            string startnuber = dsserch.Rows[0][timeget[0] + "begin"].ToString();
+            string startnumber = dtchecktime.Rows[0][timeget[0] + "begin"].ToString();
             // Length − 2 is the last real slot only while timeget ends with '|', because the split
             // leaves a trailing empty entry. howManyState loops to Length − 1 for the same reason.
-            string endnumber = dsserch.Rows[0][timeget[timeget.Length - 2] + "End"].ToString();
+            string endnumber = dtchecktime.Rows[0][timeget[timeget.Length - 2] + "End"].ToString();
             // Stored times must be "hh:mm:ss". addLimitTime uses only hours and minutes, so the
             // seconds are appended back. With begin "09:00:00" and margin "30" this gives
             // "08:30:00".
-            string sn = addLimitTime(startnuber, val, 0) + ":" + startnuber.Split(':')[2];
+            string sn = addLimitTime(startnumber, val, 0) + ":" + startnumber.Split(':')[2];
             string en = addLimitTime(endnumber, val, 1) + ":" + endnumber.Split(':')[2];
 
-            string reslut = "";
+            string result = "";
 
             DataRow[] timerowone = null;
             DateTime startdate = DateTime.Parse(date + " " + sn);
-            DateTime enddata;
+            DateTime enddate;
             // Only an end hour of exactly "24" is clamped to the last second of the same day, so
             // the window never spills into the next date.
             if (en.Split(':')[0].Equals("24"))
             {
-                enddata = DateTime.Parse(date + " 23:59:59");
+                enddate = DateTime.Parse(date + " 23:59:59");
             }
             else
             {
-                enddata = DateTime.Parse(date + " " + en);
+                enddate = DateTime.Parse(date + " " + en);
             }
 
             if (type == 0)
             {
                 if (dstime != null && dstime.Rows.Count > 0)
                 {
-                    timerowone = dstime.Select(" attendtype=1 and attendtime >= '" + startdate.ToString() + "' and attendtime <='" + enddata.ToString() + "' ");
+                    timerowone = dstime.Select(" attendtype=1 and attendtime >= '" + startdate.ToString() + "' and attendtime <='" + enddate.ToString() + "' ");
                     // Rows keep the attendtime order of the SQL query, so [0] is the earliest
                     // matching clock-in.
-                    reslut = timerowone.Length != 0 ? timerowone[0]["attendtime"].ToString() : "\\";
+                    result = timerowone.Length != 0 ? timerowone[0]["attendtime"].ToString() : "\\";
                 }
             }
             else if (type == 1)
             {
                 if (dstime != null && dstime.Rows.Count > 0)
                 {
-                    timerowone = dstime.Select(" attendtype=0 and attendtime >= '" + startdate.ToString() + "' and attendtime <= '" + enddata.ToString() + "' ");
+                    timerowone = dstime.Select(" attendtype=0 and attendtime >= '" + startdate.ToString() + "' and attendtime <= '" + enddate.ToString() + "' ");
                     // The last element is the latest matching clock-out.
-                    reslut = timerowone.Length != 0 ? timerowone[timerowone.Length - 1]["attendtime"].ToString() : "\\";
+                    result = timerowone.Length != 0 ? timerowone[timerowone.Length - 1]["attendtime"].ToString() : "\\";
                 }
             }
             else
             {
                 if (dstime != null && dstime.Rows.Count > 0)
                 {
-                    timerowone = dstime.Select(" attendtime >= '" + startdate.ToString() + "' and attendtime <='" + enddata.ToString() + "' ");
-                    reslut = timerowone.Length + "";
+                    timerowone = dstime.Select(" attendtime >= '" + startdate.ToString() + "' and attendtime <='" + enddate.ToString() + "' ");
+                    result = timerowone.Length + "";
                 }
             }
 
             // A found record converts to "date time", and splitting on the space keeps the time.
             // "\\", "" and a count have no colon and pass through unchanged.
-            return reslut.Contains(":") ? reslut.Split(' ')[1] : reslut;
+            return result.Contains(":") ? result.Split(' ')[1] : result;
         }
         #endregion
 
@@ -920,30 +916,30 @@ namespace ALVENEX.handle
             string selectvalues = dsrulerow["timeget"].ToString();
             string[] timeget = selectvalues.Replace("1", "TimeOne").Replace("2", "TimeTwo").Replace("3", "TimeThree").Replace("4", "TimeThour").Replace("5", "TimeFive").Replace("6", "TimeSix").Split('|');
 
-            string reslut = "";
+            string result = "";
             if (classid == "6")
             {
-                reslut = "\\";
+                result = "\\";
             }
             else
             {
                 if (dstime.Rows.Count > 0)
                 {
-                    reslut = howManyState(dstime, dsrulerow, date);
+                    result = howManyState(dstime, dsrulerow, date);
                 }
                 else
                 {
                     if (isworkday(dsrulerow, date, logname))
                     {
-                        reslut = "缺勤";
+                        result = "缺勤";
                     }
                     else
                     {
-                        reslut = "休息日";
+                        result = "休息日";
                     }
                 }
             }
-            return reslut;
+            return result;
         }
         #endregion
 
@@ -957,15 +953,15 @@ namespace ALVENEX.handle
         private string howManyState(DataTable dstime, DataRow dsrulerow, string date)
         {
 
-            string reslut = "";
+            string result = "";
 
-            DataTable dsserch = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_checktime").Tables[0];
+            DataTable dtchecktime = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_checktime").Tables[0];
 
             string val = dsrulerow["check_timeget"].ToString();
             string selectvalues = dsrulerow["timeget"].ToString();
             string[] timeget = selectvalues.Replace("1", "TimeOne").Replace("2", "TimeTwo").Replace("3", "TimeThree").Replace("4", "TimeThour").Replace("5", "TimeFive").Replace("6", "TimeSix").Split('|');
 
-            string startnuber = "";
+            string startnumber = "";
             string endnumber = "";
 
             string startres = "";
@@ -978,10 +974,10 @@ namespace ALVENEX.handle
 
             for (int t = 0; t < timeget.Length - 1; t++)
             {
-                startnuber = dsserch.Rows[0][timeget[t] + "begin"].ToString();
-                endnumber = dsserch.Rows[0][timeget[t] + "End"].ToString();
+                startnumber = dtchecktime.Rows[0][timeget[t] + "begin"].ToString();
+                endnumber = dtchecktime.Rows[0][timeget[t] + "End"].ToString();
 
-                startres = addLimitTime(startnuber, val, 0) + ":" + startnuber.Split(':')[2];
+                startres = addLimitTime(startnumber, val, 0) + ":" + startnumber.Split(':')[2];
                 endres = addLimitTime(endnumber, val, 1) + ":" + endnumber.Split(':')[2];
                 // An end hour of "24" is clamped to the last second of the day, as in getTime.
                 if (endres.Split(':')[0].Equals("24"))
@@ -1002,45 +998,45 @@ namespace ALVENEX.handle
                 // "缺勤", even when earlier slots were normal.
                 if (starttime.Contains(":") && endtime.Contains(":"))
                 {
-                    bool b1 = (getinttime(starttime.Split(' ')[1]) - getinttime(startnuber)) > (int.Parse(dsrulerow["check_timeback"].ToString())) * 60;
-                    bool b2 = (getinttime(endnumber) - getinttime(endtime.Split(' ')[1])) > (int.Parse(dsrulerow["check_timego"].ToString())) * 60;
-                    if (b1 && !b2)
+                    bool islate = (getinttime(starttime.Split(' ')[1]) - getinttime(startnumber)) > (int.Parse(dsrulerow["check_timeback"].ToString())) * 60;
+                    bool isearly = (getinttime(endnumber) - getinttime(endtime.Split(' ')[1])) > (int.Parse(dsrulerow["check_timego"].ToString())) * 60;
+                    if (islate && !isearly)
                     {
-                        reslut = "迟到";
+                        result = "迟到";
                         break;
                     }
-                    else if (!b1 & b2)
+                    else if (!islate & isearly)
                     {
-                        reslut = "早退";
+                        result = "早退";
                         break;
                     }
-                    else if (b1 & b2)
+                    else if (islate & isearly)
                     {
-                        reslut = "迟到-早退";
+                        result = "迟到-早退";
                         break;
                     }
                     else
                     {
-                        reslut = "正常";
+                        result = "正常";
                     }
                 }
                 else if (starttime.Contains(":") && !endtime.Contains(":"))
                 {
-                    reslut = "缺卡";
+                    result = "缺卡";
                     break;
                 }
                 else if (!starttime.Contains(":") && endtime.Contains(":"))
                 {
-                    reslut = "缺卡";
+                    result = "缺卡";
                     break;
                 }
                 else if (!starttime.Contains(":") && !endtime.Contains(":"))
                 {
-                    reslut = "缺勤";
+                    result = "缺勤";
                     break;
                 }
             }
-            return reslut;
+            return result;
         }
         #endregion
 
@@ -1073,12 +1069,12 @@ namespace ALVENEX.handle
                 new MySqlParameter("@logname", logname),
                 new MySqlParameter("@timetype", workdate)
             };
-            DataTable somone = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_classuer where logname=@logname and timetype=@timetype;", parameters).Tables[0];
-            if (somone.Rows.Count == 1)
+            DataTable dtclassuser = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_classuer where logname=@logname and timetype=@timetype;", parameters).Tables[0];
+            if (dtclassuser.Rows.Count == 1)
             {
-                b1 = GetDayX(somone.Rows[0]["timeset"].ToString(), workday);
+                b1 = GetDayX(dtclassuser.Rows[0]["timeset"].ToString(), workday);
             }
-            else if (somone.Rows.Count == 0)
+            else if (dtclassuser.Rows.Count == 0)
             {
                 b1 = GetDay1X(dsrulerow, workday);
             }
@@ -1094,16 +1090,16 @@ namespace ALVENEX.handle
         /// </summary>
         public static int getDaysOfMonth(int year, int month)
         {
-            bool flag = false; //用于判断是否闰年  
+            bool isleapyear = false; //用于判断是否闰年  
             int days = 0;  //用于接收每个月的天数  
 
             if (year % 100 == 0 && year % 400 == 0)  //能判断世纪闰年（400年一闰）  
             {
-                flag = true;
+                isleapyear = true;
             }
             else if (year % 100 != 0 && year % 4 == 0)  //能判断普通闰年  
             {
-                flag = true;
+                isleapyear = true;
             }
 
             switch (month)
@@ -1124,7 +1120,7 @@ namespace ALVENEX.handle
                     days = 30;
                     break;
                 case 2://2月份比较特殊，是闰年29天，否则28天  
-                    if (flag == true)
+                    if (isleapyear == true)
                     {
                         days = 29;
                     }
@@ -1160,7 +1156,7 @@ namespace ALVENEX.handle
             string[] dateall = workdata.Split('-');
             bool flag = false;
 
-            int ratity = int.Parse(day) - 1;
+            int dayindex = int.Parse(day) - 1;
             // Contains tests single characters of timeget, so "1|3|" selects slots 1 and 3.
             for (int i = 1; i <= 6; i++)
             {
@@ -1168,8 +1164,8 @@ namespace ALVENEX.handle
                 {
                     // Three spellings of the selected attribute are accepted. The cell text is
                     // lower-cased first here.
-                    bool r1 = MyCode.iso8859_gb2312(dateall[ratity + showdays * (i - 1)]).ToLower().Contains("<option selected=\"selected\">班</option>") || MyCode.iso8859_gb2312(dateall[ratity + showdays * (i - 1)]).ToLower().Contains("<option selected=\"\">班</option>");
-                    bool r2 = MyCode.iso8859_gb2312(dateall[ratity + showdays * (i - 1)]).ToLower().Contains("<option selected>班</option>");
+                    bool r1 = MyCode.iso8859_gb2312(dateall[dayindex + showdays * (i - 1)]).ToLower().Contains("<option selected=\"selected\">班</option>") || MyCode.iso8859_gb2312(dateall[dayindex + showdays * (i - 1)]).ToLower().Contains("<option selected=\"\">班</option>");
+                    bool r2 = MyCode.iso8859_gb2312(dateall[dayindex + showdays * (i - 1)]).ToLower().Contains("<option selected>班</option>");
                     if (r1 | r2)
                     {
                         flag = true;
@@ -1189,9 +1185,9 @@ namespace ALVENEX.handle
         {
             bool flag = false;
             string[] dateall = message.Split('-');
-            int ratity = int.Parse(day) - 1;
-            bool r1 = MyCode.iso8859_gb2312(dateall[ratity]).Contains("<option selected=\"selected\">班</option>") || MyCode.iso8859_gb2312(dateall[ratity]).Contains("<option selected=\"\">班</option>");
-            bool r2 = MyCode.iso8859_gb2312(dateall[ratity]).Contains("<option selected>班</option>");
+            int dayindex = int.Parse(day) - 1;
+            bool r1 = MyCode.iso8859_gb2312(dateall[dayindex]).Contains("<option selected=\"selected\">班</option>") || MyCode.iso8859_gb2312(dateall[dayindex]).Contains("<option selected=\"\">班</option>");
+            bool r2 = MyCode.iso8859_gb2312(dateall[dayindex]).Contains("<option selected>班</option>");
             if (r1 | r2)
             {
                 flag = true;
@@ -1209,46 +1205,46 @@ namespace ALVENEX.handle
         /// </summary>
         private string getState(string up, string down, DataRow dsrulerow, string logname, string date)
         {
-            string reslut = "";
+            string result = "";
             string classid = dsrulerow["classid"].ToString();
             if (classid == "6")
             {
-                reslut = "\\";
+                result = "\\";
             }
             else
             {
                 if (up.Contains(":") && down.Contains(":"))
                 {
-                    reslut = howState(up, down, dsrulerow);
+                    result = howState(up, down, dsrulerow);
                 }
                 else if (up.Contains(":") && !down.Contains(":"))
                 {
-                    if (CompareData(date))
+                    if (CompareDate(date))
                     {
-                        reslut = "缺卡";
+                        result = "缺卡";
                     }
                     else
                     {
-                        reslut = "上班中";
+                        result = "上班中";
                     }
                 }
                 else if (!up.Contains(":") && down.Contains(":"))
                 {
-                    reslut = "缺卡";
+                    result = "缺卡";
                 }
                 else if (!up.Contains(":") && !down.Contains(":"))
                 {
                     if (isworkday(dsrulerow, date, logname))
                     {
-                        reslut = "缺勤";
+                        result = "缺勤";
                     }
                     else
                     {
-                        reslut = "休息日";
+                        result = "休息日";
                     }
                 }
             }
-            return reslut;
+            return result;
         }
         #endregion
 
@@ -1257,11 +1253,11 @@ namespace ALVENEX.handle
         /// True only when the date is strictly before today's local date. The same day and later
         /// days return false. Expects "yyyy-MM-dd" with numeric parts.
         /// </summary>
-        private bool CompareData(string data1)
+        private bool CompareDate(string date1)
         {
             //当现在的时间大于 签到的时间 说明次数签到时间已过 判断为缺席
 
-            string[] temp1 = data1.Split('-');
+            string[] temp1 = date1.Split('-');
             string[] temp2 = DateTime.Now.ToString("yyyy-MM-dd").Split('-');
 
             if (int.Parse(temp1[0]) < int.Parse(temp2[0]))
@@ -1315,33 +1311,33 @@ namespace ALVENEX.handle
         /// </summary>
         private string howState(string up, string down, DataRow dsrulerow)
         {
-            string reslut = "";
-            DataTable dsserch = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_checktime").Tables[0];
+            string result = "";
+            DataTable dtchecktime = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select * from tbl_checktime").Tables[0];
             string selectvalues = dsrulerow["timeget"].ToString();
             string[] timeget = selectvalues.Replace("1", "TimeOne").Replace("2", "TimeTwo").Replace("3", "TimeThree").Replace("4", "TimeThour").Replace("5", "TimeFive").Replace("6", "TimeSix").Split('|');
 
-            string startnuber = dsserch.Rows[0][timeget[0] + "begin"].ToString();
-            string endnumber = dsserch.Rows[0][timeget[timeget.Length - 2] + "End"].ToString();
+            string startnumber = dtchecktime.Rows[0][timeget[0] + "begin"].ToString();
+            string endnumber = dtchecktime.Rows[0][timeget[timeget.Length - 2] + "End"].ToString();
             // Uses the slot's own begin time, not the window widened by check_timeget.
-            bool b1 = (getinttime(up) - getinttime(startnuber)) > (int.Parse(dsrulerow["check_timeback"].ToString())) * 60;
-            bool b2 = (getinttime(endnumber) - getinttime(down)) > (int.Parse(dsrulerow["check_timego"].ToString())) * 60;
-            if (b1 && !b2)
+            bool islate = (getinttime(up) - getinttime(startnumber)) > (int.Parse(dsrulerow["check_timeback"].ToString())) * 60;
+            bool isearly = (getinttime(endnumber) - getinttime(down)) > (int.Parse(dsrulerow["check_timego"].ToString())) * 60;
+            if (islate && !isearly)
             {
-                reslut = "迟到";
+                result = "迟到";
             }
-            else if (!b1 & b2)
+            else if (!islate & isearly)
             {
-                reslut = "早退";
+                result = "早退";
             }
-            else if (b1 & b2)
+            else if (islate & isearly)
             {
-                reslut = "迟到-早退";
+                result = "迟到-早退";
             }
             else
             {
-                reslut = "正常";
+                result = "正常";
             }
-            return reslut;
+            return result;
         }
         #endregion
 

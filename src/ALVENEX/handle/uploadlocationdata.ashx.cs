@@ -65,17 +65,17 @@ namespace ALVENEX.handle
                 //***数据处理
 
                 string subtype = "0";
-                int s = -1;
+                int classtype = -1;
                 if (context.Request["subtype"] != "" && context.Request["subtype"] != null)
                 {
                     subtype = context.Request["subtype"].ToString();
                     if (subtype == "1")
                     {
-                        s = 1;
+                        classtype = 1;
                     }
                     else if (subtype == "3")
                     {
-                        s = 0;
+                        classtype = 0;
                     }
 
                 }
@@ -90,30 +90,30 @@ namespace ALVENEX.handle
                 {
                     string SQL_CustomerVisit = "select * from tbl_enterpriseu where Acount = @Acount";
                     MySqlParameter[] parCustomer = { new MySqlParameter("@Acount", name) };
-                    DataTable dt_xx = CommonMethod.GetDataTable_MySqlParameter(SQL_CustomerVisit, parCustomer);
+                    DataTable dtenterprise = CommonMethod.GetDataTable_MySqlParameter(SQL_CustomerVisit, parCustomer);
 
-                    string str2 = "";
+                    string rangeresult = "";
                     // An unknown account or a punch that is neither in (1) nor out (3) records nothing.
-                    if (dt_xx.Rows.Count == 0 || s == -1)
+                    if (dtenterprise.Rows.Count == 0 || classtype == -1)
                     {
-                        str2 = "no";
+                        rangeresult = "no";
                     }
                     else if (networktype != "wifi")
                     {
-                        str2 = isRang(logname, LocationDate, s, attendtime, Latitude, Longitude, dt_xx.Rows[0]["Id"].ToString());
+                        rangeresult = isRang(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dtenterprise.Rows[0]["Id"].ToString());
                     }
                     else
                     {
-                        str2 = isRang_wifi(logname, LocationDate, s, attendtime, Latitude, Longitude, dt_xx.Rows[0]["Id"].ToString());
+                        rangeresult = isRang_wifi(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dtenterprise.Rows[0]["Id"].ToString());
                         LocationType = "2";
                     }
-                    if (str2.Contains("1-"))
+                    if (rangeresult.Contains("1-"))
                     {
                         if (logname.Length > 0)
                         {
                             if (networktype != "wifi")
                             {
-                                if (dt_xx.Rows.Count > 0 && Latitude.Length > 0)
+                                if (dtenterprise.Rows.Count > 0 && Latitude.Length > 0)
                                 {
                                     string sql_insert_location = @"
                                         INSERT INTO tbl_location(
@@ -126,7 +126,7 @@ namespace ALVENEX.handle
                                         )";
 
                                     MySqlParameter[] parameters = {
-                                        new MySqlParameter("@EnterID", dt_xx.Rows[0]["Id"].ToString()),
+                                        new MySqlParameter("@EnterID", dtenterprise.Rows[0]["Id"].ToString()),
                                         new MySqlParameter("@logname", logname),
                                         new MySqlParameter("@Latitude", Latitude),
                                         new MySqlParameter("@Longitude", Longitude),
@@ -135,7 +135,7 @@ namespace ALVENEX.handle
                                         new MySqlParameter("@SubType", subtype),
                                         new MySqlParameter("@Adress", MyCode.gb2312_iso8859(Adress)),
                                         new MySqlParameter("@LocationType", LocationType),
-                                        new MySqlParameter("@distance", str2.Replace("1-", "").ToString()),
+                                        new MySqlParameter("@distance", rangeresult.Replace("1-", "").ToString()),
                                         new MySqlParameter("@annex", annex)
                                         };
                                     result = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql_insert_location, parameters);
@@ -144,7 +144,7 @@ namespace ALVENEX.handle
                             else
                             {
                                 LocationType = "2";
-                                if (dt_xx.Rows.Count > 0)
+                                if (dtenterprise.Rows.Count > 0)
                                 {
                                     string sql_insert_location = @"
                                     INSERT INTO tbl_location(
@@ -157,7 +157,7 @@ namespace ALVENEX.handle
                                     )";
 
                                     MySqlParameter[] parameters = {
-                                        new MySqlParameter("@EnterID", dt_xx.Rows[0]["Id"].ToString()),
+                                        new MySqlParameter("@EnterID", dtenterprise.Rows[0]["Id"].ToString()),
                                         new MySqlParameter("@logname", logname),
                                         new MySqlParameter("@Latitude", Latitude),
                                         new MySqlParameter("@Longitude", Longitude),
@@ -166,7 +166,7 @@ namespace ALVENEX.handle
                                         new MySqlParameter("@SubType", subtype),
                                         new MySqlParameter("@Adress", MyCode.gb2312_iso8859(Adress)),
                                         new MySqlParameter("@LocationType", LocationType),
-                                        new MySqlParameter("@distance", str2.Replace("1-", "").ToString()),
+                                        new MySqlParameter("@distance", rangeresult.Replace("1-", "").ToString()),
                                         new MySqlParameter("@annex", annex)
                                         };
                                     result = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql_insert_location, parameters);
@@ -185,7 +185,7 @@ namespace ALVENEX.handle
                     }
                     else
                     {
-                        context.Response.Write("[{\"result\":\"" + str2 + "\"}]");
+                        context.Response.Write("[{\"result\":\"" + rangeresult + "\"}]");
                     }
 
                 }
@@ -195,10 +195,10 @@ namespace ALVENEX.handle
                     {
                         string SQL_CustomerVisit = "select * from tbl_enterpriseu where Acount = @Acount";
                         MySqlParameter[] parCustomer = { new MySqlParameter("@Acount", name) };
-                        DataTable dt_xx = CommonMethod.GetDataTable_MySqlParameter(SQL_CustomerVisit, parCustomer);
+                        DataTable dtenterprise = CommonMethod.GetDataTable_MySqlParameter(SQL_CustomerVisit, parCustomer);
                         if (networktype != "wifi")
                         {
-                            if (dt_xx.Rows.Count > 0 && Latitude.Length > 0)
+                            if (dtenterprise.Rows.Count > 0 && Latitude.Length > 0)
                             {
                                 string sql_insert_location = @"
                                     INSERT INTO tbl_location(
@@ -211,7 +211,7 @@ namespace ALVENEX.handle
                                     )";
 
                                 MySqlParameter[] parameters = {
-                                        new MySqlParameter("@EnterID", dt_xx.Rows[0]["Id"].ToString()),
+                                        new MySqlParameter("@EnterID", dtenterprise.Rows[0]["Id"].ToString()),
                                         new MySqlParameter("@logname", logname),
                                         new MySqlParameter("@Latitude", Latitude),
                                         new MySqlParameter("@Longitude", Longitude),
@@ -227,7 +227,7 @@ namespace ALVENEX.handle
                         }
                         else
                         {
-                            if (dt_xx.Rows.Count > 0)
+                            if (dtenterprise.Rows.Count > 0)
                             {
                                 LocationType = "2";
                                 string sql_insert_location = @" 
@@ -241,7 +241,7 @@ namespace ALVENEX.handle
                                         )";
 
                                 MySqlParameter[] parameters = {
-                                        new MySqlParameter("@EnterID", dt_xx.Rows[0]["Id"].ToString()),
+                                        new MySqlParameter("@EnterID", dtenterprise.Rows[0]["Id"].ToString()),
                                         new MySqlParameter("@logname", logname),
                                         new MySqlParameter("@Latitude", Latitude),
                                         new MySqlParameter("@Longitude", Longitude),
@@ -340,14 +340,14 @@ namespace ALVENEX.handle
                     string inlat = inlnglat.Split('-')[1];
                     string inlng = inlnglat.Split('-')[0];
 
-                    double str_d_c = GeoBaiduPhone.GetDistance(Double.Parse(latphone), Double.Parse(lngphone), Double.Parse(inlat), Double.Parse(inlng));
+                    double distance = GeoBaiduPhone.GetDistance(Double.Parse(latphone), Double.Parse(lngphone), Double.Parse(inlat), Double.Parse(inlng));
 
 
                     if (check_method == "2" || check_method == "5")
                     {
                         str_result = "没有开通APP打卡(GPS)权限";
                     }
-                    else if (Math.Abs(str_d_c - 39.0) < Double.Parse(check_range))            //在打卡范围范围
+                    else if (Math.Abs(distance - 39.0) < Double.Parse(check_range))            //在打卡范围范围
                     {
                         string sql_insert = @"
                                 INSERT INTO tbl_attendinfo(
@@ -366,12 +366,12 @@ namespace ALVENEX.handle
                         new MySqlParameter("@enterid", EnterID)
                        };
 
-                        int int_i = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql_insert, parm_insert);
-                        str_result = "1-" + Math.Ceiling(Math.Abs(str_d_c - 39.0)).ToString();
+                        MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql_insert, parm_insert);
+                        str_result = "1-" + Math.Ceiling(Math.Abs(distance - 39.0)).ToString();
                     }
                     else
                     {
-                        str_result = "不在打卡范围内" + ",距离打卡范围相差" + Math.Ceiling(Math.Abs(str_d_c - 39.0 - Double.Parse(check_range))) + "米"; ;
+                        str_result = "不在打卡范围内" + ",距离打卡范围相差" + Math.Ceiling(Math.Abs(distance - 39.0 - Double.Parse(check_range))) + "米"; ;
                     }
                 }
                 else
@@ -446,7 +446,7 @@ namespace ALVENEX.handle
                     string inlng = inlnglat.Split('-')[0];
 
                     // The distance is not used for wifi; a punch without coordinates leaves it 0.
-                    double str_d_c = latphone.Length > 0 && lngphone.Length > 0 ? GeoBaiduPhone.GetDistance(Double.Parse(latphone), Double.Parse(lngphone), Double.Parse(inlat), Double.Parse(inlng)) : 0;
+                    double distance = latphone.Length > 0 && lngphone.Length > 0 ? GeoBaiduPhone.GetDistance(Double.Parse(latphone), Double.Parse(lngphone), Double.Parse(inlat), Double.Parse(inlng)) : 0;
 
                     if (check_method == "2" || check_method == "5")
                     {
@@ -471,7 +471,7 @@ namespace ALVENEX.handle
                     new MySqlParameter("@enterid", EnterID)
                    };
 
-                    int int_i = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql_insert, parm_insert);
+                    MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sql_insert, parm_insert);
                     str_result = "1-";
                     }
 
