@@ -641,7 +641,6 @@ namespace ALVENEX.handle
                     };
                     DataTable dtr = CommonMethod.GetDataTable_MySqlParameter(sql, mySqlParameters);
 
-                    string strpoever = LinManPower;
                     sql = @"
                         select `name` 
                         from tbl_vistor 
@@ -662,9 +661,9 @@ namespace ALVENEX.handle
                     {
                         if (!(oldvistordata.Length > 0))
                         {
-                            if (strpoever.Length > 10 && MyCode.iso8859_gb2312(name1) != MyCode.iso8859_gb2312(dtr.Rows[0]["Kfname"].ToString()))
+                            if (LinManPower.Length > 10 && MyCode.iso8859_gb2312(name1) != MyCode.iso8859_gb2312(dtr.Rows[0]["Kfname"].ToString()))
                             {
-                                if (strpoever.Substring(9, 1) == "1") save = "0";
+                                if (LinManPower.Substring(9, 1) == "1") save = "0";
                             }
                         }
                     }

@@ -363,7 +363,6 @@ namespace ALVENEX.handle
                 {
                     sql = string.Format("select Kfname from tbl_callrecord where Vistorid='{0}' order by Id desc ", SqlText(visitid));
                     DataTable dtkfname = CommonMethod.GetDataTable(sql);
-                    string Kfname = lineManPower;
                     sql = string.Format("select `name` from tbl_vistor where Vistorid='{0}'", SqlText(visitid));
                     DataTable dtVisitName0 = CommonMethod.GetDataTable(sql);
                     string VisitName0 = "";
@@ -375,11 +374,11 @@ namespace ALVENEX.handle
                     {
                         if (VisitName0.Length <= 0)
                         {
-                            if (Kfname.Length > 10)
+                            if (lineManPower.Length > 10)
                             {
                                 if (MyCode.iso8859_gb2312(name) != MyCode.iso8859_gb2312(dtkfname.Rows[0]["Kfname"].ToString()))
                                 {
-                                    if (Kfname.Substring(9, 1) == "1")
+                                    if (lineManPower.Substring(9, 1) == "1")
                                         isSave = "0";
                                 }
                             }
