@@ -735,9 +735,9 @@ namespace ALVENEX.handle
                         insertPara.Add(new MySqlParameter("@BeforeUserid", MySqlDbType.VarChar) { Value = (MyCode.gb2312_iso8859(beforeuserid) ?? "") });
                         insertPara.Add(new MySqlParameter("@addtime", MySqlDbType.VarChar) { Value = (addtime ?? "") });
                         insertPara.Add(new MySqlParameter("@avatar", MySqlDbType.VarChar) { Value = (ytavatar ?? "") });
-                        int isexsit_int = 0;
-                        int.TryParse(sex?.ToString(), out isexsit_int);
-                        insertPara.Add(new MySqlParameter("@sex", MySqlDbType.Int32) { Value = isexsit_int });
+                        int sex_int = 0;
+                        int.TryParse(sex?.ToString(), out sex_int);
+                        insertPara.Add(new MySqlParameter("@sex", MySqlDbType.Int32) { Value = sex_int });
                         int linkmanproperty_int = 0;
                         int.TryParse(linkmanproperty?.ToString(), out linkmanproperty_int);
                         insertPara.Add(new MySqlParameter("@LinkManProperty", MySqlDbType.Int32) { Value = linkmanproperty_int });
