@@ -554,7 +554,7 @@ namespace ALVENEX.handle
                     name1 = dtuser.Rows[0]["name"].ToString().Trim();  //姓名
                     PosName = dtuser.Rows[0]["PosName"].ToString().Trim();  //职位名称
                 }
-                string ytavatar = context.Request["avatar"].ToString();
+                string avatar = context.Request["avatar"].ToString();
 
                 if (id != "0")
                 {
@@ -734,7 +734,7 @@ namespace ALVENEX.handle
                         insertPara.Add(new MySqlParameter("@Userid", MySqlDbType.VarChar) { Value = (userid ?? "") });
                         insertPara.Add(new MySqlParameter("@BeforeUserid", MySqlDbType.VarChar) { Value = (MyCode.gb2312_iso8859(beforeuserid) ?? "") });
                         insertPara.Add(new MySqlParameter("@addtime", MySqlDbType.VarChar) { Value = (addtime ?? "") });
-                        insertPara.Add(new MySqlParameter("@avatar", MySqlDbType.VarChar) { Value = (ytavatar ?? "") });
+                        insertPara.Add(new MySqlParameter("@avatar", MySqlDbType.VarChar) { Value = (avatar ?? "") });
                         int sex_int = 0;
                         int.TryParse(sex?.ToString(), out sex_int);
                         insertPara.Add(new MySqlParameter("@sex", MySqlDbType.Int32) { Value = sex_int });
@@ -847,7 +847,7 @@ namespace ALVENEX.handle
                         insertPara.Add(new MySqlParameter("@Userid", MySqlDbType.VarChar) { Value = (MyCode.gb2312_iso8859(userid) ?? "") });
                         insertPara.Add(new MySqlParameter("@addtime", MySqlDbType.VarChar) { Value = (MyCode.gb2312_iso8859(addtime) ?? "") });
                         insertPara.Add(new MySqlParameter("@BeforeUserid", MySqlDbType.VarChar) { Value = (MyCode.gb2312_iso8859(beforeuserid) ?? "") });
-                        insertPara.Add(new MySqlParameter("@avatar", MySqlDbType.VarChar) { Value = (MyCode.gb2312_iso8859(ytavatar) ?? "") });
+                        insertPara.Add(new MySqlParameter("@avatar", MySqlDbType.VarChar) { Value = (MyCode.gb2312_iso8859(avatar) ?? "") });
                         MySqlParameter[] para = insertPara.ToArray();
                         saveresult = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sqlstr, para);
 
