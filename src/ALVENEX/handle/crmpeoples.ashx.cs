@@ -1277,10 +1277,10 @@ namespace ALVENEX.handle
                 //获取分类联动设置
                 String unionset = "0";
                 String unionstr = "select calltypeunion from tbl_callinset limit 0,1 ";
-                DataTable ushuserssdt = CommonMethod.GetDataTable(MyCode.gb2312_iso8859(unionstr));
-                if (ushuserssdt != null && ushuserssdt.Rows.Count > 0)
+                DataTable uniondt = CommonMethod.GetDataTable(MyCode.gb2312_iso8859(unionstr));
+                if (uniondt != null && uniondt.Rows.Count > 0)
                 {
-                    unionset = ushuserssdt.Rows[0]["calltypeunion"].ToString();                    
+                    unionset = uniondt.Rows[0]["calltypeunion"].ToString();                    
                 }
 
                 //根据分类联动从数据库取数据
