@@ -901,10 +901,10 @@ namespace ALVENEX.handle
 
                 context.Response.Write(prompt);
             }
-            catch (Exception omg)
+            catch (Exception ex)
             {
-                context.Response.Write("操作失败:" + omg.Message.ToString());
-                funsub.writeLogo("visitor_list：", omg.Message);
+                context.Response.Write("操作失败:" + ex.Message.ToString());
+                funsub.writeLogo("visitor_list：", ex.Message);
             }
         }
 
