@@ -257,7 +257,7 @@ namespace ALVENEX.handle
                 {
                     fileName = fileName.Substring(0, fileName.Length - 1);
                 }
-                string filenametest = "";//文件名称
+                string savepath = "";//文件名称
                 string newfilename = "";
                 string oldfilename = "";
                 string oldfilename_exten = "";
@@ -278,10 +278,10 @@ namespace ALVENEX.handle
                     oldfilename_exten = Path.GetExtension(oldfilename);//原文件后缀名
 
                     newfilename += oldfilename_exten;//新文件名拼原文件后缀
-                    filenametest = filepath + "\\" + HttpUtility.UrlDecode(newfilename, System.Text.Encoding.UTF8).Replace("ftt1_", "");
+                    savepath = filepath + "\\" + HttpUtility.UrlDecode(newfilename, System.Text.Encoding.UTF8).Replace("ftt1_", "");
                     //保存路径必须位于头像目录内
                     string basefullpath = Path.GetFullPath(filepath).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
-                    string savefullpath = Path.GetFullPath(filenametest);
+                    string savefullpath = Path.GetFullPath(savepath);
                     if (!savefullpath.StartsWith(basefullpath, StringComparison.OrdinalIgnoreCase))
                     {
                         CommonMethod.writeLogo("上传头像文件名无效：", newfilename);
