@@ -355,13 +355,13 @@ namespace ALVENEX.handle
             string str = "select * from tbl_cardnew order by id ";
             string str1 = "select * from tbl_user ";
             DataTable tcardnew = CommonMethod.GetDataTable(str);
-            DataTable tcardnew1 = CommonMethod.GetDataTable(str1);
+            DataTable tuser = CommonMethod.GetDataTable(str1);
             string[] cards = tcardnew.Rows[1]["card_name"].ToString().Replace("，", ",").Split(',');
 
             for (int i = 0; i < cards.Length; i++)
             {
                 DataRow dr = dt1.NewRow();
-                DataRow[] dr1 = tcardnew1.Select("logname='" + MyCode.iso8859_gb2312(cards[i]) + "'");
+                DataRow[] dr1 = tuser.Select("logname='" + MyCode.iso8859_gb2312(cards[i]) + "'");
 
                 if (dr1.Length > 0)
                 {
