@@ -119,7 +119,7 @@ namespace ALVENEX.handle
                 return "[]"; //logname 不存在
             }
 
-            if ((Convert.ToInt32(functions.ToString()) & 0x100) > 0)
+            if ((Convert.ToInt32(functions) & 0x100) > 0)
             {
                 crmaddright = "1";
             }
@@ -408,7 +408,7 @@ namespace ALVENEX.handle
 
             // 解析 enterid，解析失败则为 0
             int enterIdInt;
-            if (!int.TryParse(enterid?.ToString() ?? "", out enterIdInt))
+            if (!int.TryParse(enterid ?? "", out enterIdInt))
             {
                 enterIdInt = 0;
             }
@@ -736,13 +736,13 @@ namespace ALVENEX.handle
                         insertPara.Add(new MySqlParameter("@addtime", MySqlDbType.VarChar) { Value = (addtime ?? "") });
                         insertPara.Add(new MySqlParameter("@avatar", MySqlDbType.VarChar) { Value = (avatar ?? "") });
                         int sex_int = 0;
-                        int.TryParse(sex?.ToString(), out sex_int);
+                        int.TryParse(sex, out sex_int);
                         insertPara.Add(new MySqlParameter("@sex", MySqlDbType.Int32) { Value = sex_int });
                         int linkmanproperty_int = 0;
-                        int.TryParse(linkmanproperty?.ToString(), out linkmanproperty_int);
+                        int.TryParse(linkmanproperty, out linkmanproperty_int);
                         insertPara.Add(new MySqlParameter("@LinkManProperty", MySqlDbType.Int32) { Value = linkmanproperty_int });
                         int bid = 0;
-                        int.TryParse(id?.ToString(), out bid);
+                        int.TryParse(id, out bid);
                         insertPara.Add(new MySqlParameter("@bid", MySqlDbType.Int32) { Value = bid });
                         insertPara.Add(new MySqlParameter("@enterid", enterid));
                         MySqlParameter[] para = insertPara.ToArray();
@@ -773,7 +773,7 @@ namespace ALVENEX.handle
                     {
                         if (dt.Select(string.Format("phone='{0}'", phone), "Id desc")[0]["Kfname"].ToString() != name1 && LinManPower.Length > 10)
                         {
-                            if (LinManPower.ToString().Substring(9, 1) == "1") save = "0";
+                            if (LinManPower.Substring(9, 1) == "1") save = "0";
                         }
                     }
                     if (dt.Select(string.Format("phone='{0}'", phone1), "Id desc").Length > 0)
@@ -903,7 +903,7 @@ namespace ALVENEX.handle
             }
             catch (Exception ex)
             {
-                context.Response.Write("操作失败:" + ex.Message.ToString());
+                context.Response.Write("操作失败:" + ex.Message);
                 funsub.writeLogo("visitor_list：", ex.Message);
             }
         }
@@ -1026,7 +1026,7 @@ namespace ALVENEX.handle
             if (dtvisitor != null && dtvisitor.Rows.Count > 0)
             {
                 string strpower = (LinManPower == null ? "" : LinManPower);
-                if (dtvisitor.Rows[0]["Userid"].ToString() == logname.ToString() && (strpower.Length > 10 ? strpower.Substring(2, 1) : "") == "3" && PosName.IndexOf("管理员") < 0)//只允许删除本人
+                if (dtvisitor.Rows[0]["Userid"].ToString() == logname && (strpower.Length > 10 ? strpower.Substring(2, 1) : "") == "3" && PosName.IndexOf("管理员") < 0)//只允许删除本人
                 {
                     context.Response.Write("归属本人禁止删除!");
                     return;
@@ -1047,7 +1047,7 @@ namespace ALVENEX.handle
                     return;
                 }
 
-                if (dtvisitor.Rows[0]["Userid"].ToString() != logname.ToString() && (LinManPower2.Length > 2 ? LinManPower2.Substring(2, 1) : "") == "1" && PosName.IndexOf("管理员") < 0 )//只允许删除他人
+                if (dtvisitor.Rows[0]["Userid"].ToString() != logname && (LinManPower2.Length > 2 ? LinManPower2.Substring(2, 1) : "") == "1" && PosName.IndexOf("管理员") < 0 )//只允许删除他人
                 {
                     context.Response.Write("归属他人人禁止删除!");
                     return;
@@ -1307,7 +1307,7 @@ namespace ALVENEX.handle
                         if (dr11.Length > 0)
                         {
                             calltypenamestr1 = dr11[0]["id"].ToString() + "-" + dr1["calltype1"].ToString();
-                            uppercalltypeidstr1 = dr11[0]["id"].ToString().ToString();
+                            uppercalltypeidstr1 = dr11[0]["id"].ToString();
                         }
 
                         DataRow[] dr22 = dtcalltype.Select("calltypelevel=2 and uniontype=1 and uppercalltypeid=" + uppercalltypeidstr1 + " and calltype='" + dr1["calltype2"].ToString() + "'");

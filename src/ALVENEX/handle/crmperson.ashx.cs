@@ -105,16 +105,16 @@ namespace ALVENEX.handle
             switch (Station)
             {
                 case "管理级":
-                    strWhere += string.Format(" and t.UserId in(select logname from tbl_user where department={0}) ", Convert.ToString(department));
+                    strWhere += string.Format(" and t.UserId in(select logname from tbl_user where department={0}) ", department);
                     break;
 
             }
             if (Station == "普通级")   //普通坐席
             {
                 //查询本人的客户
-                strWhere = strWhere + " and t.id not in (select Id from tbl_vistor where ifnull(Userid,'')<>'0' and LinkManProperty=0 and Userid<>'" + SqlText(Convert.ToString(logname)) + "') ";
+                strWhere = strWhere + " and t.id not in (select Id from tbl_vistor where ifnull(Userid,'')<>'0' and LinkManProperty=0 and Userid<>'" + SqlText(logname) + "') ";
                 //查询本部门的员工
-                strWhere = strWhere + " and t.id not in (select Id from tbl_vistor where ifnull(Userid,'')<>'0' and LinkManProperty=1 and Userid not in(select logname from tbl_user where department=" + Convert.ToString(department) + ")) ";
+                strWhere = strWhere + " and t.id not in (select Id from tbl_vistor where ifnull(Userid,'')<>'0' and LinkManProperty=1 and Userid not in(select logname from tbl_user where department=" + department + ")) ";
 
             }
 
@@ -386,7 +386,7 @@ namespace ALVENEX.handle
                     }
                     if (isSave.Equals("1"))
                     {
-                        sql = "update tbl_Vistor set `name`='" + SqlText(MyCode.gb2312_iso8859(sname0)) + "',`type`='" + SqlText(MyCode.gb2312_iso8859(type)) + "',sex ='" + SqlText(sex) + "',ip='" + SqlText(MyCode.gb2312_iso8859(ip)) + "',VistorCity='" + SqlText(MyCode.gb2312_iso8859(area)) + "',company='" + SqlText(MyCode.gb2312_iso8859(company)) + "',`position`='" + SqlText(MyCode.gb2312_iso8859(position)) + "',Officephone ='" + SqlText(MyCode.gb2312_iso8859(officephone)) + "',Officephone1='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(officephone1))) + "',Mobilephone ='" + SqlText(MyCode.gb2312_iso8859(mobilephone)) + "',Mobilephone1='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(mobilephone1))) + "',fax ='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(fax))) + "',fax1='" + SqlText(MyCode.gb2312_iso8859(fax1)) + "',email ='" + SqlText(MyCode.gb2312_iso8859(email)) + "',qq='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(qq))) + "',msn ='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(msn))) + "',postcode='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(postcode))) + "',industry ='" + SqlText(MyCode.gb2312_iso8859(industry)) + "',CapitalKind='" + SqlText(MyCode.gb2312_iso8859(captalkind)) + "',PeopleQty ='" + SqlText(MyCode.gb2312_iso8859(peopleqty)) + "',CustomerType='" + SqlText(customertype) + "',website ='" + SqlText(MyCode.gb2312_iso8859(website)) + "',address='" + SqlText(MyCode.ConvertBaseStr(address)) + "',comaddress='" + SqlText(MyCode.gb2312_iso8859(comaddress)) + "',explains='" + SqlText(MyCode.gb2312_iso8859(explains)) + "',LinkManProperty='" + SqlText(linkmanproperty) + "',Userid='" + SqlText(userid) + "',BeforeUserid='" + SqlText(MyCode.gb2312_iso8859(Beforeuserids)) + "',addtime='" + SqlText(addtime) + "',avatar='" + SqlText(avatar) + "'  where id='" + SqlText(id) + "' and enterid = '" + SqlText(enterid.ToString()) + "'";
+                        sql = "update tbl_Vistor set `name`='" + SqlText(MyCode.gb2312_iso8859(sname0)) + "',`type`='" + SqlText(MyCode.gb2312_iso8859(type)) + "',sex ='" + SqlText(sex) + "',ip='" + SqlText(MyCode.gb2312_iso8859(ip)) + "',VistorCity='" + SqlText(MyCode.gb2312_iso8859(area)) + "',company='" + SqlText(MyCode.gb2312_iso8859(company)) + "',`position`='" + SqlText(MyCode.gb2312_iso8859(position)) + "',Officephone ='" + SqlText(MyCode.gb2312_iso8859(officephone)) + "',Officephone1='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(officephone1))) + "',Mobilephone ='" + SqlText(MyCode.gb2312_iso8859(mobilephone)) + "',Mobilephone1='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(mobilephone1))) + "',fax ='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(fax))) + "',fax1='" + SqlText(MyCode.gb2312_iso8859(fax1)) + "',email ='" + SqlText(MyCode.gb2312_iso8859(email)) + "',qq='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(qq))) + "',msn ='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(msn))) + "',postcode='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(postcode))) + "',industry ='" + SqlText(MyCode.gb2312_iso8859(industry)) + "',CapitalKind='" + SqlText(MyCode.gb2312_iso8859(captalkind)) + "',PeopleQty ='" + SqlText(MyCode.gb2312_iso8859(peopleqty)) + "',CustomerType='" + SqlText(customertype) + "',website ='" + SqlText(MyCode.gb2312_iso8859(website)) + "',address='" + SqlText(MyCode.ConvertBaseStr(address)) + "',comaddress='" + SqlText(MyCode.gb2312_iso8859(comaddress)) + "',explains='" + SqlText(MyCode.gb2312_iso8859(explains)) + "',LinkManProperty='" + SqlText(linkmanproperty) + "',Userid='" + SqlText(userid) + "',BeforeUserid='" + SqlText(MyCode.gb2312_iso8859(Beforeuserids)) + "',addtime='" + SqlText(addtime) + "',avatar='" + SqlText(avatar) + "'  where id='" + SqlText(id) + "' and enterid = '" + SqlText(enterid) + "'";
                         flag = flag + MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, sql);
                     }
 
@@ -406,7 +406,7 @@ namespace ALVENEX.handle
                         {
                             if (lineManPower.Length > 10)
                             {
-                                if (lineManPower.ToString().Substring(9, 1) == "1")
+                                if (lineManPower.Substring(9, 1) == "1")
                                     isSave = "0";
                             }
 
@@ -485,7 +485,7 @@ namespace ALVENEX.handle
             }
             catch (Exception ex)
             {
-                context.Response.Write("操作失败:" + ex.Message.ToString());
+                context.Response.Write("操作失败:" + ex.Message);
                 funsub.writeLogo("visitor_list：", ex.Message);
             }
         }
@@ -553,7 +553,7 @@ namespace ALVENEX.handle
             if (dt != null && dt.Rows.Count > 0)
             {
                 string lineManPower0 = lineManPower == null ? "" : lineManPower;
-                if (dt.Rows[0]["Userid"].ToString() == logname.ToString() && (lineManPower0.Length > 10 ? lineManPower0.Substring(2, 1) : "") == "3")  //归属坐席是本人，调用禁止删除权限为3=>禁止删除归属客户
+                if (dt.Rows[0]["Userid"].ToString() == logname && (lineManPower0.Length > 10 ? lineManPower0.Substring(2, 1) : "") == "3")  //归属坐席是本人，调用禁止删除权限为3=>禁止删除归属客户
                 {
                     context.Response.Write("归属本人禁止删除!");
                     return;
