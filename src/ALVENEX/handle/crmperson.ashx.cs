@@ -335,8 +335,8 @@ namespace ALVENEX.handle
                 string addtime = context.Request["addtime"].ToString();
                 string isSave = "1";//判断是否调用
 
-                int flags = 0;
-                int flag = 0;
+                int saveresult = 0;
+                int saveresult1 = 0;
                 string newvisitid = "";
                 string enterid = "";
                 string logname = "";
@@ -387,7 +387,7 @@ namespace ALVENEX.handle
                     if (isSave.Equals("1"))
                     {
                         sql = "update tbl_Vistor set `name`='" + SqlText(MyCode.gb2312_iso8859(sname0)) + "',`type`='" + SqlText(MyCode.gb2312_iso8859(type)) + "',sex ='" + SqlText(sex) + "',ip='" + SqlText(MyCode.gb2312_iso8859(ip)) + "',VistorCity='" + SqlText(MyCode.gb2312_iso8859(area)) + "',company='" + SqlText(MyCode.gb2312_iso8859(company)) + "',`position`='" + SqlText(MyCode.gb2312_iso8859(position)) + "',Officephone ='" + SqlText(MyCode.gb2312_iso8859(officephone)) + "',Officephone1='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(officephone1))) + "',Mobilephone ='" + SqlText(MyCode.gb2312_iso8859(mobilephone)) + "',Mobilephone1='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(mobilephone1))) + "',fax ='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(fax))) + "',fax1='" + SqlText(MyCode.gb2312_iso8859(fax1)) + "',email ='" + SqlText(MyCode.gb2312_iso8859(email)) + "',qq='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(qq))) + "',msn ='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(msn))) + "',postcode='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(postcode))) + "',industry ='" + SqlText(MyCode.gb2312_iso8859(industry)) + "',CapitalKind='" + SqlText(MyCode.gb2312_iso8859(capitalkind)) + "',PeopleQty ='" + SqlText(MyCode.gb2312_iso8859(peopleqty)) + "',CustomerType='" + SqlText(customertype) + "',website ='" + SqlText(MyCode.gb2312_iso8859(website)) + "',address='" + SqlText(MyCode.ConvertBaseStr(address)) + "',comaddress='" + SqlText(MyCode.gb2312_iso8859(comaddress)) + "',explains='" + SqlText(MyCode.gb2312_iso8859(explains)) + "',LinkManProperty='" + SqlText(linkmanproperty) + "',Userid='" + SqlText(userid) + "',BeforeUserid='" + SqlText(MyCode.gb2312_iso8859(beforeuserid)) + "',addtime='" + SqlText(addtime) + "',avatar='" + SqlText(avatar) + "'  where id='" + SqlText(id) + "' and enterid = '" + SqlText(enterid) + "'";
-                        flag = flag + MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, sql);
+                        saveresult1 = saveresult1 + MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, sql);
                     }
 
                 }
@@ -448,13 +448,13 @@ namespace ALVENEX.handle
                     if (isSave.Equals("1"))
                     {
                         sql = "insert into tbl_Vistor(EnterID,type,name,sex,vistorID,ip,VistorCity,company,position,Officephone,Officephone1,Mobilephone,Mobilephone1,fax,fax1,email,qq,msn,Postcode,industry,CapitalKind,PeopleQty,CustomerType,website,Address,ComAddress,explains,LinkManProperty,Userid,addtime,BeforeUserid,avatar) values('" + SqlText(MyCode.gb2312_iso8859(enterid)) + "','" + SqlText(MyCode.gb2312_iso8859(type)) + "','" + SqlText(MyCode.gb2312_iso8859(sname0)) + "','" + SqlText(MyCode.gb2312_iso8859(sex)) + "','" + SqlText(MyCode.gb2312_iso8859(visitid)) + "','" + SqlText(MyCode.gb2312_iso8859(ip)) + "','" + SqlText(MyCode.gb2312_iso8859(area)) + "','" + SqlText(MyCode.gb2312_iso8859(company)) + "','" + SqlText(MyCode.gb2312_iso8859(position)) + "','" + SqlText(MyCode.gb2312_iso8859(officephone)) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(officephone1))) + "','" + SqlText(MyCode.gb2312_iso8859(mobilephone)) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(mobilephone1))) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(fax))) + "','" + SqlText(MyCode.gb2312_iso8859(fax1)) + "','" + SqlText(MyCode.gb2312_iso8859(email)) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(qq))) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(msn))) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(postcode))) + "','" + SqlText(MyCode.gb2312_iso8859(industry)) + "','" + SqlText(MyCode.gb2312_iso8859(capitalkind)) + "','" + SqlText(MyCode.gb2312_iso8859(peopleqty)) + "','" + SqlText(MyCode.gb2312_iso8859(customertype)) + "','" + SqlText(MyCode.gb2312_iso8859(website)) + "','" + SqlText(MyCode.ConvertBaseStr(address)) + "','" + SqlText(MyCode.gb2312_iso8859(comaddress)) + "','" + SqlText(MyCode.gb2312_iso8859(explains)) + "','" + SqlText(MyCode.gb2312_iso8859(linkmanproperty)) + "','" + SqlText(MyCode.gb2312_iso8859(userid)) + "','" + SqlText(MyCode.gb2312_iso8859(addtime)) + "','" + SqlText(MyCode.gb2312_iso8859(beforeuserid)) + "','" + SqlText(MyCode.gb2312_iso8859(avatar)) + "')";
-                        flags = MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, sql);
+                        saveresult = MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, sql);
                         newvisitid = visitid;
                     }
                 }
                 if (isSave.Equals("1"))
                 {
-                    flag = flag + MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, "update tbl_callrecord set khname='" + SqlText(MyCode.gb2312_iso8859(sname0)) + "' where vistorid='" + SqlText(visitid) + "' and EnterID='" + SqlText(enterid) + "'");
+                    saveresult1 = saveresult1 + MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, "update tbl_callrecord set khname='" + SqlText(MyCode.gb2312_iso8859(sname0)) + "' where vistorid='" + SqlText(visitid) + "' and EnterID='" + SqlText(enterid) + "'");
                 }
                 context.Response.Clear();
                 string json = "";
@@ -466,7 +466,7 @@ namespace ALVENEX.handle
                 {
                     if (id == "0")
                     {
-                        if (flags > 0)
+                        if (saveresult > 0)
                         {
                             json = "添加成功," + newvisitid;
                         }
