@@ -457,31 +457,31 @@ namespace ALVENEX.handle
                     saveresult1 = saveresult1 + MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, "update tbl_callrecord set khname='" + SqlText(MyCode.gb2312_iso8859(sname0)) + "' where vistorid='" + SqlText(visitid) + "' and EnterID='" + SqlText(enterid) + "'");
                 }
                 context.Response.Clear();
-                string json = "";
+                string prompt = "";
                 if (isSave.Equals("0"))
                 {
-                    json = "新增联系人仅可以添加本人的";
+                    prompt = "新增联系人仅可以添加本人的";
                 }
-                if (!(json.Length > 0))
+                if (!(prompt.Length > 0))
                 {
                     if (id == "0")
                     {
                         if (saveresult > 0)
                         {
-                            json = "添加成功," + newvisitid;
+                            prompt = "添加成功," + newvisitid;
                         }
                         else
                         {
-                            json = "添加失败";
+                            prompt = "添加失败";
                         }
 
                     }
                     else
                     {
-                        json = "保存成功";
+                        prompt = "保存成功";
                     }
                 }
-                context.Response.Write(json);
+                context.Response.Write(prompt);
             }
             catch (Exception ex)
             {
