@@ -90,14 +90,14 @@ namespace ALVENEX.handle
                 department = Convert.ToString(dtuser.Rows[0]["department"]);
             }
 
-            string fc = "";
+            string crmaddright = "";
             if (dtuser != null && dtuser.Rows.Count > 0 && (Convert.ToInt32(dtuser.Rows[0]["functions"].ToString()) & 256) > 0)
             {
-                fc = "1";
+                crmaddright = "1";
             }
             else
             {
-                fc = "0";
+                crmaddright = "0";
             }
 
 
@@ -118,7 +118,7 @@ namespace ALVENEX.handle
 
             }
 
-            if (fc == "0")
+            if (crmaddright == "0")
             {
                 strWhere += " and t.Userid<>'' and t.Userid is not null";
             }
