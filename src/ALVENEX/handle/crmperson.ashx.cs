@@ -158,29 +158,29 @@ namespace ALVENEX.handle
                 {
                     files = files.Substring(0, files.Length - 1);
                 }
-                string toFile2 = "";
-                string newfileName2 = "";
-                string oldfileName2 = "";
-                string oldfileName2Extension2 = "";
+                string savepath = "";
+                string newfilename = "";
+                string oldfilename = "";
+                string oldfilename_exten = "";
                 if (files.Length > 0)
                 {
-                    newfileName2 = Convert.ToString(Guid.NewGuid()).Replace("-", "");
-                    oldfileName2 = context.Request.Files[0].FileName;
-                    oldfileName2Extension2 = System.IO.Path.GetExtension(oldfileName2);
-                    newfileName2 += oldfileName2Extension2;
-                    string savedFileName2 = System.Web.HttpUtility.UrlDecode(newfileName2,System.Text.Encoding.UTF8).Replace("ftt1_", "");
+                    newfilename = Convert.ToString(Guid.NewGuid()).Replace("-", "");
+                    oldfilename = context.Request.Files[0].FileName;
+                    oldfilename_exten = System.IO.Path.GetExtension(oldfilename);
+                    newfilename += oldfilename_exten;
+                    string savedfilename = System.Web.HttpUtility.UrlDecode(newfilename,System.Text.Encoding.UTF8).Replace("ftt1_", "");
                     //只保存图片类型（不含可带脚本的svg）
-                    string mimetype = MimeMapping.GetMimeMapping(savedFileName2);
+                    string mimetype = MimeMapping.GetMimeMapping(savedfilename);
                     if (!mimetype.StartsWith("image/", StringComparison.OrdinalIgnoreCase) || mimetype.Equals("image/svg+xml", StringComparison.OrdinalIgnoreCase))
                     {
-                        CommonMethod.writeLogo("上传头像文件类型无效：", oldfileName2);
+                        CommonMethod.writeLogo("上传头像文件类型无效：", oldfilename);
                         return "";
                     }
-                    toFile2 = toFile + @"\" + savedFileName2;
-                    context.Request.Files[0].SaveAs(toFile2);
+                    savepath = toFile + @"\" + savedfilename;
+                    context.Request.Files[0].SaveAs(savepath);
                 }
-                string toFiles = dic + newfileName2; 
-                string result = "[{\"oldfileName\":\"" + HttpUtility.JavaScriptStringEncode(oldfileName2) + "\",\"newfileName\":\"" + toFiles + "\"}]";
+                string toFiles = dic + newfilename; 
+                string result = "[{\"oldfileName\":\"" + HttpUtility.JavaScriptStringEncode(oldfilename) + "\",\"newfileName\":\"" + toFiles + "\"}]";
                 return result;
             }
             catch(Exception ex)
