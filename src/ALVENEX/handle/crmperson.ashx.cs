@@ -552,21 +552,21 @@ namespace ALVENEX.handle
             DataTable dt = CommonMethod.GetDataTable(sql);
             if (dt != null && dt.Rows.Count > 0)
             {
-                string lineManPower0 = lineManPower == null ? "" : lineManPower;
-                if (dt.Rows[0]["Userid"].ToString() == logname && (lineManPower0.Length > 10 ? lineManPower0.Substring(2, 1) : "") == "3")  //归属坐席是本人，调用禁止删除权限为3=>禁止删除归属客户
+                string strpower = lineManPower == null ? "" : lineManPower;
+                if (dt.Rows[0]["Userid"].ToString() == logname && (strpower.Length > 10 ? strpower.Substring(2, 1) : "") == "3")  //归属坐席是本人，调用禁止删除权限为3=>禁止删除归属客户
                 {
                     context.Response.Write("归属本人禁止删除!");
                     return;
                 }
                 if (dt.Rows[0]["LinkManProperty"].ToString() == "1" || dt.Rows[0]["LinkManProperty"].ToString() == "2")  //共享坐席的调用禁止删除权限为3=>禁止删除共享客户
                 {
-                    if ((lineManPower0.Length > 10 ? lineManPower0.Substring(5, 1) : "") == "3")
+                    if ((strpower.Length > 10 ? strpower.Substring(5, 1) : "") == "3")
                     {
                         context.Response.Write("共享客户禁止删除!");
                         return;
                     }
                 }
-                if (dt.Rows[0]["Userid"].ToString().Equals("0") && (lineManPower0.Length > 10 ? lineManPower0.Substring(8, 1) : "") == "3")    //未定归属坐席的调用禁止删除权限为3=>禁止删除未定归属
+                if (dt.Rows[0]["Userid"].ToString().Equals("0") && (strpower.Length > 10 ? strpower.Substring(8, 1) : "") == "3")    //未定归属坐席的调用禁止删除权限为3=>禁止删除未定归属
                 {
                     context.Response.Write("未定坐席禁止删除!");
                     return;
