@@ -196,7 +196,7 @@ namespace ALVENEX.handle
                        CASE IFNULL(t.Mobilephone,'')  WHEN '' THEN IFNULL(t.Mobilephone1,'')  ELSE IFNULL(t.Mobilephone,'') END Mobilephone,
                        CASE IFNULL(t.Officephone,'') WHEN '' THEN IFNULL(t.Officephone1,'')  ELSE IFNULL(t.Officephone,'') END Officephone,       
                        IFNULL(t.Avatar,'') as Avatar,
-                       " + @show_no_phonenumber + @" as 'show_no_phonenumber',
+                       " + show_no_phonenumber + @" as 'show_no_phonenumber',
                        IFNULL(t.Mobilephone,'') as Mobilephone00,
                        IFNULL(t.Mobilephone1,'') as Mobilephone11,
                        IFNULL(t.Officephone,'') as Officephone00,
