@@ -119,7 +119,7 @@ namespace ALVENEX.handle
                 return "[]"; //logname 不存在
             }
 
-            if ((Convert.ToInt32(functions.ToString()) & 0x100) > 0)
+            if ((Convert.ToInt32(functions) & 0x100) > 0)
             {
                 crmaddright = "1";
             }
@@ -196,7 +196,7 @@ namespace ALVENEX.handle
                        CASE IFNULL(t.Mobilephone,'')  WHEN '' THEN IFNULL(t.Mobilephone1,'')  ELSE IFNULL(t.Mobilephone,'') END Mobilephone,
                        CASE IFNULL(t.Officephone,'') WHEN '' THEN IFNULL(t.Officephone1,'')  ELSE IFNULL(t.Officephone,'') END Officephone,       
                        IFNULL(t.Avatar,'') as Avatar,
-                       " + @show_no_phonenumber + @" as 'show_no_phonenumber',
+                       " + show_no_phonenumber + @" as 'show_no_phonenumber',
                        IFNULL(t.Mobilephone,'') as Mobilephone00,
                        IFNULL(t.Mobilephone1,'') as Mobilephone11,
                        IFNULL(t.Officephone,'') as Officephone00,
@@ -257,7 +257,7 @@ namespace ALVENEX.handle
                 {
                     fileName = fileName.Substring(0, fileName.Length - 1);
                 }
-                string filenametest = "";//文件名称
+                string savepath = "";//文件名称
                 string newfilename = "";
                 string oldfilename = "";
                 string oldfilename_exten = "";
@@ -278,10 +278,10 @@ namespace ALVENEX.handle
                     oldfilename_exten = Path.GetExtension(oldfilename);//原文件后缀名
 
                     newfilename += oldfilename_exten;//新文件名拼原文件后缀
-                    filenametest = filepath + "\\" + HttpUtility.UrlDecode(newfilename, System.Text.Encoding.UTF8).Replace("ftt1_", "");
+                    savepath = filepath + "\\" + HttpUtility.UrlDecode(newfilename, System.Text.Encoding.UTF8).Replace("ftt1_", "");
                     //保存路径必须位于头像目录内
                     string basefullpath = Path.GetFullPath(filepath).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
-                    string savefullpath = Path.GetFullPath(filenametest);
+                    string savefullpath = Path.GetFullPath(savepath);
                     if (!savefullpath.StartsWith(basefullpath, StringComparison.OrdinalIgnoreCase))
                     {
                         CommonMethod.writeLogo("上传头像文件名无效：", newfilename);
@@ -355,13 +355,13 @@ namespace ALVENEX.handle
             string str = "select * from tbl_cardnew order by id ";
             string str1 = "select * from tbl_user ";
             DataTable tcardnew = CommonMethod.GetDataTable(str);
-            DataTable tcardnew1 = CommonMethod.GetDataTable(str1);
+            DataTable tuser = CommonMethod.GetDataTable(str1);
             string[] cards = tcardnew.Rows[1]["card_name"].ToString().Replace("，", ",").Split(',');
 
             for (int i = 0; i < cards.Length; i++)
             {
                 DataRow dr = dt1.NewRow();
-                DataRow[] dr1 = tcardnew1.Select("logname='" + MyCode.iso8859_gb2312(cards[i]) + "'");
+                DataRow[] dr1 = tuser.Select("logname='" + MyCode.iso8859_gb2312(cards[i]) + "'");
 
                 if (dr1.Length > 0)
                 {
@@ -408,7 +408,7 @@ namespace ALVENEX.handle
 
             // 解析 enterid，解析失败则为 0
             int enterIdInt;
-            if (!int.TryParse(enterid?.ToString() ?? "", out enterIdInt))
+            if (!int.TryParse(enterid ?? "", out enterIdInt))
             {
                 enterIdInt = 0;
             }
@@ -554,7 +554,7 @@ namespace ALVENEX.handle
                     name1 = dtuser.Rows[0]["name"].ToString().Trim();  //姓名
                     PosName = dtuser.Rows[0]["PosName"].ToString().Trim();  //职位名称
                 }
-                string ytavatar = context.Request["avatar"].ToString();
+                string avatar = context.Request["avatar"].ToString();
 
                 if (id != "0")
                 {
@@ -641,7 +641,6 @@ namespace ALVENEX.handle
                     };
                     DataTable dtr = CommonMethod.GetDataTable_MySqlParameter(sql, mySqlParameters);
 
-                    string strpoever = LinManPower;
                     sql = @"
                         select `name` 
                         from tbl_vistor 
@@ -662,9 +661,9 @@ namespace ALVENEX.handle
                     {
                         if (!(oldvistordata.Length > 0))
                         {
-                            if (strpoever.Length > 10 && MyCode.iso8859_gb2312(name1) != MyCode.iso8859_gb2312(dtr.Rows[0]["Kfname"].ToString()))
+                            if (LinManPower.Length > 10 && MyCode.iso8859_gb2312(name1) != MyCode.iso8859_gb2312(dtr.Rows[0]["Kfname"].ToString()))
                             {
-                                if (strpoever.Substring(9, 1) == "1") save = "0";
+                                if (LinManPower.Substring(9, 1) == "1") save = "0";
                             }
                         }
                     }
@@ -735,15 +734,15 @@ namespace ALVENEX.handle
                         insertPara.Add(new MySqlParameter("@Userid", MySqlDbType.VarChar) { Value = (userid ?? "") });
                         insertPara.Add(new MySqlParameter("@BeforeUserid", MySqlDbType.VarChar) { Value = (MyCode.gb2312_iso8859(beforeuserid) ?? "") });
                         insertPara.Add(new MySqlParameter("@addtime", MySqlDbType.VarChar) { Value = (addtime ?? "") });
-                        insertPara.Add(new MySqlParameter("@avatar", MySqlDbType.VarChar) { Value = (ytavatar ?? "") });
-                        int isexsit_int = 0;
-                        int.TryParse(sex?.ToString(), out isexsit_int);
-                        insertPara.Add(new MySqlParameter("@sex", MySqlDbType.Int32) { Value = isexsit_int });
+                        insertPara.Add(new MySqlParameter("@avatar", MySqlDbType.VarChar) { Value = (avatar ?? "") });
+                        int sex_int = 0;
+                        int.TryParse(sex, out sex_int);
+                        insertPara.Add(new MySqlParameter("@sex", MySqlDbType.Int32) { Value = sex_int });
                         int linkmanproperty_int = 0;
-                        int.TryParse(linkmanproperty?.ToString(), out linkmanproperty_int);
+                        int.TryParse(linkmanproperty, out linkmanproperty_int);
                         insertPara.Add(new MySqlParameter("@LinkManProperty", MySqlDbType.Int32) { Value = linkmanproperty_int });
                         int bid = 0;
-                        int.TryParse(id?.ToString(), out bid);
+                        int.TryParse(id, out bid);
                         insertPara.Add(new MySqlParameter("@bid", MySqlDbType.Int32) { Value = bid });
                         insertPara.Add(new MySqlParameter("@enterid", enterid));
                         MySqlParameter[] para = insertPara.ToArray();
@@ -774,7 +773,7 @@ namespace ALVENEX.handle
                     {
                         if (dt.Select(string.Format("phone='{0}'", phone), "Id desc")[0]["Kfname"].ToString() != name1 && LinManPower.Length > 10)
                         {
-                            if (LinManPower.ToString().Substring(9, 1) == "1") save = "0";
+                            if (LinManPower.Substring(9, 1) == "1") save = "0";
                         }
                     }
                     if (dt.Select(string.Format("phone='{0}'", phone1), "Id desc").Length > 0)
@@ -848,7 +847,7 @@ namespace ALVENEX.handle
                         insertPara.Add(new MySqlParameter("@Userid", MySqlDbType.VarChar) { Value = (MyCode.gb2312_iso8859(userid) ?? "") });
                         insertPara.Add(new MySqlParameter("@addtime", MySqlDbType.VarChar) { Value = (MyCode.gb2312_iso8859(addtime) ?? "") });
                         insertPara.Add(new MySqlParameter("@BeforeUserid", MySqlDbType.VarChar) { Value = (MyCode.gb2312_iso8859(beforeuserid) ?? "") });
-                        insertPara.Add(new MySqlParameter("@avatar", MySqlDbType.VarChar) { Value = (MyCode.gb2312_iso8859(ytavatar) ?? "") });
+                        insertPara.Add(new MySqlParameter("@avatar", MySqlDbType.VarChar) { Value = (MyCode.gb2312_iso8859(avatar) ?? "") });
                         MySqlParameter[] para = insertPara.ToArray();
                         saveresult = MyEnum.DBDB.ExecuteNonQuery(CommandType.Text, sqlstr, para);
 
@@ -902,10 +901,10 @@ namespace ALVENEX.handle
 
                 context.Response.Write(prompt);
             }
-            catch (Exception omg)
+            catch (Exception ex)
             {
-                context.Response.Write("操作失败:" + omg.Message.ToString());
-                funsub.writeLogo("visitor_list：", omg.Message);
+                context.Response.Write("操作失败:" + ex.Message);
+                funsub.writeLogo("visitor_list：", ex.Message);
             }
         }
 
@@ -1027,7 +1026,7 @@ namespace ALVENEX.handle
             if (dtvisitor != null && dtvisitor.Rows.Count > 0)
             {
                 string strpower = (LinManPower == null ? "" : LinManPower);
-                if (dtvisitor.Rows[0]["Userid"].ToString() == logname.ToString() && (strpower.Length > 10 ? strpower.Substring(2, 1) : "") == "3" && PosName.IndexOf("管理员") < 0)//只允许删除本人
+                if (dtvisitor.Rows[0]["Userid"].ToString() == logname && (strpower.Length > 10 ? strpower.Substring(2, 1) : "") == "3" && PosName.IndexOf("管理员") < 0)//只允许删除本人
                 {
                     context.Response.Write("归属本人禁止删除!");
                     return;
@@ -1048,7 +1047,7 @@ namespace ALVENEX.handle
                     return;
                 }
 
-                if (dtvisitor.Rows[0]["Userid"].ToString() != logname.ToString() && (LinManPower2.Length > 2 ? LinManPower2.Substring(2, 1) : "") == "1" && PosName.IndexOf("管理员") < 0 )//只允许删除他人
+                if (dtvisitor.Rows[0]["Userid"].ToString() != logname && (LinManPower2.Length > 2 ? LinManPower2.Substring(2, 1) : "") == "1" && PosName.IndexOf("管理员") < 0 )//只允许删除他人
                 {
                     context.Response.Write("归属他人人禁止删除!");
                     return;
@@ -1278,10 +1277,10 @@ namespace ALVENEX.handle
                 //获取分类联动设置
                 String unionset = "0";
                 String unionstr = "select calltypeunion from tbl_callinset limit 0,1 ";
-                DataTable ushuserssdt = CommonMethod.GetDataTable(MyCode.gb2312_iso8859(unionstr));
-                if (ushuserssdt != null && ushuserssdt.Rows.Count > 0)
+                DataTable uniondt = CommonMethod.GetDataTable(MyCode.gb2312_iso8859(unionstr));
+                if (uniondt != null && uniondt.Rows.Count > 0)
                 {
-                    unionset = ushuserssdt.Rows[0]["calltypeunion"].ToString();                    
+                    unionset = uniondt.Rows[0]["calltypeunion"].ToString();                    
                 }
 
                 //根据分类联动从数据库取数据
@@ -1308,7 +1307,7 @@ namespace ALVENEX.handle
                         if (dr11.Length > 0)
                         {
                             calltypenamestr1 = dr11[0]["id"].ToString() + "-" + dr1["calltype1"].ToString();
-                            uppercalltypeidstr1 = dr11[0]["id"].ToString().ToString();
+                            uppercalltypeidstr1 = dr11[0]["id"].ToString();
                         }
 
                         DataRow[] dr22 = dtcalltype.Select("calltypelevel=2 and uniontype=1 and uppercalltypeid=" + uppercalltypeidstr1 + " and calltype='" + dr1["calltype2"].ToString() + "'");

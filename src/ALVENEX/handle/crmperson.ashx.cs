@@ -90,14 +90,14 @@ namespace ALVENEX.handle
                 department = Convert.ToString(dtuser.Rows[0]["department"]);
             }
 
-            string fc = "";
+            string crmaddright = "";
             if (dtuser != null && dtuser.Rows.Count > 0 && (Convert.ToInt32(dtuser.Rows[0]["functions"].ToString()) & 256) > 0)
             {
-                fc = "1";
+                crmaddright = "1";
             }
             else
             {
-                fc = "0";
+                crmaddright = "0";
             }
 
 
@@ -105,20 +105,20 @@ namespace ALVENEX.handle
             switch (Station)
             {
                 case "管理级":
-                    strWhere += string.Format(" and t.UserId in(select logname from tbl_user where department={0}) ", Convert.ToString(department));
+                    strWhere += string.Format(" and t.UserId in(select logname from tbl_user where department={0}) ", department);
                     break;
 
             }
             if (Station == "普通级")   //普通坐席
             {
                 //查询本人的客户
-                strWhere = strWhere + " and t.id not in (select Id from tbl_vistor where ifnull(Userid,'')<>'0' and LinkManProperty=0 and Userid<>'" + SqlText(Convert.ToString(logname)) + "') ";
+                strWhere = strWhere + " and t.id not in (select Id from tbl_vistor where ifnull(Userid,'')<>'0' and LinkManProperty=0 and Userid<>'" + SqlText(logname) + "') ";
                 //查询本部门的员工
-                strWhere = strWhere + " and t.id not in (select Id from tbl_vistor where ifnull(Userid,'')<>'0' and LinkManProperty=1 and Userid not in(select logname from tbl_user where department=" + Convert.ToString(department) + ")) ";
+                strWhere = strWhere + " and t.id not in (select Id from tbl_vistor where ifnull(Userid,'')<>'0' and LinkManProperty=1 and Userid not in(select logname from tbl_user where department=" + department + ")) ";
 
             }
 
-            if (fc == "0")
+            if (crmaddright == "0")
             {
                 strWhere += " and t.Userid<>'' and t.Userid is not null";
             }
@@ -158,29 +158,29 @@ namespace ALVENEX.handle
                 {
                     files = files.Substring(0, files.Length - 1);
                 }
-                string toFile2 = "";
-                string newfileName2 = "";
-                string oldfileName2 = "";
-                string oldfileName2Extension2 = "";
+                string savepath = "";
+                string newfilename = "";
+                string oldfilename = "";
+                string oldfilename_exten = "";
                 if (files.Length > 0)
                 {
-                    newfileName2 = Convert.ToString(Guid.NewGuid()).Replace("-", "");
-                    oldfileName2 = context.Request.Files[0].FileName;
-                    oldfileName2Extension2 = System.IO.Path.GetExtension(oldfileName2);
-                    newfileName2 += oldfileName2Extension2;
-                    string savedFileName2 = System.Web.HttpUtility.UrlDecode(newfileName2,System.Text.Encoding.UTF8).Replace("ftt1_", "");
+                    newfilename = Convert.ToString(Guid.NewGuid()).Replace("-", "");
+                    oldfilename = context.Request.Files[0].FileName;
+                    oldfilename_exten = System.IO.Path.GetExtension(oldfilename);
+                    newfilename += oldfilename_exten;
+                    string savedfilename = System.Web.HttpUtility.UrlDecode(newfilename,System.Text.Encoding.UTF8).Replace("ftt1_", "");
                     //只保存图片类型（不含可带脚本的svg）
-                    string mimetype = MimeMapping.GetMimeMapping(savedFileName2);
+                    string mimetype = MimeMapping.GetMimeMapping(savedfilename);
                     if (!mimetype.StartsWith("image/", StringComparison.OrdinalIgnoreCase) || mimetype.Equals("image/svg+xml", StringComparison.OrdinalIgnoreCase))
                     {
-                        CommonMethod.writeLogo("上传头像文件类型无效：", oldfileName2);
+                        CommonMethod.writeLogo("上传头像文件类型无效：", oldfilename);
                         return "";
                     }
-                    toFile2 = toFile + @"\" + savedFileName2;
-                    context.Request.Files[0].SaveAs(toFile2);
+                    savepath = toFile + @"\" + savedfilename;
+                    context.Request.Files[0].SaveAs(savepath);
                 }
-                string toFiles = dic + newfileName2; 
-                string result = "[{\"oldfileName\":\"" + HttpUtility.JavaScriptStringEncode(oldfileName2) + "\",\"newfileName\":\"" + toFiles + "\"}]";
+                string toFiles = dic + newfilename; 
+                string result = "[{\"oldfileName\":\"" + HttpUtility.JavaScriptStringEncode(oldfilename) + "\",\"newfileName\":\"" + toFiles + "\"}]";
                 return result;
             }
             catch(Exception ex)
@@ -291,8 +291,8 @@ namespace ALVENEX.handle
             {
                 string id = context.Request["id"].ToString();
                 string visitid = context.Request["visitorid"].ToString();
-                string sname0 = context.Server.UrlDecode(context.Request["name"].ToString());
-                sname0 = MyCode.ConvertBaseStr(sname0);
+                string visitorname = context.Server.UrlDecode(context.Request["name"].ToString());
+                visitorname = MyCode.ConvertBaseStr(visitorname);
                 string type = context.Request["type1"].ToString();
                 string sex = MyCode.gb2312_iso8859(context.Request["sex"].ToString());
                 if (string.IsNullOrEmpty(sex))
@@ -314,7 +314,7 @@ namespace ALVENEX.handle
                 string msn = context.Request["msn"].ToString();
                 string postcode = context.Request["postcode"].ToString();
                 string industry = context.Server.UrlDecode(context.Request["industry"].ToString());
-                string captalkind = context.Request["comkind"].ToString();
+                string capitalkind = context.Request["comkind"].ToString();
                 string peopleqty = context.Request["pepqty"].ToString();
                 if (peopleqty == "")
                     peopleqty = "0";
@@ -331,12 +331,12 @@ namespace ALVENEX.handle
                 if (!(linkmanproperty.Length > 0))
                     linkmanproperty = "0";
                 string userid = context.Request["userid"].ToString();
-                string Beforeuserids = context.Request["beforeuserid"].ToString();
+                string beforeuserid = context.Request["beforeuserid"].ToString();
                 string addtime = context.Request["addtime"].ToString();
                 string isSave = "1";//判断是否调用
 
-                int flags = 0;
-                int flag = 0;
+                int saveresult = 0;
+                int saveresult1 = 0;
                 string newvisitid = "";
                 string enterid = "";
                 string logname = "";
@@ -363,7 +363,6 @@ namespace ALVENEX.handle
                 {
                     sql = string.Format("select Kfname from tbl_callrecord where Vistorid='{0}' order by Id desc ", SqlText(visitid));
                     DataTable dtkfname = CommonMethod.GetDataTable(sql);
-                    string Kfname = lineManPower;
                     sql = string.Format("select `name` from tbl_vistor where Vistorid='{0}'", SqlText(visitid));
                     DataTable dtVisitName0 = CommonMethod.GetDataTable(sql);
                     string VisitName0 = "";
@@ -375,11 +374,11 @@ namespace ALVENEX.handle
                     {
                         if (VisitName0.Length <= 0)
                         {
-                            if (Kfname.Length > 10)
+                            if (lineManPower.Length > 10)
                             {
                                 if (MyCode.iso8859_gb2312(name) != MyCode.iso8859_gb2312(dtkfname.Rows[0]["Kfname"].ToString()))
                                 {
-                                    if (Kfname.Substring(9, 1) == "1")
+                                    if (lineManPower.Substring(9, 1) == "1")
                                         isSave = "0";
                                 }
                             }
@@ -387,8 +386,8 @@ namespace ALVENEX.handle
                     }
                     if (isSave.Equals("1"))
                     {
-                        sql = "update tbl_Vistor set `name`='" + SqlText(MyCode.gb2312_iso8859(sname0)) + "',`type`='" + SqlText(MyCode.gb2312_iso8859(type)) + "',sex ='" + SqlText(sex) + "',ip='" + SqlText(MyCode.gb2312_iso8859(ip)) + "',VistorCity='" + SqlText(MyCode.gb2312_iso8859(area)) + "',company='" + SqlText(MyCode.gb2312_iso8859(company)) + "',`position`='" + SqlText(MyCode.gb2312_iso8859(position)) + "',Officephone ='" + SqlText(MyCode.gb2312_iso8859(officephone)) + "',Officephone1='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(officephone1))) + "',Mobilephone ='" + SqlText(MyCode.gb2312_iso8859(mobilephone)) + "',Mobilephone1='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(mobilephone1))) + "',fax ='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(fax))) + "',fax1='" + SqlText(MyCode.gb2312_iso8859(fax1)) + "',email ='" + SqlText(MyCode.gb2312_iso8859(email)) + "',qq='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(qq))) + "',msn ='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(msn))) + "',postcode='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(postcode))) + "',industry ='" + SqlText(MyCode.gb2312_iso8859(industry)) + "',CapitalKind='" + SqlText(MyCode.gb2312_iso8859(captalkind)) + "',PeopleQty ='" + SqlText(MyCode.gb2312_iso8859(peopleqty)) + "',CustomerType='" + SqlText(customertype) + "',website ='" + SqlText(MyCode.gb2312_iso8859(website)) + "',address='" + SqlText(MyCode.ConvertBaseStr(address)) + "',comaddress='" + SqlText(MyCode.gb2312_iso8859(comaddress)) + "',explains='" + SqlText(MyCode.gb2312_iso8859(explains)) + "',LinkManProperty='" + SqlText(linkmanproperty) + "',Userid='" + SqlText(userid) + "',BeforeUserid='" + SqlText(MyCode.gb2312_iso8859(Beforeuserids)) + "',addtime='" + SqlText(addtime) + "',avatar='" + SqlText(avatar) + "'  where id='" + SqlText(id) + "' and enterid = '" + SqlText(enterid.ToString()) + "'";
-                        flag = flag + MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, sql);
+                        sql = "update tbl_Vistor set `name`='" + SqlText(MyCode.gb2312_iso8859(visitorname)) + "',`type`='" + SqlText(MyCode.gb2312_iso8859(type)) + "',sex ='" + SqlText(sex) + "',ip='" + SqlText(MyCode.gb2312_iso8859(ip)) + "',VistorCity='" + SqlText(MyCode.gb2312_iso8859(area)) + "',company='" + SqlText(MyCode.gb2312_iso8859(company)) + "',`position`='" + SqlText(MyCode.gb2312_iso8859(position)) + "',Officephone ='" + SqlText(MyCode.gb2312_iso8859(officephone)) + "',Officephone1='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(officephone1))) + "',Mobilephone ='" + SqlText(MyCode.gb2312_iso8859(mobilephone)) + "',Mobilephone1='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(mobilephone1))) + "',fax ='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(fax))) + "',fax1='" + SqlText(MyCode.gb2312_iso8859(fax1)) + "',email ='" + SqlText(MyCode.gb2312_iso8859(email)) + "',qq='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(qq))) + "',msn ='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(msn))) + "',postcode='" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(postcode))) + "',industry ='" + SqlText(MyCode.gb2312_iso8859(industry)) + "',CapitalKind='" + SqlText(MyCode.gb2312_iso8859(capitalkind)) + "',PeopleQty ='" + SqlText(MyCode.gb2312_iso8859(peopleqty)) + "',CustomerType='" + SqlText(customertype) + "',website ='" + SqlText(MyCode.gb2312_iso8859(website)) + "',address='" + SqlText(MyCode.ConvertBaseStr(address)) + "',comaddress='" + SqlText(MyCode.gb2312_iso8859(comaddress)) + "',explains='" + SqlText(MyCode.gb2312_iso8859(explains)) + "',LinkManProperty='" + SqlText(linkmanproperty) + "',Userid='" + SqlText(userid) + "',BeforeUserid='" + SqlText(MyCode.gb2312_iso8859(beforeuserid)) + "',addtime='" + SqlText(addtime) + "',avatar='" + SqlText(avatar) + "'  where id='" + SqlText(id) + "' and enterid = '" + SqlText(enterid) + "'";
+                        saveresult1 = saveresult1 + MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, sql);
                     }
 
                 }
@@ -407,7 +406,7 @@ namespace ALVENEX.handle
                         {
                             if (lineManPower.Length > 10)
                             {
-                                if (lineManPower.ToString().Substring(9, 1) == "1")
+                                if (lineManPower.Substring(9, 1) == "1")
                                     isSave = "0";
                             }
 
@@ -448,45 +447,45 @@ namespace ALVENEX.handle
                     }
                     if (isSave.Equals("1"))
                     {
-                        sql = "insert into tbl_Vistor(EnterID,type,name,sex,vistorID,ip,VistorCity,company,position,Officephone,Officephone1,Mobilephone,Mobilephone1,fax,fax1,email,qq,msn,Postcode,industry,CapitalKind,PeopleQty,CustomerType,website,Address,ComAddress,explains,LinkManProperty,Userid,addtime,BeforeUserid,avatar) values('" + SqlText(MyCode.gb2312_iso8859(enterid)) + "','" + SqlText(MyCode.gb2312_iso8859(type)) + "','" + SqlText(MyCode.gb2312_iso8859(sname0)) + "','" + SqlText(MyCode.gb2312_iso8859(sex)) + "','" + SqlText(MyCode.gb2312_iso8859(visitid)) + "','" + SqlText(MyCode.gb2312_iso8859(ip)) + "','" + SqlText(MyCode.gb2312_iso8859(area)) + "','" + SqlText(MyCode.gb2312_iso8859(company)) + "','" + SqlText(MyCode.gb2312_iso8859(position)) + "','" + SqlText(MyCode.gb2312_iso8859(officephone)) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(officephone1))) + "','" + SqlText(MyCode.gb2312_iso8859(mobilephone)) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(mobilephone1))) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(fax))) + "','" + SqlText(MyCode.gb2312_iso8859(fax1)) + "','" + SqlText(MyCode.gb2312_iso8859(email)) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(qq))) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(msn))) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(postcode))) + "','" + SqlText(MyCode.gb2312_iso8859(industry)) + "','" + SqlText(MyCode.gb2312_iso8859(captalkind)) + "','" + SqlText(MyCode.gb2312_iso8859(peopleqty)) + "','" + SqlText(MyCode.gb2312_iso8859(customertype)) + "','" + SqlText(MyCode.gb2312_iso8859(website)) + "','" + SqlText(MyCode.ConvertBaseStr(address)) + "','" + SqlText(MyCode.gb2312_iso8859(comaddress)) + "','" + SqlText(MyCode.gb2312_iso8859(explains)) + "','" + SqlText(MyCode.gb2312_iso8859(linkmanproperty)) + "','" + SqlText(MyCode.gb2312_iso8859(userid)) + "','" + SqlText(MyCode.gb2312_iso8859(addtime)) + "','" + SqlText(MyCode.gb2312_iso8859(Beforeuserids)) + "','" + SqlText(MyCode.gb2312_iso8859(avatar)) + "')";
-                        flags = MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, sql);
+                        sql = "insert into tbl_Vistor(EnterID,type,name,sex,vistorID,ip,VistorCity,company,position,Officephone,Officephone1,Mobilephone,Mobilephone1,fax,fax1,email,qq,msn,Postcode,industry,CapitalKind,PeopleQty,CustomerType,website,Address,ComAddress,explains,LinkManProperty,Userid,addtime,BeforeUserid,avatar) values('" + SqlText(MyCode.gb2312_iso8859(enterid)) + "','" + SqlText(MyCode.gb2312_iso8859(type)) + "','" + SqlText(MyCode.gb2312_iso8859(visitorname)) + "','" + SqlText(MyCode.gb2312_iso8859(sex)) + "','" + SqlText(MyCode.gb2312_iso8859(visitid)) + "','" + SqlText(MyCode.gb2312_iso8859(ip)) + "','" + SqlText(MyCode.gb2312_iso8859(area)) + "','" + SqlText(MyCode.gb2312_iso8859(company)) + "','" + SqlText(MyCode.gb2312_iso8859(position)) + "','" + SqlText(MyCode.gb2312_iso8859(officephone)) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(officephone1))) + "','" + SqlText(MyCode.gb2312_iso8859(mobilephone)) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(mobilephone1))) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(fax))) + "','" + SqlText(MyCode.gb2312_iso8859(fax1)) + "','" + SqlText(MyCode.gb2312_iso8859(email)) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(qq))) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(msn))) + "','" + SqlText(MyCode.gb2312_iso8859(context.Server.UrlDecode(postcode))) + "','" + SqlText(MyCode.gb2312_iso8859(industry)) + "','" + SqlText(MyCode.gb2312_iso8859(capitalkind)) + "','" + SqlText(MyCode.gb2312_iso8859(peopleqty)) + "','" + SqlText(MyCode.gb2312_iso8859(customertype)) + "','" + SqlText(MyCode.gb2312_iso8859(website)) + "','" + SqlText(MyCode.ConvertBaseStr(address)) + "','" + SqlText(MyCode.gb2312_iso8859(comaddress)) + "','" + SqlText(MyCode.gb2312_iso8859(explains)) + "','" + SqlText(MyCode.gb2312_iso8859(linkmanproperty)) + "','" + SqlText(MyCode.gb2312_iso8859(userid)) + "','" + SqlText(MyCode.gb2312_iso8859(addtime)) + "','" + SqlText(MyCode.gb2312_iso8859(beforeuserid)) + "','" + SqlText(MyCode.gb2312_iso8859(avatar)) + "')";
+                        saveresult = MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, sql);
                         newvisitid = visitid;
                     }
                 }
                 if (isSave.Equals("1"))
                 {
-                    flag = flag + MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, "update tbl_callrecord set khname='" + SqlText(MyCode.gb2312_iso8859(sname0)) + "' where vistorid='" + SqlText(visitid) + "' and EnterID='" + SqlText(enterid) + "'");
+                    saveresult1 = saveresult1 + MyEnum.DBDB.ExecuteNonQuery(System.Data.CommandType.Text, "update tbl_callrecord set khname='" + SqlText(MyCode.gb2312_iso8859(visitorname)) + "' where vistorid='" + SqlText(visitid) + "' and EnterID='" + SqlText(enterid) + "'");
                 }
                 context.Response.Clear();
-                string json = "";
+                string prompt = "";
                 if (isSave.Equals("0"))
                 {
-                    json = "新增联系人仅可以添加本人的";
+                    prompt = "新增联系人仅可以添加本人的";
                 }
-                if (!(json.Length > 0))
+                if (!(prompt.Length > 0))
                 {
                     if (id == "0")
                     {
-                        if (flags > 0)
+                        if (saveresult > 0)
                         {
-                            json = "添加成功," + newvisitid;
+                            prompt = "添加成功," + newvisitid;
                         }
                         else
                         {
-                            json = "添加失败";
+                            prompt = "添加失败";
                         }
 
                     }
                     else
                     {
-                        json = "保存成功";
+                        prompt = "保存成功";
                     }
                 }
-                context.Response.Write(json);
+                context.Response.Write(prompt);
             }
             catch (Exception ex)
             {
-                context.Response.Write("操作失败:" + ex.Message.ToString());
+                context.Response.Write("操作失败:" + ex.Message);
                 funsub.writeLogo("visitor_list：", ex.Message);
             }
         }
@@ -553,21 +552,21 @@ namespace ALVENEX.handle
             DataTable dt = CommonMethod.GetDataTable(sql);
             if (dt != null && dt.Rows.Count > 0)
             {
-                string lineManPower0 = lineManPower == null ? "" : lineManPower;
-                if (dt.Rows[0]["Userid"].ToString() == logname.ToString() && (lineManPower0.Length > 10 ? lineManPower0.Substring(2, 1) : "") == "3")  //归属坐席是本人，调用禁止删除权限为3=>禁止删除归属客户
+                string strpower = lineManPower == null ? "" : lineManPower;
+                if (dt.Rows[0]["Userid"].ToString() == logname && (strpower.Length > 10 ? strpower.Substring(2, 1) : "") == "3")  //归属坐席是本人，调用禁止删除权限为3=>禁止删除归属客户
                 {
                     context.Response.Write("归属本人禁止删除!");
                     return;
                 }
                 if (dt.Rows[0]["LinkManProperty"].ToString() == "1" || dt.Rows[0]["LinkManProperty"].ToString() == "2")  //共享坐席的调用禁止删除权限为3=>禁止删除共享客户
                 {
-                    if ((lineManPower0.Length > 10 ? lineManPower0.Substring(5, 1) : "") == "3")
+                    if ((strpower.Length > 10 ? strpower.Substring(5, 1) : "") == "3")
                     {
                         context.Response.Write("共享客户禁止删除!");
                         return;
                     }
                 }
-                if (dt.Rows[0]["Userid"].ToString().Equals("0") && (lineManPower0.Length > 10 ? lineManPower0.Substring(8, 1) : "") == "3")    //未定归属坐席的调用禁止删除权限为3=>禁止删除未定归属
+                if (dt.Rows[0]["Userid"].ToString().Equals("0") && (strpower.Length > 10 ? strpower.Substring(8, 1) : "") == "3")    //未定归属坐席的调用禁止删除权限为3=>禁止删除未定归属
                 {
                     context.Response.Write("未定坐席禁止删除!");
                     return;
