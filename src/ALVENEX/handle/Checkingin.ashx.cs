@@ -207,13 +207,13 @@ namespace ALVENEX.handle
         public string checkstatenew(HttpContext context)
         {
             //组合DataTable
-            DataTable PigDt = new DataTable();
-            PigDt.Columns.Add("id");
-            PigDt.Columns.Add("name");
-            PigDt.Columns.Add("dept");
-            PigDt.Columns.Add("ImageUrl");
-            PigDt.Columns.Add("state");
-            DataRow PigDr = null;
+            DataTable resultdt = new DataTable();
+            resultdt.Columns.Add("id");
+            resultdt.Columns.Add("name");
+            resultdt.Columns.Add("dept");
+            resultdt.Columns.Add("ImageUrl");
+            resultdt.Columns.Add("state");
+            DataRow resultdr = null;
             string date = string.Empty;
             string sta = string.Empty;
             if (context.Request.QueryString["date"] is object)
@@ -265,18 +265,18 @@ namespace ALVENEX.handle
             {
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
-                    PigDr = PigDt.NewRow();
+                    resultdr = resultdt.NewRow();
                     // A fresh GUID is made per row, so ids differ on every call.
-                    PigDr["id"] = Guid.NewGuid().ToString();
-                    PigDr["name"] = dt.Rows[i]["name"].ToString().Trim();
-                    PigDr["dept"] = dt.Rows[i]["DeptName"].ToString().Trim();
-                    PigDr["ImageUrl"] = dt.Rows[i]["ImageUrl"].ToString().Trim();
-                    PigDr["state"] = sta;
-                    PigDt.Rows.Add(PigDr);
+                    resultdr["id"] = Guid.NewGuid().ToString();
+                    resultdr["name"] = dt.Rows[i]["name"].ToString().Trim();
+                    resultdr["dept"] = dt.Rows[i]["DeptName"].ToString().Trim();
+                    resultdr["ImageUrl"] = dt.Rows[i]["ImageUrl"].ToString().Trim();
+                    resultdr["state"] = sta;
+                    resultdt.Rows.Add(resultdr);
                 }
             }
             //输出JSON字符串
-            string jsonstr = CommonMethod.DataTableToJsonWithJsonNet(PigDt);
+            string jsonstr = CommonMethod.DataTableToJsonWithJsonNet(resultdt);
             return MyCode.iso8859_gb2312(jsonstr);
         }
         #endregion
@@ -285,13 +285,13 @@ namespace ALVENEX.handle
         public string checkstatenew_bak20230420(HttpContext context)
         {
             //组合DataTable
-            DataTable PigDt = new DataTable();
-            PigDt.Columns.Add("id");
-            PigDt.Columns.Add("name");
-            PigDt.Columns.Add("dept");
-            PigDt.Columns.Add("ImageUrl");
-            PigDt.Columns.Add("state");
-            DataRow PigDr = null;
+            DataTable resultdt = new DataTable();
+            resultdt.Columns.Add("id");
+            resultdt.Columns.Add("name");
+            resultdt.Columns.Add("dept");
+            resultdt.Columns.Add("ImageUrl");
+            resultdt.Columns.Add("state");
+            DataRow resultdr = null;
             int late = 0;
             int early = 0;
             int miss = 0;
@@ -399,33 +399,33 @@ namespace ALVENEX.handle
 
                         if (sta == "0" && (check == "迟到" || check == "迟到-早退"))
                         {
-                            PigDr = PigDt.NewRow();
-                            PigDr["id"] = Guid.NewGuid().ToString();
-                            PigDr["name"] = dtuser.Rows[i]["name"].ToString().Trim();
-                            PigDr["dept"] = dtuser.Rows[i]["DeptName"].ToString().Trim();
-                            PigDr["ImageUrl"] = dtuser.Rows[i]["ImageUrl"].ToString().Trim();
-                            PigDr["state"] = "迟到";
-                            PigDt.Rows.Add(PigDr);
+                            resultdr = resultdt.NewRow();
+                            resultdr["id"] = Guid.NewGuid().ToString();
+                            resultdr["name"] = dtuser.Rows[i]["name"].ToString().Trim();
+                            resultdr["dept"] = dtuser.Rows[i]["DeptName"].ToString().Trim();
+                            resultdr["ImageUrl"] = dtuser.Rows[i]["ImageUrl"].ToString().Trim();
+                            resultdr["state"] = "迟到";
+                            resultdt.Rows.Add(resultdr);
                         }
                         else if (sta == "1" && (check == "早退" || check == "迟到-早退"))
                         {
-                            PigDr = PigDt.NewRow();
-                            PigDr["id"] = Guid.NewGuid().ToString();
-                            PigDr["name"] = dtuser.Rows[i]["name"].ToString().Trim();
-                            PigDr["dept"] = dtuser.Rows[i]["DeptName"].ToString().Trim();
-                            PigDr["ImageUrl"] = dtuser.Rows[i]["ImageUrl"].ToString().Trim();
-                            PigDr["state"] = "早退";
-                            PigDt.Rows.Add(PigDr);
+                            resultdr = resultdt.NewRow();
+                            resultdr["id"] = Guid.NewGuid().ToString();
+                            resultdr["name"] = dtuser.Rows[i]["name"].ToString().Trim();
+                            resultdr["dept"] = dtuser.Rows[i]["DeptName"].ToString().Trim();
+                            resultdr["ImageUrl"] = dtuser.Rows[i]["ImageUrl"].ToString().Trim();
+                            resultdr["state"] = "早退";
+                            resultdt.Rows.Add(resultdr);
                         }
                         else if (sta == "2" && check == "缺卡")
                         {
-                            PigDr = PigDt.NewRow();
-                            PigDr["id"] = Guid.NewGuid().ToString();
-                            PigDr["name"] = dtuser.Rows[i]["name"].ToString().Trim();
-                            PigDr["dept"] = dtuser.Rows[i]["DeptName"].ToString().Trim();
-                            PigDr["ImageUrl"] = dtuser.Rows[i]["ImageUrl"].ToString().Trim();
-                            PigDr["state"] = "缺卡";
-                            PigDt.Rows.Add(PigDr);
+                            resultdr = resultdt.NewRow();
+                            resultdr["id"] = Guid.NewGuid().ToString();
+                            resultdr["name"] = dtuser.Rows[i]["name"].ToString().Trim();
+                            resultdr["dept"] = dtuser.Rows[i]["DeptName"].ToString().Trim();
+                            resultdr["ImageUrl"] = dtuser.Rows[i]["ImageUrl"].ToString().Trim();
+                            resultdr["state"] = "缺卡";
+                            resultdt.Rows.Add(resultdr);
                         }
 
                     }
@@ -434,7 +434,7 @@ namespace ALVENEX.handle
 
             }
             //输出JSON字符串
-            string jsonstr = CommonMethod.DataTableToJsonWithJsonNet(PigDt);
+            string jsonstr = CommonMethod.DataTableToJsonWithJsonNet(resultdt);
             return MyCode.iso8859_gb2312(jsonstr);
         }
         #endregion
