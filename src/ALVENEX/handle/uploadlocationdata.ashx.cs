@@ -100,11 +100,11 @@ namespace ALVENEX.handle
                     }
                     else if (networktype != "wifi")
                     {
-                        rangeresult = isRang(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dtenterprise.Rows[0]["Id"].ToString());
+                        rangeresult = isRange(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dtenterprise.Rows[0]["Id"].ToString());
                     }
                     else
                     {
-                        rangeresult = isRang_wifi(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dtenterprise.Rows[0]["Id"].ToString());
+                        rangeresult = isRange_wifi(logname, LocationDate, classtype, attendtime, Latitude, Longitude, dtenterprise.Rows[0]["Id"].ToString());
                         LocationType = "2";
                     }
                     if (rangeresult.Contains("1-"))
@@ -289,7 +289,7 @@ namespace ALVENEX.handle
         /// - latphone: 手机纬度
         /// - lngphone: 手机经度
         /// - EnterID: 企业ID
-        public string isRang(string logname, string LocationDate, int classtype, string attendtime, string latphone, string lngphone, string EnterID)
+        public string isRange(string logname, string LocationDate, int classtype, string attendtime, string latphone, string lngphone, string EnterID)
         {
             string str_result = "";//返回结果作为打卡按钮是否可点击的判断
             string timetype = "";
@@ -394,7 +394,7 @@ namespace ALVENEX.handle
         /// - latphone: 手机纬度
         /// - lngphone: 手机经度
         /// - EnterID: 企业ID
-        public string isRang_wifi(string logname, string LocationDate, int classtype, string attendtime, string latphone, string lngphone, string EnterID)
+        public string isRange_wifi(string logname, string LocationDate, int classtype, string attendtime, string latphone, string lngphone, string EnterID)
         {
             string str_result = "";//返回结果作为打卡按钮是否可点击的判断
             string timetype = "";

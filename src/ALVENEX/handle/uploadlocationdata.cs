@@ -87,7 +87,7 @@ namespace ALVENEX.handle
                     string rangeresult = "no";
                     if (dtenterprise.Rows.Count > 0 && classtype != -1)
                     {
-                        rangeresult = isRang(logname, LocationDate, classtype, attendtime, Latitude, Longitude);
+                        rangeresult = isRange(logname, LocationDate, classtype, attendtime, Latitude, Longitude);
                     }
                     if (rangeresult.Contains("1-"))
                     {
@@ -156,7 +156,7 @@ namespace ALVENEX.handle
         /// <summary>
         /// 判断打卡位置是否在范围内
         /// </summary>
-        public string isRang(string logname, string LocationDate, int classtype, string attendtime, string latphone, string lngphone)
+        public string isRange(string logname, string LocationDate, int classtype, string attendtime, string latphone, string lngphone)
         {
             string message = "";
             DataTable dtclass = CommonMethod.GetDataTable("select classid,EnterID from tbl_user where logname='" + sqlEscape(logname) + "'");
