@@ -279,11 +279,11 @@ namespace ALVENEX
             //判断本区号
             if (phone.Length >= 2)
             {
-                string xpath = "select local_ipcode from TBL_EnterpriseU where id=" + Convert.ToInt32(System.Web.HttpContext.Current.Session["enterid"]).ToString();
-                if (MyEnum.DBDB.ExecuteScalar(CommandType.Text, xpath) != null)
+                string sql = "select local_ipcode from TBL_EnterpriseU where id=" + Convert.ToInt32(System.Web.HttpContext.Current.Session["enterid"]).ToString();
+                if (MyEnum.DBDB.ExecuteScalar(CommandType.Text, sql) != null)
                 {
                     string ipcode = "";
-                    ipcode = MyEnum.DBDB.ExecuteQuery(CommandType.Text, xpath).Tables[0].Rows[0]["local_ipcode"].ToString();
+                    ipcode = MyEnum.DBDB.ExecuteQuery(CommandType.Text, sql).Tables[0].Rows[0]["local_ipcode"].ToString();
                     // Either "97" or the enterprise's local_ipcode is stripped, never both. An
                     // empty ipcode matches and strips nothing.
                     if (phone.Substring(0, 2) == "97")
