@@ -678,7 +678,7 @@ namespace ALVENEX
         /// <summary>
         /// Returns the user ids joined by commas, with no trailing comma; an empty list gives "".
         /// </summary>
-        public static string GetSginUserIdsByNodes(List<TBL_SignProcNode> nodes)
+        public static string GetSignUserIdsByNodes(List<TBL_SignProcNode> nodes)
         {
             string userIds = string.Empty;
             foreach (TBL_SignProcNode node in nodes)
@@ -693,9 +693,9 @@ namespace ALVENEX
         }
 
         /// <summary>
-        /// Same join as GetSginUserIdsByNodes, using the user names.
+        /// Same join as GetSignUserIdsByNodes, using the user names.
         /// </summary>
-        public static string GetSginUserNamesByNodes(List<TBL_SignProcNode> nodes)
+        public static string GetSignUserNamesByNodes(List<TBL_SignProcNode> nodes)
         {
             string userNames = string.Empty;
             foreach (TBL_SignProcNode node in nodes)
@@ -727,8 +727,8 @@ namespace ALVENEX
                 st.SginId = Convert.ToInt32(qianshen);
                 List<TBL_SignProcNode> list1 = GetNodesBySignIdAndLv(st.SginId, 1);
                 st.SignLevel = 1;
-                st.SignUserIds = GetSginUserIdsByNodes(list1);
-                st.SignUserNames = GetSginUserNamesByNodes(list1);
+                st.SignUserIds = GetSignUserIdsByNodes(list1);
+                st.SignUserNames = GetSignUserNamesByNodes(list1);
                 st.Type = 1;
             }
             if (qianshentype == "1")
