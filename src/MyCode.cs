@@ -145,14 +145,12 @@ public sealed class MyCode
             else
             {
                 byte[] mbyte = System.Text.Encoding.Default.GetBytes(basestr);
-                String name_desc1 = Convert.ToBase64String(mbyte);
-                return name_desc1;
+                return Convert.ToBase64String(mbyte);
             }
         }
         else {
             byte[] mbyte = System.Text.Encoding.Default.GetBytes(basestr);
-            String name_desc1 = Convert.ToBase64String(mbyte);
-            return name_desc1;
+            return Convert.ToBase64String(mbyte);
         }
     }
     public static string ConverStrByBaseStr(string str)

@@ -835,8 +835,7 @@ namespace ALVENEX
                     new MySqlParameter("@SignProcNodeUserid", MyCode.gb2312_iso8859(paras[14].Value.ToString()))
                 };
                 object obj = MyEnum.DBDB.ExecuteScalar(CommandType.Text, sqlTask, taskParas);
-                var f1= System.Convert.ToInt32(obj);
-                return f1;
+                return System.Convert.ToInt32(obj);
             }
             catch (Exception ex)
             {

@@ -183,24 +183,20 @@ namespace ALVENEX
         {
             // The input is turned into bytes with the system default code page and those bytes are
             // read as Big5. The GBK result is decoded with the default code page again.
-            string hex = System.Text.Encoding.Default.GetString(
+            return System.Text.Encoding.Default.GetString(
                 System.Text.Encoding.Convert(
                 System.Text.Encoding.GetEncoding("big5"),
                 System.Text.Encoding.GetEncoding("GBK"),
                 System.Text.Encoding.Default.GetBytes(hexstring)));
-
-            return hex;
         }
         //简体转成大陆繁体
         public static string gbtobig(string hexstring)
         {
-            string hex = System.Text.Encoding.Default.GetString(
+            return System.Text.Encoding.Default.GetString(
                 System.Text.Encoding.Convert(
                 System.Text.Encoding.GetEncoding(funsub.GetOEMCP()),
                 System.Text.Encoding.GetEncoding("big5"),
                 System.Text.Encoding.Default.GetBytes(hexstring)));
-
-            return hex;
         }
         //判断当前繁体简体显示哪个字符串
         public static string chtorch(string cht,string ch)
