@@ -179,7 +179,7 @@ namespace ALVENEX
         }
 
         //大陆港澳繁体转成简体
-        public static string bigtogb(string hexstring)
+        public static string bigtogb(string str)
         {
             // The input is turned into bytes with the system default code page and those bytes are
             // read as Big5. The GBK result is decoded with the default code page again.
@@ -187,16 +187,16 @@ namespace ALVENEX
                 System.Text.Encoding.Convert(
                 System.Text.Encoding.GetEncoding("big5"),
                 System.Text.Encoding.GetEncoding("GBK"),
-                System.Text.Encoding.Default.GetBytes(hexstring)));
+                System.Text.Encoding.Default.GetBytes(str)));
         }
         //简体转成大陆繁体
-        public static string gbtobig(string hexstring)
+        public static string gbtobig(string str)
         {
             return System.Text.Encoding.Default.GetString(
                 System.Text.Encoding.Convert(
                 System.Text.Encoding.GetEncoding(funsub.GetOEMCP()),
                 System.Text.Encoding.GetEncoding("big5"),
-                System.Text.Encoding.Default.GetBytes(hexstring)));
+                System.Text.Encoding.Default.GetBytes(str)));
         }
         //判断当前繁体简体显示哪个字符串
         public static string chtorch(string cht,string ch)
