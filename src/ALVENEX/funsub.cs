@@ -66,9 +66,9 @@ namespace ALVENEX
             str = str.Trim();
             // 默认系统编码获取字符串字节数组
 
-            byte[] intArray = System.Text.Encoding.Default.GetBytes(str);
+            byte[] bytes = System.Text.Encoding.Default.GetBytes(str);
             // 超出限定长度
-            if (intArray.Length > len)
+            if (bytes.Length > len)
             {
 
                 string val = "";
@@ -78,8 +78,8 @@ namespace ALVENEX
                 // past len.
                 for (int i = 0; i < str.Length; i++)
                 {
-                    byte[] intArrays = System.Text.Encoding.Default.GetBytes(val);
-                    if (intArrays.Length < len)
+                    byte[] valBytes = System.Text.Encoding.Default.GetBytes(val);
+                    if (valBytes.Length < len)
                     {
                         val += str.Substring(i, 1);
                     }
