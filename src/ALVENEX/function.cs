@@ -650,7 +650,7 @@ namespace ALVENEX
                 List<TBL_SignProcNode> list = new List<TBL_SignProcNode>();
                 TBL_SignProcNode dataEntity;
                 string strSql = string.Format("select * from tbl_sign_proc_node where SignId='{0}' and SignLevel='{1}'",sId,sLv);
-                using (System.Data.Common.DbDataReader dr = MyEnum.DBDB.ExecuteReader(CommandType.Text, strSql.ToString()))
+                using (System.Data.Common.DbDataReader dr = MyEnum.DBDB.ExecuteReader(CommandType.Text, strSql))
                 {
                     while (dr.Read())
                     {
@@ -991,9 +991,9 @@ namespace ALVENEX
                         case XmlNodeType.Text:
                             // The last text node that differs from the queried IP is kept. If
                             // there is none, the result is "".
-                            if (string.Format("{0}", reader.Value).ToString().Trim() != strIP)
+                            if (string.Format("{0}", reader.Value).Trim() != strIP)
                             {
-                                allIP = string.Format("{0}", reader.Value).ToString().Trim();
+                                allIP = string.Format("{0}", reader.Value).Trim();
                             }
                             break;
                     }

@@ -700,7 +700,7 @@ namespace ALVENEX
             {
                 // MapPath resolves "log" relative to the current request's path, so the folder
                 // depends on which page calls this.
-                String dirPath = HttpContext.Current.Server.MapPath("log").ToString();
+                String dirPath = HttpContext.Current.Server.MapPath("log");
                 if (!Directory.Exists(dirPath)) //目录不存在时，创建目录
                 {
                     Directory.CreateDirectory(dirPath);
@@ -720,7 +720,7 @@ namespace ALVENEX
         {
             try
             {
-                String dirPath = HttpContext.Current.Server.MapPath("log").ToString();
+                String dirPath = HttpContext.Current.Server.MapPath("log");
                 if (!Directory.Exists(dirPath)) //目录不存在时，创建目录
                 {
                     Directory.CreateDirectory(dirPath);
