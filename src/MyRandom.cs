@@ -14,11 +14,11 @@ public sealed class MyRandom
         // A new Random per call is clock-seeded, so calls made close together can repeat a
         // sequence.
         Random rdm = new Random();
-        int seedTotleLength = maxValue - minValue + 1;
-        byte[] bcount = new byte[seedTotleLength];
+        int seedTotalLength = maxValue - minValue + 1;
+        byte[] bcount = new byte[seedTotalLength];
         rdm.NextBytes(bcount);
-        int[] seeds = new int[seedTotleLength];
-        for (int i = 0; i < seedTotleLength; i++) seeds[i] = i + minValue;
+        int[] seeds = new int[seedTotalLength];
+        for (int i = 0; i < seedTotalLength; i++) seeds[i] = i + minValue;
         Array.Sort(bcount, seeds);
         int[] result = new int[count];
         Array.Copy(seeds, result, count);
