@@ -132,7 +132,7 @@ public sealed class MyCode
     }
     /// <summary>
     /// Encoding.Default is the server's ANSI code page, so the output depends on machine locale.
-    /// For example, "ab" gives bytes 61 62, which gives "YWI=". ConverStrByBaseStr reverses it.
+    /// For example, "ab" gives bytes 61 62, which gives "YWI=". ConvertStrByBaseStr reverses it.
     /// </summary>
     public static string ConvertBaseStr(string basestr)
     {
@@ -153,7 +153,7 @@ public sealed class MyCode
             return Convert.ToBase64String(mbyte);
         }
     }
-    public static string ConverStrByBaseStr(string str)
+    public static string ConvertStrByBaseStr(string str)
     {
         if (ConfigurationManager.AppSettings["isutf8"] != null)
         {
