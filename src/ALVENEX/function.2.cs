@@ -59,19 +59,19 @@ namespace ALVENEX
             try
             {
                 //从缓存中取出权限数据 
-                string sqlSearch = "RoleRight_" + enterID;
-                if (HttpRuntime.Cache[sqlSearch] == null)
+                string cacheKey = "RoleRight_" + enterID;
+                if (HttpRuntime.Cache[cacheKey] == null)
                 {
                     string query = "select id,kfright from tbl_pos where enterid=@enterid";
                     ds = MyEnum.DBDB.ExecuteQuery(CommandType.Text, query, new MySqlParameter("@enterid", enterID));
                     // The enterprise's whole permission table is cached under RoleRight_<enterID>
                     // with no expiry, so permission edits are not seen while that entry stays
                     // cached.
-                    if (ds!=null)HttpRuntime.Cache[sqlSearch] = ds;
+                    if (ds!=null)HttpRuntime.Cache[cacheKey] = ds;
                 }
                 // The value is read back from the cache, so a query that returned null leaves ds
                 // null and the result "".
-                ds = (DataSet)HttpRuntime.Cache[sqlSearch];
+                ds = (DataSet)HttpRuntime.Cache[cacheKey];
                 if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                 {
                     // If no row has this role ID, dr is empty and dr[0] throws into the catch,
