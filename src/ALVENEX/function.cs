@@ -393,8 +393,8 @@ namespace ALVENEX
             string rephone = phone.Replace("#", "").Replace("*", "");
             // This runs before the try, so an empty number (after '#' and '*' are removed) throws
             // to the caller instead of returning "".
-            string ff = rephone.Substring(0, 1);
-            string ff2 = "";
+            string first = rephone.Substring(0, 1);
+            string sec = "";
             try
             {
                 // Numbers shorter than 3 characters return "" unless they start with 'P'. A 'P'
@@ -402,14 +402,14 @@ namespace ALVENEX
                 if (rephone.Length < 3 && rephone.ToUpper()[0] != 'P')
                     return "";
                 else if (rephone.Length > 1)
-                    ff2 = rephone.Substring(1, 1);
+                    sec = rephone.Substring(1, 1);
 
-                switch (ff)
+                switch (first)
                 {
                     case "0":
                         // An international number starting with "00" must have at least 13
                         // characters and is cut to 14.
-                        if (ff2 == "0")
+                        if (sec == "0")
                         {
                             if (rephone.Length < 13)
                                 return "";
@@ -442,14 +442,14 @@ namespace ALVENEX
                     case "1":
                         // Mobile numbers starting 13, 14, 15 or 18 must be exactly 11 characters
                         // after trimming. Any second digit other than these or 0 to 2 returns "".
-                        if (ff2 == "3" || ff2 == "4" || ff2 == "5" || ff2 == "8")
+                        if (sec == "3" || sec == "4" || sec == "5" || sec == "8")
                         {
                             if (rephone.Length < 11)
                                 return "";
                             else if (rephone.Length > 11)
                                 return rephone.Substring(0, 11);
                         }
-                        else if(ff2== "0" || ff2 == "1" || ff2 == "2")
+                        else if(sec== "0" || sec == "1" || sec == "2")
                         {
                             if (rephone.Length < 3)
                                 return "";
