@@ -418,12 +418,12 @@ namespace ALVENEX
                         }
                         else
                         {
-                            string tt3 = rephone.Substring(0, 3);
+                            string first3 = rephone.Substring(0, 3);
                             // These area codes take exactly 11 characters; any other code starting
-                            // with 0 takes 11 or 12. tt.Contains tests the three digits against
+                            // with 0 takes 11 or 12. mincity.Contains tests the three digits against
                             // the comma-joined list.
-                            string tt = "010,020,021,022,023,024,025,027,028,029";
-                            if (tt.Contains(tt3))
+                            string mincity = "010,020,021,022,023,024,025,027,028,029";
+                            if (mincity.Contains(first3))
                             {
                                 if (rephone.Length < 11)
                                     return "";
