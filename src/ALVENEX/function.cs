@@ -614,30 +614,30 @@ namespace ALVENEX
             // The digits are looked up in a 10-element table, so minValue must be at least 0 and
             // maxValue at most 10.
             int[] arr = new int[10];
-            for (int _i = 0; _i < 10; _i++)
+            for (int i = 0; i < 10; i++)
             {
-                arr[_i] = _i;
+                arr[i] = i;
             }
             int[] RandomArr = new int[count];
             // A new Random is seeded from the system clock, so calls made in quick succession can
             // return the same digits.
             Random rand = new Random();
-            for (int _i = 0; _i < count; _i++)
+            for (int i = 0; i < count; i++)
             {
                 // For the first digit this draw is discarded and replaced by one from 1 up to
                 // maxValue - 1, so the result never starts with 0. With count 4, minValue 0 and
                 // maxValue 10, results run from "1000" to "9999".
-                int i = rand.Next(minValue, maxValue);
-                if (_i == 0)
+                int index = rand.Next(minValue, maxValue);
+                if (i == 0)
                 {
-                    i = rand.Next(1, maxValue);
-                    RandomArr[_i] = arr[i];
+                    index = rand.Next(1, maxValue);
+                    RandomArr[i] = arr[index];
                 }
                 else
                 {
-                    RandomArr[_i] = arr[i];
+                    RandomArr[i] = arr[index];
                 }
-                _r += RandomArr[_i].ToString();
+                _r += RandomArr[i].ToString();
             }
             return _r;
         }
