@@ -565,7 +565,7 @@ namespace ALVENEX
         /// <returns></returns>
         public static string GetKhNameNum(string phone)
         {
-            string _r = "", _c = "";
+            string khName = "", userNum = "";
             System.Data.DataSet _ds = null;
             // Numbers of 11 to 14 characters must start with 0 or 1; 7- or 8-character local
             // numbers are accepted without a prefix check.
@@ -579,10 +579,10 @@ namespace ALVENEX
                 {
                     if (_ds.Tables[0].Rows.Count > 0)
                     {
-                        _r = MyCode.iso8859_gb2312(_ds.Tables[0].Rows[0]["name"].ToString());
-                        if (_r == "") _r = "1|" + _ds.Tables[0].Rows[0]["vistorid"].ToString();
-                        else _r = "0|" + _ds.Tables[0].Rows[0]["vistorid"].ToString() + "*" + _r;
-                        _c = _ds.Tables[0].Rows[0]["callnum"].ToString();
+                        khName = MyCode.iso8859_gb2312(_ds.Tables[0].Rows[0]["name"].ToString());
+                        if (khName == "") khName = "1|" + _ds.Tables[0].Rows[0]["vistorid"].ToString();
+                        else khName = "0|" + _ds.Tables[0].Rows[0]["vistorid"].ToString() + "*" + khName;
+                        userNum = _ds.Tables[0].Rows[0]["callnum"].ToString();
                     }
                 }
 
@@ -597,14 +597,14 @@ namespace ALVENEX
                 {
                     if (_ds.Tables[0].Rows.Count > 0)
                     {
-                        _r = MyCode.iso8859_gb2312(_ds.Tables[0].Rows[0]["name"].ToString());
-                        if (_r == "") _r = "1|" + _ds.Tables[0].Rows[0]["vistorid"].ToString();
-                        else _r = "0|" + _ds.Tables[0].Rows[0]["vistorid"].ToString() + "*" + _r;
-                        _c = _ds.Tables[0].Rows[0]["callnum"].ToString();
+                        khName = MyCode.iso8859_gb2312(_ds.Tables[0].Rows[0]["name"].ToString());
+                        if (khName == "") khName = "1|" + _ds.Tables[0].Rows[0]["vistorid"].ToString();
+                        else khName = "0|" + _ds.Tables[0].Rows[0]["vistorid"].ToString() + "*" + khName;
+                        userNum = _ds.Tables[0].Rows[0]["callnum"].ToString();
                     }
                 }
             }
-            return _r + "|" + _c;
+            return khName + "|" + userNum;
         }
 
         //得到4位随机数，从0到9选择，可重复
