@@ -610,7 +610,7 @@ namespace ALVENEX
         //得到4位随机数，从0到9选择，可重复
         public static string GetRandom4(int minValue, int maxValue, int count)
         {
-            string _r = "";
+            string randomStr = "";
             // The digits are looked up in a 10-element table, so minValue must be at least 0 and
             // maxValue at most 10.
             int[] arr = new int[10];
@@ -637,9 +637,9 @@ namespace ALVENEX
                 {
                     RandomArr[i] = arr[index];
                 }
-                _r += RandomArr[i].ToString();
+                randomStr += RandomArr[i].ToString();
             }
-            return _r;
+            return randomStr;
         }
 
         //签审人员
