@@ -121,14 +121,14 @@ namespace ALVENEX
                 // makes Substring throw, and the catch turns that into "".
                 if (temp.StartsWith(prefix))
                     temp = temp.Substring(prefix.Length);
-                string f1 = temp.Substring(0, 1);
-                if (f1.ToUpper() == "P")
+                string firstChar = temp.Substring(0, 1);
+                if (firstChar.ToUpper() == "P")
                     return "未知区域";
                 bool IsSpecial = false;
                 string sql;
                 if (temp.Length == 3)
                 {
-                    switch (f1)
+                    switch (firstChar)
                     {
                         case "0":
                             if (temp == "010")
@@ -169,20 +169,20 @@ namespace ALVENEX
                 }
                 else if (temp.Length == 5)
                 {
-                    f1 = temp.Substring(0, 1);
-                    if (f1 == "9" || temp.Substring(0, 2) == "10" || temp.Substring(0, 2) == "11" || temp.Substring(0, 2) == "12")
+                    firstChar = temp.Substring(0, 1);
+                    if (firstChar == "9" || temp.Substring(0, 2) == "10" || temp.Substring(0, 2) == "11" || temp.Substring(0, 2) == "12")
                         IsSpecial = true;
                     if (IsSpecial)
                         PhoneRegion = "特服号";
                 }
                 else if (temp.Length > 5)
                 {
-                    string f2 = temp.Substring(1, 1);
-                    string f3 = temp.Substring(2, 1);
-                    switch (f1)
+                    string second = temp.Substring(1, 1);
+                    string third = temp.Substring(2, 1);
+                    switch (firstChar)
                     {
                         case "0":
-                            if (f2 == "0")
+                            if (second == "0")
                             {
                                 sql = "select Countryname from TBL_Country where Ldc=@ldc2 or ldc =@ldc3";
                                 // The country code is tried with both 2 and 3 digits after "00";
@@ -196,11 +196,11 @@ namespace ALVENEX
 
                                 funsub.writeLogo("归属地查询", temp.Substring(2, 3) + PhoneRegion);
                             }
-                            else if (f2 == "1")
+                            else if (second == "1")
                             {
-                                if (f3 == "0")
+                                if (third == "0")
                                     PhoneRegion = "北京市";
-                                else if (f3 == "3" || f3 == "4" || f3 == "5" || f3 == "7" || f3 == "8")
+                                else if (third == "3" || third == "4" || third == "5" || third == "7" || third == "8")
                                     if (temp.Length >= 8)
                                         PhoneRegion = GetMobileRegion(temp.Substring(1, 7));
                                     else
@@ -224,7 +224,7 @@ namespace ALVENEX
                             }
                             break;
                         case "1":
-                            if (f2 == "3" || f2 == "4" || f2 == "5" || f2 == "7" || f2 == "8")
+                            if (second == "3" || second == "4" || second == "5" || second == "7" || second == "8")
                                 if (temp.Length >= 7)
                                     PhoneRegion = GetMobileRegion(temp.Substring(0, 7));
                                 else
