@@ -268,7 +268,7 @@ namespace ALVENEX
         public static string outcall(string phone)
         {
             //获取归属地
-            string quxu = "未知区域";
+            string oregion = "未知区域";
             if (phone.Length >= 2)
             {
                 // The enterprise comes from Session["enterid"], so this needs a request with
@@ -304,7 +304,7 @@ namespace ALVENEX
                         // ExecuteScalar only tests that a row exists. The value is read from the
                         // first row of the same query run again.
                         if (MyEnum.DBDB.ExecuteScalar(CommandType.Text, "select city from tbl_telsource where num=@num", new MySqlParameter("@num", phone.Substring(0, 7))) != null)
-                            quxu = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select city from tbl_telsource where num=@num", new MySqlParameter("@num", phone.Substring(0, 7))).Tables[0].Rows[0]["city"].ToString();
+                            oregion = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select city from tbl_telsource where num=@num", new MySqlParameter("@num", phone.Substring(0, 7))).Tables[0].Rows[0]["city"].ToString();
                     }
                 }
                 else if (phone.Substring(0, 2) == "01" && phone.Substring(2, 1) != "0" && phone.Length == 12) //手机号码号段
@@ -312,7 +312,7 @@ namespace ALVENEX
                     if (phone.Length > 7)
                     {
                         if (MyEnum.DBDB.ExecuteScalar(CommandType.Text, "select city from tbl_telsource where num=@num", new MySqlParameter("@num", phone.Substring(1, 7))) != null)
-                            quxu = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select city from tbl_telsource where num=@num", new MySqlParameter("@num", phone.Substring(1, 7))).Tables[0].Rows[0]["city"].ToString();
+                            oregion = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select city from tbl_telsource where num=@num", new MySqlParameter("@num", phone.Substring(1, 7))).Tables[0].Rows[0]["city"].ToString();
                     }
                 }
                 else
@@ -325,7 +325,7 @@ namespace ALVENEX
                             // keeps Substring(2, 4) in range. For "00441234…" the candidates are
                             // "4", "44", "441" and "4412".
                             if (MyEnum.DBDB.ExecuteScalar(CommandType.Text, "select Countryname from TBL_Country where Ldc=@ldc1 or Ldc=@ldc2 or Ldc=@ldc3 or Ldc=@ldc4", new MySqlParameter("@ldc1", phone.Substring(2, 1)), new MySqlParameter("@ldc2", phone.Substring(2, 2)), new MySqlParameter("@ldc3", phone.Substring(2, 3)), new MySqlParameter("@ldc4", phone.Substring(2, 4))) != null)
-                                quxu = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select Countryname from TBL_Country where Ldc=@ldc1 or Ldc=@ldc2 or Ldc=@ldc3 or Ldc=@ldc4", new MySqlParameter("@ldc1", phone.Substring(2, 1)), new MySqlParameter("@ldc2", phone.Substring(2, 2)), new MySqlParameter("@ldc3", phone.Substring(2, 3)), new MySqlParameter("@ldc4", phone.Substring(2, 4))).Tables[0].Rows[0]["Countryname"].ToString();
+                                oregion = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select Countryname from TBL_Country where Ldc=@ldc1 or Ldc=@ldc2 or Ldc=@ldc3 or Ldc=@ldc4", new MySqlParameter("@ldc1", phone.Substring(2, 1)), new MySqlParameter("@ldc2", phone.Substring(2, 2)), new MySqlParameter("@ldc3", phone.Substring(2, 3)), new MySqlParameter("@ldc4", phone.Substring(2, 4))).Tables[0].Rows[0]["Countryname"].ToString();
 
                         }
                     }
@@ -339,7 +339,7 @@ namespace ALVENEX
                             {
                                 string Region = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select Cityname,Region,Area from tbl_phonesource where Citynum=@citynum2 or Citynum=@citynum3", new MySqlParameter("@citynum2", phone.Substring(1, 2)), new MySqlParameter("@citynum3", phone.Substring(1, 3))).Tables[0].Rows[0]["Region"].ToString();
                                 string Cityname = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select Cityname,Region,Area from tbl_phonesource where Citynum=@citynum2 or Citynum=@citynum3", new MySqlParameter("@citynum2", phone.Substring(1, 2)), new MySqlParameter("@citynum3", phone.Substring(1, 3))).Tables[0].Rows[0]["Cityname"].ToString();
-                                quxu = Region + Cityname;
+                                oregion = Region + Cityname;
                             }
                         }
                     }
@@ -354,7 +354,7 @@ namespace ALVENEX
                             {
                                 string Region = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select Cityname,Region,Area from tbl_phonesource where Citynum=@citynum2 or Citynum=@citynum3", new MySqlParameter("@citynum2", phone.Substring(0, 2)), new MySqlParameter("@citynum3", phone.Substring(0, 3))).Tables[0].Rows[0]["Region"].ToString();
                                 string Cityname = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select Cityname,Region,Area from tbl_phonesource where Citynum=@citynum2 or Citynum=@citynum3", new MySqlParameter("@citynum2", phone.Substring(0, 2)), new MySqlParameter("@citynum3", phone.Substring(0, 3))).Tables[0].Rows[0]["Cityname"].ToString();
-                                quxu = Region + Cityname;
+                                oregion = Region + Cityname;
                             }
                         }
                         else
@@ -363,7 +363,7 @@ namespace ALVENEX
                             {
                                 string Region = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select Cityname,Region,Area from tbl_phonesource where Citynum=@citynum", new MySqlParameter("@citynum", MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select local_ldc from TBL_EnterpriseU where id=" + Convert.ToInt32(System.Web.HttpContext.Current.Session["enterid"]).ToString()).Tables[0].Rows[0]["local_ldc"].ToString())).Tables[0].Rows[0]["Region"].ToString();
                                 string Cityname = MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select Cityname,Region,Area from tbl_phonesource where Citynum=@citynum", new MySqlParameter("@citynum", MyEnum.DBDB.ExecuteQuery(CommandType.Text, "select local_ldc from TBL_EnterpriseU where id=" + Convert.ToInt32(System.Web.HttpContext.Current.Session["enterid"]).ToString()).Tables[0].Rows[0]["local_ldc"].ToString())).Tables[0].Rows[0]["Cityname"].ToString();
-                                quxu = Region + Cityname;
+                                oregion = Region + Cityname;
                             }
                         }
 
@@ -372,12 +372,12 @@ namespace ALVENEX
             }
             // The fallback text is a literal, so it skips the conversion applied to text read from
             // the database.
-            if (quxu == "未知区域")
+            if (oregion == "未知区域")
             {
-                return quxu;
+                return oregion;
             }
             else
-                return MyCode.iso8859_gb2312(quxu);
+                return MyCode.iso8859_gb2312(oregion);
         }
 
         /// <summary>
