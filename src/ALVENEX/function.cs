@@ -66,9 +66,9 @@ namespace ALVENEX
                     // + functionID. For ",A01,B02" and functionID "B02", IndexOf gives 4 and
                     // Substring(5, 3) returns "B02"; a functionID not in the list leaves "". If no
                     // row exists for roleID, dr1[0] throws and the catch returns "".
-                    string kfuright = "," + dr1[0]["kfright"].ToString();
-                    int index1 = kfuright.IndexOf("," + functionID);
-                    if (index1 >= 0) isright = kfuright.Substring(index1 + 1, 3);
+                    string kfright = "," + dr1[0]["kfright"].ToString();
+                    int index1 = kfright.IndexOf("," + functionID);
+                    if (index1 >= 0) isright = kfright.Substring(index1 + 1, 3);
                 }
             }
             catch (Exception ex)
