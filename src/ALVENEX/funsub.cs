@@ -99,22 +99,22 @@ namespace ALVENEX
             string Temp = string.Empty;
             if (Encoding.Default.GetByteCount(str) > n)
             {
-                int Fct = 0;
+                int byteCount = 0;
                 char[] mystr = str.ToCharArray();
                 // Characters in U+4E00..U+9FA5 count as two bytes and all others as one. The loop
-                // stops once Fct reaches n, so the last character may push Fct one past n. For
+                // stops once byteCount reaches n, so the last character may push byteCount one past n. For
                 // "ab中文c" with n=5, the result is "ab中文...".
-                for (int i = 0; i < mystr.Length && Fct < n; i++)
+                for (int i = 0; i < mystr.Length && byteCount < n; i++)
                 {
                     if (mystr[i] >= '\u4e00' && mystr[i] <= '\u9fa5')
                     {
                         Temp += mystr[i].ToString();
-                        Fct += 2;
+                        byteCount += 2;
                     }
                     else
                     {
                         Temp += mystr[i].ToString();
-                        Fct += 1;
+                        byteCount += 1;
                     }
                 }
                 Temp += "...";
