@@ -128,12 +128,8 @@ namespace ALVENEX
 
         public static string Addfilesize(string a)
         {
-            string ss = "";
-
             // This adds the unit only, with no conversion. For "12" the result is "12KB".
-            ss = a + "KB";
-
-            return ss;
+            return a + "KB";
         }
 
         public static string[] SplitString(string str,string separator)
