@@ -78,12 +78,12 @@ namespace ALVENEX
                     // which returns "".
                     DataRow[] dr = ds.Tables[0].Select("id =" + roleID);
                     string posright = "," + dr[0]["kfright"].ToString();
-                    int deIndex = posright.IndexOf("," + functionID);
+                    int index = posright.IndexOf("," + functionID);
                     // The result is the three characters starting at the matched function ID. The
                     // leading comma lets the first entry of kfright match as ",id" like the
                     // others. For kfright "101,201" and functionID "20" the result is "201"; a
                     // functionID not in the list leaves "".
-                    if (deIndex >= 0) rolePermision = posright.Substring(deIndex + 1, 3);
+                    if (index >= 0) rolePermision = posright.Substring(index + 1, 3);
                 }
             }
             catch (Exception)
