@@ -66,9 +66,9 @@ namespace ALVENEX
                     // + functionID. For ",A01,B02" and functionID "B02", IndexOf gives 4 and
                     // Substring(5, 3) returns "B02"; a functionID not in the list leaves "". If no
                     // row exists for roleID, dr1[0] throws and the catch returns "".
-                    string kfuright = "," + dr1[0]["kfright"].ToString();
-                    int index1 = kfuright.IndexOf("," + functionID);
-                    if (index1 >= 0) isright = kfuright.Substring(index1 + 1, 3);
+                    string kfright = "," + dr1[0]["kfright"].ToString();
+                    int index1 = kfright.IndexOf("," + functionID);
+                    if (index1 >= 0) isright = kfright.Substring(index1 + 1, 3);
                 }
             }
             catch (Exception ex)
@@ -121,14 +121,14 @@ namespace ALVENEX
                 // makes Substring throw, and the catch turns that into "".
                 if (temp.StartsWith(prefix))
                     temp = temp.Substring(prefix.Length);
-                string f1 = temp.Substring(0, 1);
-                if (f1.ToUpper() == "P")
+                string firstChar = temp.Substring(0, 1);
+                if (firstChar.ToUpper() == "P")
                     return "未知区域";
                 bool IsSpecial = false;
                 string sql;
                 if (temp.Length == 3)
                 {
-                    switch (f1)
+                    switch (firstChar)
                     {
                         case "0":
                             if (temp == "010")
@@ -169,20 +169,20 @@ namespace ALVENEX
                 }
                 else if (temp.Length == 5)
                 {
-                    f1 = temp.Substring(0, 1);
-                    if (f1 == "9" || temp.Substring(0, 2) == "10" || temp.Substring(0, 2) == "11" || temp.Substring(0, 2) == "12")
+                    firstChar = temp.Substring(0, 1);
+                    if (firstChar == "9" || temp.Substring(0, 2) == "10" || temp.Substring(0, 2) == "11" || temp.Substring(0, 2) == "12")
                         IsSpecial = true;
                     if (IsSpecial)
                         PhoneRegion = "特服号";
                 }
                 else if (temp.Length > 5)
                 {
-                    string f2 = temp.Substring(1, 1);
-                    string f3 = temp.Substring(2, 1);
-                    switch (f1)
+                    string second = temp.Substring(1, 1);
+                    string third = temp.Substring(2, 1);
+                    switch (firstChar)
                     {
                         case "0":
-                            if (f2 == "0")
+                            if (second == "0")
                             {
                                 sql = "select Countryname from TBL_Country where Ldc=@ldc2 or ldc =@ldc3";
                                 // The country code is tried with both 2 and 3 digits after "00";
@@ -196,11 +196,11 @@ namespace ALVENEX
 
                                 funsub.writeLogo("归属地查询", temp.Substring(2, 3) + PhoneRegion);
                             }
-                            else if (f2 == "1")
+                            else if (second == "1")
                             {
-                                if (f3 == "0")
+                                if (third == "0")
                                     PhoneRegion = "北京市";
-                                else if (f3 == "3" || f3 == "4" || f3 == "5" || f3 == "7" || f3 == "8")
+                                else if (third == "3" || third == "4" || third == "5" || third == "7" || third == "8")
                                     if (temp.Length >= 8)
                                         PhoneRegion = GetMobileRegion(temp.Substring(1, 7));
                                     else
@@ -224,7 +224,7 @@ namespace ALVENEX
                             }
                             break;
                         case "1":
-                            if (f2 == "3" || f2 == "4" || f2 == "5" || f2 == "7" || f2 == "8")
+                            if (second == "3" || second == "4" || second == "5" || second == "7" || second == "8")
                                 if (temp.Length >= 7)
                                     PhoneRegion = GetMobileRegion(temp.Substring(0, 7));
                                 else
@@ -279,11 +279,11 @@ namespace ALVENEX
             //判断本区号
             if (phone.Length >= 2)
             {
-                string xpath = "select local_ipcode from TBL_EnterpriseU where id=" + Convert.ToInt32(System.Web.HttpContext.Current.Session["enterid"]).ToString();
-                if (MyEnum.DBDB.ExecuteScalar(CommandType.Text, xpath) != null)
+                string sql = "select local_ipcode from TBL_EnterpriseU where id=" + Convert.ToInt32(System.Web.HttpContext.Current.Session["enterid"]).ToString();
+                if (MyEnum.DBDB.ExecuteScalar(CommandType.Text, sql) != null)
                 {
                     string ipcode = "";
-                    ipcode = MyEnum.DBDB.ExecuteQuery(CommandType.Text, xpath).Tables[0].Rows[0]["local_ipcode"].ToString();
+                    ipcode = MyEnum.DBDB.ExecuteQuery(CommandType.Text, sql).Tables[0].Rows[0]["local_ipcode"].ToString();
                     // Either "97" or the enterprise's local_ipcode is stripped, never both. An
                     // empty ipcode matches and strips nothing.
                     if (phone.Substring(0, 2) == "97")
@@ -393,8 +393,8 @@ namespace ALVENEX
             string rephone = phone.Replace("#", "").Replace("*", "");
             // This runs before the try, so an empty number (after '#' and '*' are removed) throws
             // to the caller instead of returning "".
-            string ff = rephone.Substring(0, 1);
-            string ff2 = "";
+            string first = rephone.Substring(0, 1);
+            string sec = "";
             try
             {
                 // Numbers shorter than 3 characters return "" unless they start with 'P'. A 'P'
@@ -402,14 +402,14 @@ namespace ALVENEX
                 if (rephone.Length < 3 && rephone.ToUpper()[0] != 'P')
                     return "";
                 else if (rephone.Length > 1)
-                    ff2 = rephone.Substring(1, 1);
+                    sec = rephone.Substring(1, 1);
 
-                switch (ff)
+                switch (first)
                 {
                     case "0":
                         // An international number starting with "00" must have at least 13
                         // characters and is cut to 14.
-                        if (ff2 == "0")
+                        if (sec == "0")
                         {
                             if (rephone.Length < 13)
                                 return "";
@@ -418,12 +418,12 @@ namespace ALVENEX
                         }
                         else
                         {
-                            string tt3 = rephone.Substring(0, 3);
+                            string first3 = rephone.Substring(0, 3);
                             // These area codes take exactly 11 characters; any other code starting
-                            // with 0 takes 11 or 12. tt.Contains tests the three digits against
+                            // with 0 takes 11 or 12. mincity.Contains tests the three digits against
                             // the comma-joined list.
-                            string tt = "010,020,021,022,023,024,025,027,028,029";
-                            if (tt.Contains(tt3))
+                            string mincity = "010,020,021,022,023,024,025,027,028,029";
+                            if (mincity.Contains(first3))
                             {
                                 if (rephone.Length < 11)
                                     return "";
@@ -442,14 +442,14 @@ namespace ALVENEX
                     case "1":
                         // Mobile numbers starting 13, 14, 15 or 18 must be exactly 11 characters
                         // after trimming. Any second digit other than these or 0 to 2 returns "".
-                        if (ff2 == "3" || ff2 == "4" || ff2 == "5" || ff2 == "8")
+                        if (sec == "3" || sec == "4" || sec == "5" || sec == "8")
                         {
                             if (rephone.Length < 11)
                                 return "";
                             else if (rephone.Length > 11)
                                 return rephone.Substring(0, 11);
                         }
-                        else if(ff2== "0" || ff2 == "1" || ff2 == "2")
+                        else if(sec== "0" || sec == "1" || sec == "2")
                         {
                             if (rephone.Length < 3)
                                 return "";
@@ -565,7 +565,7 @@ namespace ALVENEX
         /// <returns></returns>
         public static string GetKhNameNum(string phone)
         {
-            string _r = "", _c = "";
+            string khName = "", userNum = "";
             System.Data.DataSet _ds = null;
             // Numbers of 11 to 14 characters must start with 0 or 1; 7- or 8-character local
             // numbers are accepted without a prefix check.
@@ -579,10 +579,10 @@ namespace ALVENEX
                 {
                     if (_ds.Tables[0].Rows.Count > 0)
                     {
-                        _r = MyCode.iso8859_gb2312(_ds.Tables[0].Rows[0]["name"].ToString());
-                        if (_r == "") _r = "1|" + _ds.Tables[0].Rows[0]["vistorid"].ToString();
-                        else _r = "0|" + _ds.Tables[0].Rows[0]["vistorid"].ToString() + "*" + _r;
-                        _c = _ds.Tables[0].Rows[0]["callnum"].ToString();
+                        khName = MyCode.iso8859_gb2312(_ds.Tables[0].Rows[0]["name"].ToString());
+                        if (khName == "") khName = "1|" + _ds.Tables[0].Rows[0]["vistorid"].ToString();
+                        else khName = "0|" + _ds.Tables[0].Rows[0]["vistorid"].ToString() + "*" + khName;
+                        userNum = _ds.Tables[0].Rows[0]["callnum"].ToString();
                     }
                 }
 
@@ -597,49 +597,49 @@ namespace ALVENEX
                 {
                     if (_ds.Tables[0].Rows.Count > 0)
                     {
-                        _r = MyCode.iso8859_gb2312(_ds.Tables[0].Rows[0]["name"].ToString());
-                        if (_r == "") _r = "1|" + _ds.Tables[0].Rows[0]["vistorid"].ToString();
-                        else _r = "0|" + _ds.Tables[0].Rows[0]["vistorid"].ToString() + "*" + _r;
-                        _c = _ds.Tables[0].Rows[0]["callnum"].ToString();
+                        khName = MyCode.iso8859_gb2312(_ds.Tables[0].Rows[0]["name"].ToString());
+                        if (khName == "") khName = "1|" + _ds.Tables[0].Rows[0]["vistorid"].ToString();
+                        else khName = "0|" + _ds.Tables[0].Rows[0]["vistorid"].ToString() + "*" + khName;
+                        userNum = _ds.Tables[0].Rows[0]["callnum"].ToString();
                     }
                 }
             }
-            return _r + "|" + _c;
+            return khName + "|" + userNum;
         }
 
         //得到4位随机数，从0到9选择，可重复
         public static string GetRandom4(int minValue, int maxValue, int count)
         {
-            string _r = "";
+            string randomStr = "";
             // The digits are looked up in a 10-element table, so minValue must be at least 0 and
             // maxValue at most 10.
             int[] arr = new int[10];
-            for (int _i = 0; _i < 10; _i++)
+            for (int i = 0; i < 10; i++)
             {
-                arr[_i] = _i;
+                arr[i] = i;
             }
             int[] RandomArr = new int[count];
             // A new Random is seeded from the system clock, so calls made in quick succession can
             // return the same digits.
             Random rand = new Random();
-            for (int _i = 0; _i < count; _i++)
+            for (int i = 0; i < count; i++)
             {
                 // For the first digit this draw is discarded and replaced by one from 1 up to
                 // maxValue - 1, so the result never starts with 0. With count 4, minValue 0 and
                 // maxValue 10, results run from "1000" to "9999".
-                int i = rand.Next(minValue, maxValue);
-                if (_i == 0)
+                int index = rand.Next(minValue, maxValue);
+                if (i == 0)
                 {
-                    i = rand.Next(1, maxValue);
-                    RandomArr[_i] = arr[i];
+                    index = rand.Next(1, maxValue);
+                    RandomArr[i] = arr[index];
                 }
                 else
                 {
-                    RandomArr[_i] = arr[i];
+                    RandomArr[i] = arr[index];
                 }
-                _r += RandomArr[_i].ToString();
+                randomStr += RandomArr[i].ToString();
             }
-            return _r;
+            return randomStr;
         }
 
         //签审人员
@@ -650,7 +650,7 @@ namespace ALVENEX
                 List<TBL_SignProcNode> list = new List<TBL_SignProcNode>();
                 TBL_SignProcNode dataEntity;
                 string strSql = string.Format("select * from tbl_sign_proc_node where SignId='{0}' and SignLevel='{1}'",sId,sLv);
-                using (System.Data.Common.DbDataReader dr = MyEnum.DBDB.ExecuteReader(CommandType.Text, strSql.ToString()))
+                using (System.Data.Common.DbDataReader dr = MyEnum.DBDB.ExecuteReader(CommandType.Text, strSql))
                 {
                     while (dr.Read())
                     {
@@ -678,7 +678,7 @@ namespace ALVENEX
         /// <summary>
         /// Returns the user ids joined by commas, with no trailing comma; an empty list gives "".
         /// </summary>
-        public static string GetSginUserIdsByNodes(List<TBL_SignProcNode> nodes)
+        public static string GetSignUserIdsByNodes(List<TBL_SignProcNode> nodes)
         {
             string userIds = string.Empty;
             foreach (TBL_SignProcNode node in nodes)
@@ -693,9 +693,9 @@ namespace ALVENEX
         }
 
         /// <summary>
-        /// Same join as GetSginUserIdsByNodes, using the user names.
+        /// Same join as GetSignUserIdsByNodes, using the user names.
         /// </summary>
-        public static string GetSginUserNamesByNodes(List<TBL_SignProcNode> nodes)
+        public static string GetSignUserNamesByNodes(List<TBL_SignProcNode> nodes)
         {
             string userNames = string.Empty;
             foreach (TBL_SignProcNode node in nodes)
@@ -727,8 +727,8 @@ namespace ALVENEX
                 st.SginId = Convert.ToInt32(qianshen);
                 List<TBL_SignProcNode> list1 = GetNodesBySignIdAndLv(st.SginId, 1);
                 st.SignLevel = 1;
-                st.SignUserIds = GetSginUserIdsByNodes(list1);
-                st.SignUserNames = GetSginUserNamesByNodes(list1);
+                st.SignUserIds = GetSignUserIdsByNodes(list1);
+                st.SignUserNames = GetSignUserNamesByNodes(list1);
                 st.Type = 1;
             }
             if (qianshentype == "1")
@@ -835,8 +835,7 @@ namespace ALVENEX
                     new MySqlParameter("@SignProcNodeUserid", MyCode.gb2312_iso8859(paras[14].Value.ToString()))
                 };
                 object obj = MyEnum.DBDB.ExecuteScalar(CommandType.Text, sqlTask, taskParas);
-                var f1= System.Convert.ToInt32(obj);
-                return f1;
+                return System.Convert.ToInt32(obj);
             }
             catch (Exception ex)
             {
@@ -992,9 +991,9 @@ namespace ALVENEX
                         case XmlNodeType.Text:
                             // The last text node that differs from the queried IP is kept. If
                             // there is none, the result is "".
-                            if (string.Format("{0}", reader.Value).ToString().Trim() != strIP)
+                            if (string.Format("{0}", reader.Value).Trim() != strIP)
                             {
-                                allIP = string.Format("{0}", reader.Value).ToString().Trim();
+                                allIP = string.Format("{0}", reader.Value).Trim();
                             }
                             break;
                     }

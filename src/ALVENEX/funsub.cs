@@ -66,9 +66,9 @@ namespace ALVENEX
             str = str.Trim();
             // 默认系统编码获取字符串字节数组
 
-            byte[] intArray = System.Text.Encoding.Default.GetBytes(str);
+            byte[] bytes = System.Text.Encoding.Default.GetBytes(str);
             // 超出限定长度
-            if (intArray.Length > len)
+            if (bytes.Length > len)
             {
 
                 string val = "";
@@ -78,8 +78,8 @@ namespace ALVENEX
                 // past len.
                 for (int i = 0; i < str.Length; i++)
                 {
-                    byte[] intArrays = System.Text.Encoding.Default.GetBytes(val);
-                    if (intArrays.Length < len)
+                    byte[] valBytes = System.Text.Encoding.Default.GetBytes(val);
+                    if (valBytes.Length < len)
                     {
                         val += str.Substring(i, 1);
                     }
@@ -99,22 +99,22 @@ namespace ALVENEX
             string Temp = string.Empty;
             if (Encoding.Default.GetByteCount(str) > n)
             {
-                int Fct = 0;
+                int byteCount = 0;
                 char[] mystr = str.ToCharArray();
                 // Characters in U+4E00..U+9FA5 count as two bytes and all others as one. The loop
-                // stops once Fct reaches n, so the last character may push Fct one past n. For
+                // stops once byteCount reaches n, so the last character may push byteCount one past n. For
                 // "ab中文c" with n=5, the result is "ab中文...".
-                for (int i = 0; i < mystr.Length && Fct < n; i++)
+                for (int i = 0; i < mystr.Length && byteCount < n; i++)
                 {
                     if (mystr[i] >= '\u4e00' && mystr[i] <= '\u9fa5')
                     {
                         Temp += mystr[i].ToString();
-                        Fct += 2;
+                        byteCount += 2;
                     }
                     else
                     {
                         Temp += mystr[i].ToString();
-                        Fct += 1;
+                        byteCount += 1;
                     }
                 }
                 Temp += "...";
@@ -128,12 +128,8 @@ namespace ALVENEX
 
         public static string Addfilesize(string a)
         {
-            string ss = "";
-
             // This adds the unit only, with no conversion. For "12" the result is "12KB".
-            ss = a + "KB";
-
-            return ss;
+            return a + "KB";
         }
 
         public static string[] SplitString(string str,string separator)
@@ -179,28 +175,24 @@ namespace ALVENEX
         }
 
         //大陆港澳繁体转成简体
-        public static string bigtogb(string hexstring)
+        public static string bigtogb(string str)
         {
             // The input is turned into bytes with the system default code page and those bytes are
             // read as Big5. The GBK result is decoded with the default code page again.
-            string hex = System.Text.Encoding.Default.GetString(
+            return System.Text.Encoding.Default.GetString(
                 System.Text.Encoding.Convert(
                 System.Text.Encoding.GetEncoding("big5"),
                 System.Text.Encoding.GetEncoding("GBK"),
-                System.Text.Encoding.Default.GetBytes(hexstring)));
-
-            return hex;
+                System.Text.Encoding.Default.GetBytes(str)));
         }
         //简体转成大陆繁体
-        public static string gbtobig(string hexstring)
+        public static string gbtobig(string str)
         {
-            string hex = System.Text.Encoding.Default.GetString(
+            return System.Text.Encoding.Default.GetString(
                 System.Text.Encoding.Convert(
                 System.Text.Encoding.GetEncoding(funsub.GetOEMCP()),
                 System.Text.Encoding.GetEncoding("big5"),
-                System.Text.Encoding.Default.GetBytes(hexstring)));
-
-            return hex;
+                System.Text.Encoding.Default.GetBytes(str)));
         }
         //判断当前繁体简体显示哪个字符串
         public static string chtorch(string cht,string ch)
@@ -704,7 +696,7 @@ namespace ALVENEX
             {
                 // MapPath resolves "log" relative to the current request's path, so the folder
                 // depends on which page calls this.
-                String dirPath = HttpContext.Current.Server.MapPath("log").ToString();
+                String dirPath = HttpContext.Current.Server.MapPath("log");
                 if (!Directory.Exists(dirPath)) //目录不存在时，创建目录
                 {
                     Directory.CreateDirectory(dirPath);
@@ -724,7 +716,7 @@ namespace ALVENEX
         {
             try
             {
-                String dirPath = HttpContext.Current.Server.MapPath("log").ToString();
+                String dirPath = HttpContext.Current.Server.MapPath("log");
                 if (!Directory.Exists(dirPath)) //目录不存在时，创建目录
                 {
                     Directory.CreateDirectory(dirPath);
